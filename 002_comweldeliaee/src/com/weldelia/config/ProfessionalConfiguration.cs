@@ -96,6 +96,8 @@ namespace com.weldelia.config
 
     public virtual void declareBuiltInExtensionFunctions()
     {
+      this.setExtensionBinder("java", (FunctionLibrary) new JavaExtensionLibrary(this));
+      this.setExtensionBinder("clitype", (FunctionLibrary) new DotNetExtensionLibrary(this));
     }
 
     public virtual FunctionLibrary getExtensionBinder(string scheme)

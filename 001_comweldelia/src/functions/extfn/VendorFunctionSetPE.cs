@@ -1,0 +1,35 @@
+using net.sf.saxon;
+using net.sf.saxon.functions.registry;
+
+namespace com.weldelia.functions.extfn
+{
+    // The vendor extension functions, in the http://saxon.sf.net/ namespace.
+    public class VendorFunctionSetPE : BuiltInFunctionSet
+    {
+        public VendorFunctionSetPE(Configuration config)
+        {
+            this.register("object-map", 1, typeof(ObjectMap));
+        }
+
+        public override string getNamespace()
+        {
+            return "http://saxon.sf.net/";
+        }
+    }
+
+    // The EXPath file module namespace; it holds no functions in this edition.
+    public sealed class EXPathFileFunctionSet : BuiltInFunctionSet
+    {
+        private static readonly EXPathFileFunctionSet instance = new EXPathFileFunctionSet();
+
+        public static EXPathFileFunctionSet getInstance()
+        {
+            return instance;
+        }
+
+        public override string getNamespace()
+        {
+            return "http://expath.org/ns/file";
+        }
+    }
+}

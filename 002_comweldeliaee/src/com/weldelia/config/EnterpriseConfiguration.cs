@@ -1,0 +1,6 @@
+namespace com.weldelia.config
+{
+    public class EnterpriseConfiguration : ProfessionalConfiguration
+    {
+    }
+}

@@ -1,0 +1,230 @@
+// Stand-in for the host engine's function libraries (net.sf.saxon.functions and its registry, hof, ma.map and ma.arrays parts).
+using System.Collections.Generic;
+using System.Reflection;
+using net.sf.saxon.expr;
+using net.sf.saxon.expr.parser;
+using net.sf.saxon.functions.registry;
+using net.sf.saxon.lib;
+using net.sf.saxon.om;
+using net.sf.saxon.trans;
+using net.sf.saxon.type;
+using net.sf.saxon.value;
+
+namespace net.sf.saxon.functions
+{
+    public interface FunctionLibrary
+    {
+        Function getFunctionItem(SymbolicName.F functionName, StaticContext staticContext);
+    }
+
+    public class FunctionLibraryList : FunctionLibrary
+    {
+        private readonly List<FunctionLibrary> libraries = new List<FunctionLibrary>();
+        public void addFunctionLibrary(FunctionLibrary library) => libraries.Add(library);
+        public List<FunctionLibrary> getLibraryList() => libraries;
+
+        public Function getFunctionItem(SymbolicName.F functionName, StaticContext staticContext)
+        {
+            foreach (FunctionLibrary lib in libraries)
+                if (lib?.getFunctionItem(functionName, staticContext) is Function f) return f;
+            return null;
+        }
+    }
+
+    public abstract class SystemFunction : Function
+    {
+        private BuiltInFunctionSet.Entry details;
+        private int arity;
+        private RetainedStaticContext retainedStaticContext;
+
+        internal void setDetails(BuiltInFunctionSet.Entry details, int arity) { this.details = details; this.arity = arity; }
+        public BuiltInFunctionSet.Entry getDetails() => details;
+        public int getArity() => arity;
+        public FunctionItemType getFunctionItemType() => AnyFunctionType.getInstance();
+        public void setRetainedStaticContext(RetainedStaticContext rsc) => retainedStaticContext = rsc;
+        public RetainedStaticContext getRetainedStaticContext() => retainedStaticContext;
+
+        // Java binds a subclass's call with a narrower result type as the override; the engine finds that declaration here.
+        public virtual Sequence call(XPathContext context, Sequence[] arguments)
+        {
+            for (System.Type t = GetType(); t != typeof(SystemFunction); t = t.BaseType)
+            {
+                MethodInfo m = t.GetMethod("call", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly, new[] { typeof(XPathContext), typeof(Sequence[]) });
+                if (m != null) return (Sequence)m.Invoke(this, BindingFlags.DoNotWrapExceptions, null, new object[] { context, arguments }, null);
+            }
+            throw new XPathException("No implementation of " + details?.name);
+        }
+    }
+
+    public class CallableFunction : Function
+    {
+        private readonly int arity;
+        private readonly Callable callable;
+        private readonly FunctionItemType type;
+        public CallableFunction(int arity, Callable callable, FunctionItemType type) { this.arity = arity; this.callable = callable; this.type = type; }
+        public int getArity() => arity;
+        public FunctionItemType getFunctionItemType() => type;
+        public Sequence call(XPathContext context, Sequence[] args) => callable.call(context, args);
+    }
+
+    public class NotFn : SystemFunction
+    {
+        public override Sequence call(XPathContext context, Sequence[] arguments) => BooleanValue.get(!effectiveBooleanValue(arguments[0].iterate()));
+
+        private static bool effectiveBooleanValue(SequenceIterator iter) => iter.next() switch
+        {
+            null => false,
+            NodeInfo => true,
+            BooleanValue b when iter.next() == null => b.getBooleanValue(),
+            StringValue s when iter.next() == null => s.getStringValue().Length > 0,
+            NumericValue n when iter.next() == null => n.getDoubleValue() != 0 && !double.IsNaN(n.getDoubleValue()),
+            _ => throw new XPathException("Effective boolean value is not defined for this sequence", "FORG0006")
+        };
+    }
+
+    public sealed class MathFunctionSet : BuiltInFunctionSet
+    {
+        private static readonly MathFunctionSet instance = new MathFunctionSet();
+        public static MathFunctionSet getInstance() => instance;
+        public override string getNamespace() => "http://www.w3.org/2005/xpath-functions/math";
+    }
+}
+
+namespace net.sf.saxon.functions.registry
+{
+    public abstract class BuiltInFunctionSet : FunctionLibrary
+    {
+        public class Entry
+        {
+            public string name;
+            public System.Type implementationClass;
+        }
+
+        private readonly Dictionary<string, Entry> functionTable = new Dictionary<string, Entry>();
+
+        protected Entry register(string name, int arity, System.Type implementationClass) =>
+            functionTable[name + "#" + arity] = new Entry { name = name, implementationClass = implementationClass };
+
+        public abstract string getNamespace();
+
+        public virtual SystemFunction makeFunction(string name, int arity)
+        {
+            if (!functionTable.TryGetValue(name + "#" + arity, out Entry entry))
+                throw new XPathException("Function " + name + "#" + arity + " is not available", "XPST0017");
+            var f = (SystemFunction)System.Activator.CreateInstance(entry.implementationClass);
+            f.setDetails(entry, arity);
+            return f;
+        }
+
+        public Function getFunctionItem(SymbolicName.F functionName, StaticContext staticContext)
+        {
+            StructuredQName q = functionName.getComponentName();
+            return q.getURI() == getNamespace() && functionTable.ContainsKey(q.getLocalPart() + "#" + functionName.getArity())
+                ? makeFunction(q.getLocalPart(), functionName.getArity()) : null;
+        }
+    }
+
+    public sealed class XPath31FunctionSet : BuiltInFunctionSet
+    {
+        private static readonly XPath31FunctionSet instance = new XPath31FunctionSet();
+        private XPath31FunctionSet() { register("not", 1, typeof(NotFn)); }
+        public static XPath31FunctionSet getInstance() => instance;
+        public override string getNamespace() => NamespaceConstant.FN;
+    }
+
+    public sealed class ExsltCommonFunctionSet : BuiltInFunctionSet
+    {
+        private static readonly ExsltCommonFunctionSet instance = new ExsltCommonFunctionSet();
+        public static ExsltCommonFunctionSet getInstance() => instance;
+        public override string getNamespace() => "http://exslt.org/common";
+    }
+
+    // Loads the function set that serves a namespace only when a function of that namespace is first asked for.
+    public class OnDemandFunctionSet : FunctionLibrary
+    {
+        private readonly Configuration config;
+        private readonly string ns, libraryClass;
+        private FunctionLibrary library;
+
+        public OnDemandFunctionSet(Configuration config, string ns, string libraryClass) { this.config = config; this.ns = ns; this.libraryClass = libraryClass; }
+
+        public Function getFunctionItem(SymbolicName.F functionName, StaticContext staticContext)
+        {
+            if (functionName.getComponentName().getURI() != ns) return null;
+            library ??= (FunctionLibrary)config.getInstance(libraryClass, null);
+            return library.getFunctionItem(functionName, staticContext);
+        }
+    }
+
+    public class ConstructorFunctionLibrary : FunctionLibrary
+    {
+        public ConstructorFunctionLibrary(Configuration config) { }
+        public Function getFunctionItem(SymbolicName.F functionName, StaticContext staticContext) => null;
+    }
+}
+
+namespace net.sf.saxon.functions.hof
+{
+    // A function with some arguments bound; the null entries of the bound values are the open arguments, filled in order.
+    public class CurriedFunction : Function
+    {
+        private readonly Function target;
+        private readonly Sequence[] boundValues;
+
+        public CurriedFunction(Function target, Sequence[] boundValues) { this.target = target; this.boundValues = boundValues; }
+
+        public int getArity() => System.Array.FindAll(boundValues, v => v == null).Length;
+        public FunctionItemType getFunctionItemType() => target.getFunctionItemType();
+
+        public Sequence call(XPathContext context, Sequence[] args)
+        {
+            var full = (Sequence[])boundValues.Clone();
+            for (int i = 0, j = 0; i < full.Length; i++)
+                if (full[i] == null) full[i] = args[j++];
+            return target.call(context, full);
+        }
+    }
+}
+
+namespace net.sf.saxon.ma.map
+{
+    public interface MapItem : Item
+    {
+        Sequence get(AtomicValue key);
+        int size();
+        SequenceIterator keys();
+        string Item.getStringValue() => throw new XPathException("A map has no string value", "FOTY0013");
+    }
+
+    public class DictionaryMap : MapItem
+    {
+        private readonly Dictionary<string, Sequence> entries = new Dictionary<string, Sequence>();
+        public void initialPut(string key, Sequence value) => entries[key] = value;
+        public Sequence get(AtomicValue key) => key is StringValue && entries.TryGetValue(key.getStringValue(), out Sequence v) ? v : null;
+        public int size() => entries.Count;
+
+        public SequenceIterator keys()
+        {
+            var list = new java.util.ArrayList();
+            foreach (string k in entries.Keys) list.add(new StringValue(java.lang.CharSequence.Cast(k)));
+            return SequenceExtent.makeSequenceExtent(list).iterate();
+        }
+    }
+
+    public sealed class MapFunctionSet : BuiltInFunctionSet
+    {
+        private static readonly MapFunctionSet instance = new MapFunctionSet();
+        public static MapFunctionSet getInstance() => instance;
+        public override string getNamespace() => "http://www.w3.org/2005/xpath-functions/map";
+    }
+}
+
+namespace net.sf.saxon.ma.arrays
+{
+    public sealed class ArrayFunctionSet : BuiltInFunctionSet
+    {
+        private static readonly ArrayFunctionSet instance = new ArrayFunctionSet();
+        public static ArrayFunctionSet getInstance() => instance;
+        public override string getNamespace() => "http://www.w3.org/2005/xpath-functions/array";
+    }
+}

@@ -1,0 +1,95 @@
+// Stand-in for the host engine's parsers and static contexts (net.sf.saxon.expr.parser, query, pattern, sxpath, style, pull, serialize): plain holders, no parsing.
+using net.sf.saxon.expr;
+using net.sf.saxon.expr.parser;
+
+namespace net.sf.saxon.expr.parser
+{
+    public class XPathParser
+    {
+        public enum ParsedLanguage { XPATH, XSLT_PATTERN, SEQUENCE_TYPE, XQUERY }
+
+        private ParsedLanguage language = ParsedLanguage.XPATH;
+        private int languageVersion = 31;
+        private ParserExtension parserExtension = new ParserExtension();
+
+        public void setLanguage(ParsedLanguage language, int version) { this.language = language; languageVersion = version; }
+        public ParsedLanguage getLanguage() => language;
+        public int getLanguageVersion() => languageVersion;
+        public void setParserExtension(ParserExtension extension) => parserExtension = extension;
+        public ParserExtension getParserExtension() => parserExtension;
+    }
+
+    public class ParserExtension { }
+
+    public class RetainedStaticContext
+    {
+        private readonly PackageData packageData;
+        private readonly string staticBaseUri;
+        public RetainedStaticContext(PackageData packageData, string staticBaseUri) { this.packageData = packageData; this.staticBaseUri = staticBaseUri; }
+        public PackageData getPackageData() => packageData;
+        public string getStaticBaseUriString() => staticBaseUri;
+    }
+}
+
+namespace net.sf.saxon.query
+{
+    public class XQueryParser : XPathParser
+    {
+        public XQueryParser() { setLanguage(ParsedLanguage.XQUERY, 31); }
+    }
+
+    public class StaticQueryContext { }
+
+    public abstract class StaticQueryContextFactory
+    {
+        public abstract StaticQueryContext newStaticQueryContext(Configuration config, bool updating);
+    }
+}
+
+namespace net.sf.saxon.pattern
+{
+    public class PatternParser30 : XPathParser
+    {
+        public PatternParser30() { setLanguage(ParsedLanguage.XSLT_PATTERN, 30); }
+    }
+}
+
+namespace net.sf.saxon.sxpath
+{
+    public class IndependentContext : StaticContext
+    {
+        private readonly Configuration config;
+        public IndependentContext(Configuration config) { this.config = config; }
+        public Configuration getConfiguration() => config;
+    }
+}
+
+namespace net.sf.saxon.style
+{
+    public class Compilation
+    {
+        private readonly PackageData packageData;
+        public Compilation(PackageData packageData) { this.packageData = packageData; }
+        public PackageData getPackageData() => packageData;
+    }
+
+    public class StyleNodeFactory
+    {
+        public StyleNodeFactory(Configuration config, Compilation compilation) { }
+    }
+}
+
+namespace net.sf.saxon.pull
+{
+    public interface PullProvider { }
+}
+
+namespace net.sf.saxon.serialize
+{
+    public class SerializationProperties { }
+}
+
+namespace net.sf.saxon.style
+{
+    public abstract class ExtensionInstruction { }
+}

@@ -1,0 +1,126 @@
+// Stand-in for the host engine's net.sf.saxon.value package: atomic values, external objects, sequence types and extents.
+using System.Collections.Generic;
+using System.Globalization;
+using net.sf.saxon.om;
+using net.sf.saxon.type;
+
+namespace net.sf.saxon.value
+{
+    public abstract class AtomicValue : Item
+    {
+        public abstract string getStringValue();
+        public java.lang.CharSequence getStringValueCS() => java.lang.CharSequence.Cast(getStringValue());
+        public override string ToString() => getStringValue();
+    }
+
+    public class StringValue : AtomicValue
+    {
+        private readonly string value;
+        public StringValue(java.lang.CharSequence value) { this.value = value.toString() ?? ""; }
+        public static StringValue makeStringValue(java.lang.CharSequence value) => new StringValue(value);
+        public override string getStringValue() => value;
+        public override bool Equals(object o) => o is StringValue s && s.GetType() == GetType() && s.value == value;
+        public override int GetHashCode() => value.GetHashCode();
+    }
+
+    public sealed class BooleanValue : AtomicValue
+    {
+        public static readonly BooleanValue TRUE = new BooleanValue(true), FALSE = new BooleanValue(false);
+        private readonly bool value;
+        private BooleanValue(bool value) { this.value = value; }
+        public static BooleanValue get(bool value) => value ? TRUE : FALSE;
+        public bool getBooleanValue() => value;
+        public override string getStringValue() => value ? "true" : "false";
+    }
+
+    public abstract class NumericValue : AtomicValue
+    {
+        public abstract double getDoubleValue();
+        public override bool Equals(object o) => o is NumericValue n && n.getDoubleValue() == getDoubleValue();
+        public override int GetHashCode() => getDoubleValue().GetHashCode();
+    }
+
+    public abstract class IntegerValue : NumericValue
+    {
+        public abstract long longValue();
+    }
+
+    public sealed class Int64Value : IntegerValue
+    {
+        private readonly long value;
+        public Int64Value(long value) { this.value = value; }
+        public static IntegerValue makeIntegerValue(long value) => new Int64Value(value);
+        public override long longValue() => value;
+        public override double getDoubleValue() => value;
+        public override string getStringValue() => value.ToString(CultureInfo.InvariantCulture);
+    }
+
+    public sealed class DoubleValue : NumericValue
+    {
+        private readonly double value;
+        public DoubleValue(double value) { this.value = value; }
+        public override double getDoubleValue() => value;
+        public override string getStringValue() => value.ToString("R", CultureInfo.InvariantCulture);
+    }
+
+    public class ObjectValue : Item
+    {
+        private readonly object value;
+        public ObjectValue(object value) { this.value = value; }
+        public object getObject() => value;
+        public string getStringValue() => value.ToString();
+    }
+
+    public sealed class EmptySequence : GroundedValue
+    {
+        private static readonly EmptySequence instance = new EmptySequence();
+        public static EmptySequence getInstance() => instance;
+        public Item head() => null;
+        public SequenceIterator iterate() => new SequenceExtent(new List<Item>()).iterate();
+        public int getLength() => 0;
+        public Item itemAt(int n) => null;
+    }
+
+    public sealed class SequenceExtent : GroundedValue
+    {
+        private readonly List<Item> items;
+        internal SequenceExtent(List<Item> items) { this.items = items; }
+
+        public static GroundedValue makeSequenceExtent(SequenceIterator iter)
+        {
+            var items = new List<Item>();
+            for (Item i; (i = iter.next()) != null;) items.Add(i);
+            return new SequenceExtent(items);
+        }
+
+        public static GroundedValue makeSequenceExtent(java.util.List list)
+        {
+            var items = new List<Item>();
+            for (var it = list.iterator(); it.hasNext();) items.Add((Item)it.next());
+            return new SequenceExtent(items);
+        }
+
+        public Item head() => items.Count == 0 ? null : items[0];
+        public SequenceIterator iterate() => new ListIterator(items);
+        public int getLength() => items.Count;
+        public Item itemAt(int n) => n >= 0 && n < items.Count ? items[n] : null;
+
+        private sealed class ListIterator : SequenceIterator
+        {
+            private readonly List<Item> items;
+            private int next1;
+            internal ListIterator(List<Item> items) { this.items = items; }
+            public Item next() => next1 < items.Count ? items[next1++] : null;
+        }
+    }
+
+    public sealed class SequenceType
+    {
+        private readonly ItemType primaryType;
+        private readonly int cardinality;
+        private SequenceType(ItemType primaryType, int cardinality) { this.primaryType = primaryType; this.cardinality = cardinality; }
+        public static SequenceType makeSequenceType(ItemType primaryType, int cardinality) => new SequenceType(primaryType, cardinality);
+        public ItemType getPrimaryType() => primaryType;
+        public int getCardinality() => cardinality;
+    }
+}
