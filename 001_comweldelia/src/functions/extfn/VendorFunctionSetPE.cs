@@ -1,4 +1,5 @@
 using net.sf.saxon;
+using net.sf.saxon.functions;
 using net.sf.saxon.functions.registry;
 
 namespace com.weldelia.functions.extfn
@@ -8,6 +9,13 @@ namespace com.weldelia.functions.extfn
     {
         public VendorFunctionSetPE(Configuration config)
         {
+            this.register("parse", 1, typeof(Parse));
+            this.register("parse", 2, typeof(Parse)).defaults = new OptionsParameter("base-uri", "strip-space");
+            this.register("parse-html", 1, typeof(ParseHtml));
+            this.register("parse-html", 2, typeof(ParseHtml)).defaults = new OptionsParameter("base-uri", "strip-space");
+            this.register("pedigree", 1, typeof(PedigreeFn));
+            this.register("replace-with", 3, typeof(ReplaceWith));
+            this.register("replace-with", 4, typeof(ReplaceWith));
             this.register("object-map", 1, typeof(ObjectMap));
         }
 

@@ -2,6 +2,12 @@
 using net.sf.saxon.om;
 using net.sf.saxon.s9api;
 using net.sf.saxon.type;
+using System.Collections.Generic;
+using System.Xml;
+using net.sf.saxon.expr.parser;
+using net.sf.saxon.lib;
+using net.sf.saxon.trans;
+using org.xml.sax;
 using CharSequence = java.lang.CharSequence;
 
 namespace net.sf.saxon.@event
@@ -10,6 +16,7 @@ namespace net.sf.saxon.@event
     {
         void setPipelineConfiguration(PipelineConfiguration pipe);
         PipelineConfiguration getPipelineConfiguration();
+        void setSystemId(string systemId) { }
         void open();
         void startDocument(int properties);
         void endDocument();
@@ -37,6 +44,7 @@ namespace net.sf.saxon.@event
         public ProxyReceiver(Receiver next) { nextReceiver = next; }
         public virtual void setPipelineConfiguration(PipelineConfiguration pipe) => nextReceiver.setPipelineConfiguration(pipe);
         public PipelineConfiguration getPipelineConfiguration() => nextReceiver.getPipelineConfiguration();
+        public void setSystemId(string systemId) => nextReceiver.setSystemId(systemId);
         public virtual void open() => nextReceiver.open();
         public virtual void startDocument(int properties) => nextReceiver.startDocument(properties);
         public virtual void endDocument() => nextReceiver.endDocument();
@@ -63,11 +71,160 @@ namespace net.sf.saxon.s9api
 
 namespace net.sf.saxon.@event
 {
+    public abstract class Builder : Receiver
+    {
+        protected PipelineConfiguration pipe;
+        protected string systemId;
+        private bool lineNumbering;
+
+        public void setPipelineConfiguration(PipelineConfiguration pipe) => this.pipe = pipe;
+        public PipelineConfiguration getPipelineConfiguration() => pipe;
+        public void setSystemId(string systemId) => this.systemId = systemId;
+        public void setLineNumbering(bool lineNumbering) => this.lineNumbering = lineNumbering;
+        public abstract NodeInfo getCurrentRoot();
+        public abstract void reset();
+        public void open() { }
+        public void close() { }
+        public bool usesTypeAnnotations() => false;
+        public abstract void startDocument(int properties);
+        public abstract void endDocument();
+        public abstract void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties);
+        public abstract void endElement();
+        public abstract void characters(CharSequence chars, Location location, int properties);
+        public abstract void processingInstruction(string name, CharSequence data, Location location, int properties);
+        public abstract void comment(CharSequence content, Location location, int properties);
+        public abstract void append(Item item, Location location, int properties);
+    }
+
+    // Takes items appended to a tree under construction: nodes are copied as events, atomic values become text.
+    public class TreeReceiver : ProxyReceiver
+    {
+        public TreeReceiver(Receiver next) : base(next) { }
+
+        public override void append(Item item, Location location, int properties)
+        {
+            if (item is NodeInfo node) node.copy(nextReceiver, properties, location);
+            else characters(item.getStringValueCS(), location, properties);
+        }
+    }
+
+    // An XML filter that takes the SAX events of its parent reader, repairs missing namespace
+    // declarations, and passes them to a Receiver as document events.
+    public class RepairingContentHandler : XMLFilter, ContentHandler
+    {
+        private XMLReader parent;
+        private Receiver receiver;
+        private NamespaceMap pending = NamespaceMap.emptyMap();
+        private readonly Stack<NamespaceMap> inScope = new Stack<NamespaceMap>(new[] { NamespaceMap.emptyMap() });
+
+        public void setParent(XMLReader parent) => this.parent = parent;
+        public void setContentHandler(ContentHandler handler) { }
+        public void setReceiver(Receiver receiver) => this.receiver = receiver;
+
+        public void parse(InputSource input)
+        {
+            parent.setContentHandler(this);
+            parent.parse(input);
+        }
+
+        public void startDocument() { receiver.open(); receiver.startDocument(0); }
+        public void endDocument() { receiver.endDocument(); receiver.close(); }
+        public void startPrefixMapping(string prefix, string uri) => pending = pending.put(prefix, uri);
+
+        public void startElement(string uri, string localName, string qName, Attributes atts)
+        {
+            NamespaceMap ns = inScope.Peek();
+            foreach (string p in pending.getPrefixes()) ns = ns.put(p, pending.getURIForPrefix(p, true));
+            pending = NamespaceMap.emptyMap();
+            NodeName name = makeName(uri, localName, qName);
+            if (ns.getURIForPrefix(name.getPrefix(), true) != uri) ns = ns.put(name.getPrefix(), uri);
+            AttributeMap attributes = EmptyAttributeMap.getInstance();
+            for (int i = 0; i < atts.getLength(); i++)
+            {
+                NodeName a = makeName(atts.getURI(i), atts.getLocalName(i), atts.getQName(i));
+                if (a.getPrefix().Length > 0 && ns.getURIForPrefix(a.getPrefix(), false) != a.getURI()) ns = ns.put(a.getPrefix(), a.getURI());
+                attributes = attributes.put(new AttributeInfo(a, null, atts.getValue(i), Loc.NONE, 0));
+            }
+            inScope.Push(ns);
+            receiver.startElement(name, Untyped.getInstance(), attributes, ns, Loc.NONE, 0);
+        }
+
+        private static NodeName makeName(string uri, string localName, string qName) =>
+            new FingerprintedQName(qName.Contains(':') ? qName.Substring(0, qName.IndexOf(':')) : "", uri, localName.Length > 0 ? localName : qName);
+
+        public void endElement(string uri, string localName, string qName) { inScope.Pop(); receiver.endElement(); }
+        public void characters(char[] ch, int start, int length) => receiver.characters(CharSequence.Cast(new string(ch, start, length)), Loc.NONE, 0);
+        public void ignorableWhitespace(char[] ch, int start, int length) { }
+        public void processingInstruction(string target, string data) => receiver.processingInstruction(target, CharSequence.Cast(data), Loc.NONE, 0);
+    }
+
     public static class Sender
     {
         // The characters of a source: the reader of a SAX input source, else the file its system id names.
         internal static System.IO.TextReader open(javax.xml.transform.Source source) =>
             source is javax.xml.transform.sax.SAXSource sax && sax.getInputSource().getCharacterStream() is java.io.Reader r
                 ? r.inner : System.IO.File.OpenText(new System.Uri(source.getSystemId(), System.UriKind.RelativeOrAbsolute) is System.Uri u && u.IsAbsoluteUri ? u.LocalPath : source.getSystemId());
+
+        // Parses the source, with the XMLReader of the options if there is one, and sends its events to the receiver.
+        public static void send(javax.xml.transform.Source source, Receiver receiver, ParseOptions options)
+        {
+            receiver.setSystemId(source.getSystemId());
+            if (options.getXMLReader() is XMLReader reader)
+            {
+                var filter = reader as RepairingContentHandler ?? new RepairingContentHandler();
+                if (filter != reader) filter.setParent(reader);
+                filter.setReceiver(receiver);
+                filter.parse(((javax.xml.transform.sax.SAXSource)source).getInputSource());
+                return;
+            }
+            var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
+            using XmlReader xr = XmlReader.Create(open(source), settings, source.getSystemId());
+            var info = (IXmlLineInfo)xr;
+            var stack = new Stack<NamespaceMap>();
+            NamespaceMap ns = NamespaceMap.emptyMap();
+            receiver.open();
+            receiver.startDocument(0);
+            try
+            {
+                while (xr.Read())
+                {
+                    var loc = new Loc(source.getSystemId(), info.LineNumber, info.LinePosition);
+                    switch (xr.NodeType)
+                    {
+                        case XmlNodeType.Element:
+                            bool empty = xr.IsEmptyElement;
+                            var name = new FingerprintedQName(xr.Prefix, xr.NamespaceURI, xr.LocalName);
+                            AttributeMap atts = EmptyAttributeMap.getInstance();
+                            stack.Push(ns);
+                            for (bool more = xr.MoveToFirstAttribute(); more; more = xr.MoveToNextAttribute())
+                                if (xr.NamespaceURI == "http://www.w3.org/2000/xmlns/") ns = ns.put(xr.Prefix == "xmlns" ? xr.LocalName : "", xr.Value);
+                                else atts = atts.put(new AttributeInfo(new FingerprintedQName(xr.Prefix, xr.NamespaceURI, xr.LocalName), null, xr.Value, loc, 0));
+                            xr.MoveToElement();
+                            receiver.startElement(name, Untyped.getInstance(), atts, ns, loc, 0);
+                            if (empty) goto case XmlNodeType.EndElement;
+                            break;
+                        case XmlNodeType.EndElement:
+                            receiver.endElement();
+                            ns = stack.Pop();
+                            break;
+                        case XmlNodeType.Text or XmlNodeType.CDATA or XmlNodeType.Whitespace or XmlNodeType.SignificantWhitespace:
+                            if (xr.Depth > 0) receiver.characters(CharSequence.Cast(xr.Value), loc, 0);
+                            break;
+                        case XmlNodeType.Comment:
+                            receiver.comment(CharSequence.Cast(xr.Value), loc, 0);
+                            break;
+                        case XmlNodeType.ProcessingInstruction:
+                            receiver.processingInstruction(xr.Name, CharSequence.Cast(xr.Value), loc, 0);
+                            break;
+                    }
+                }
+            }
+            catch (XmlException e)
+            {
+                throw new XPathException(e.Message, "SXXP0003");
+            }
+            receiver.endDocument();
+            receiver.close();
+        }
     }
 }

@@ -43,6 +43,7 @@ namespace net.sf.saxon.functions
         public FunctionItemType getFunctionItemType() => AnyFunctionType.getInstance();
         public void setRetainedStaticContext(RetainedStaticContext rsc) => retainedStaticContext = rsc;
         public RetainedStaticContext getRetainedStaticContext() => retainedStaticContext;
+        public string getStaticBaseUriString() => retainedStaticContext?.getStaticBaseUriString();
 
         // Java binds a subclass's call with a narrower result type as the override; the engine finds that declaration here.
         public virtual Sequence call(XPathContext context, Sequence[] arguments)
@@ -82,6 +83,52 @@ namespace net.sf.saxon.functions
         };
     }
 
+    // The options a function accepts in its options map; others are ignored.
+    public class OptionsParameter
+    {
+        private readonly string[] allowed;
+        public OptionsParameter(params string[] allowed) { this.allowed = allowed; }
+
+        public java.util.Map processSuppliedOptions(ma.map.MapItem supplied, XPathContext context)
+        {
+            var result = new java.util.HashMap();
+            foreach (string name in allowed)
+                if (supplied.get(new StringValue(java.lang.CharSequence.Cast(name))) is Sequence value) result.put(name, value);
+            return result;
+        }
+    }
+
+    public static class Doc_2
+    {
+        // Parse options from an options map: "strip-space" is "none" or "ignorable".
+        public static ParseOptions setParseOptions(RetainedStaticContext rsc, java.util.Map options, XPathContext context)
+        {
+            var parseOptions = new ParseOptions();
+            switch ((options.get("strip-space") as Sequence)?.head()?.getStringValue())
+            {
+                case null: break;
+                case "none": parseOptions.setSpaceStrippingRule(NoElementsSpaceStrippingRule.getInstance()); break;
+                case "ignorable": parseOptions.setSpaceStrippingRule(IgnorableSpaceStrippingRule.getInstance()); break;
+                default: throw new XPathException("Unsupported strip-space option", "FOPT0002");
+            }
+            return parseOptions;
+        }
+    }
+
+    // A function whose second argument is a regular expression and fourth its flags.
+    public abstract class RegexFunction : SystemFunction
+    {
+        protected internal abstract bool allowRegexMatchingEmptyString();
+
+        protected internal regex.RegularExpression getRegularExpression(Sequence[] args)
+        {
+            var re = new regex.RegularExpression(args[1].head().getStringValue(), args[3].head().getStringValue());
+            if (!allowRegexMatchingEmptyString() && re.matches(""))
+                throw new XPathException("The regular expression must not be one that matches a zero-length string", "FORX0003");
+            return re;
+        }
+    }
+
     public sealed class MathFunctionSet : BuiltInFunctionSet
     {
         private static readonly MathFunctionSet instance = new MathFunctionSet();
@@ -98,6 +145,7 @@ namespace net.sf.saxon.functions.registry
         {
             public string name;
             public System.Type implementationClass;
+            public OptionsParameter defaults;
         }
 
         private readonly Dictionary<string, Entry> functionTable = new Dictionary<string, Entry>();
@@ -226,5 +274,35 @@ namespace net.sf.saxon.ma.arrays
         private static readonly ArrayFunctionSet instance = new ArrayFunctionSet();
         public static ArrayFunctionSet getInstance() => instance;
         public override string getNamespace() => "http://www.w3.org/2005/xpath-functions/array";
+    }
+}
+
+namespace net.sf.saxon.regex
+{
+    using System.Text.RegularExpressions;
+
+    // An XPath regular expression over .NET Regex; flags s, m, i, x and q.
+    public sealed class RegularExpression
+    {
+        private readonly Regex regex;
+
+        public RegularExpression(string pattern, string flags)
+        {
+            var options = RegexOptions.None;
+            foreach (char f in flags)
+                options |= f switch
+                {
+                    's' => RegexOptions.Singleline, 'm' => RegexOptions.Multiline, 'i' => RegexOptions.IgnoreCase,
+                    'x' => RegexOptions.IgnorePatternWhitespace, 'q' => RegexOptions.None,
+                    _ => throw new XPathException("Invalid regular expression flag " + f, "FORX0001")
+                };
+            try { regex = new Regex(flags.Contains('q') ? Regex.Escape(pattern) : pattern, options); }
+            catch (System.ArgumentException e) { throw new XPathException(e.Message, "FORX0002"); }
+        }
+
+        public bool matches(string input) => regex.IsMatch(input);
+
+        public java.lang.CharSequence replaceWith(java.lang.CharSequence input, java.util.function.Function replacer) =>
+            java.lang.CharSequence.Cast(regex.Replace(input.toString(), m => java.lang.CharSequence.Cast(replacer.apply(m.Value)).toString()));
     }
 }

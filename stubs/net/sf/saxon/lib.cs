@@ -1,6 +1,7 @@
-// Stand-in for the host engine's net.sf.saxon.lib package: features, namespace constants, logging and the serializer factory.
+// Stand-in for the host engine's net.sf.saxon.lib package: features, namespace constants, logging, parse options and the serializer factory.
 using System.Collections.Generic;
 using net.sf.saxon.@event;
+using net.sf.saxon.om;
 
 namespace net.sf.saxon.lib
 {
@@ -45,6 +46,24 @@ namespace net.sf.saxon.lib
     public class Logger
     {
         public virtual void warning(string message) => System.Console.Error.WriteLine("Warning: " + message);
+    }
+
+    public interface ErrorReporter { }
+
+    public class ParseOptions
+    {
+        private SpaceStrippingRule spaceStrippingRule;
+        private ErrorReporter errorReporter;
+        private org.xml.sax.XMLReader xmlReader;
+        private int dtdValidationMode, schemaValidationMode;
+
+        public void setSpaceStrippingRule(SpaceStrippingRule rule) => spaceStrippingRule = rule;
+        public SpaceStrippingRule getSpaceStrippingRule() => spaceStrippingRule;
+        public void setErrorReporter(ErrorReporter reporter) => errorReporter = reporter;
+        public void setXMLReader(org.xml.sax.XMLReader reader) => xmlReader = reader;
+        public org.xml.sax.XMLReader getXMLReader() => xmlReader;
+        public void setDTDValidationMode(int mode) => dtdValidationMode = mode;
+        public void setSchemaValidationMode(int mode) => schemaValidationMode = mode;
     }
 
     public class SerializerFactory

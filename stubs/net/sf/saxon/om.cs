@@ -76,6 +76,12 @@ namespace net.sf.saxon.om
 
 namespace net.sf.saxon.om
 {
+    using System.Linq;
+    using net.sf.saxon.@event;
+    using net.sf.saxon.s9api;
+    using net.sf.saxon.tree.iter;
+    using CharSequence = java.lang.CharSequence;
+
     public interface NodeName
     {
         string getPrefix();
@@ -84,14 +90,169 @@ namespace net.sf.saxon.om
         string getDisplayName();
     }
 
-    public interface AttributeMap { }
+    public sealed class FingerprintedQName : NodeName
+    {
+        private readonly string prefix, uri, localName;
+        public FingerprintedQName(string prefix, string uri, string localName) { this.prefix = prefix ?? ""; this.uri = uri ?? ""; this.localName = localName; }
+        public string getPrefix() => prefix;
+        public string getURI() => uri;
+        public string getLocalPart() => localName;
+        public string getDisplayName() => prefix.Length == 0 ? localName : prefix + ":" + localName;
+        public override string ToString() => getDisplayName();
+    }
 
-    public class NamespaceMap { }
+    public static class NameOfNode
+    {
+        public static NodeName makeName(NodeInfo node) => new FingerprintedQName(node.getPrefix(), node.getURI(), node.getLocalPart());
+    }
 
-    public interface NodeInfo : Item { }
+    public interface NamespaceResolver
+    {
+        string getURIForPrefix(string prefix, bool useDefault);
+    }
+
+    // An immutable set of prefix-to-URI bindings; put gives a new map.
+    public sealed class NamespaceMap : NamespaceResolver
+    {
+        private static readonly NamespaceMap empty = new NamespaceMap(new Dictionary<string, string>());
+        private readonly Dictionary<string, string> bindings;
+        private NamespaceMap(Dictionary<string, string> bindings) { this.bindings = bindings; }
+        public static NamespaceMap emptyMap() => empty;
+        public NamespaceMap put(string prefix, string uri) => new NamespaceMap(new Dictionary<string, string>(bindings) { [prefix ?? ""] = uri ?? "" });
+        public IEnumerable<string> getPrefixes() => bindings.Keys;
+
+        public string getURIForPrefix(string prefix, bool useDefault) => prefix == "xml" ? "http://www.w3.org/XML/1998/namespace"
+            : prefix.Length == 0 && !useDefault ? "" : bindings.TryGetValue(prefix, out string uri) ? uri : prefix.Length == 0 ? "" : null;
+    }
+
+    public sealed class AttributeInfo
+    {
+        private readonly NodeName nodeName;
+        private readonly type.SimpleType type;
+        private readonly string value;
+        private readonly Location location;
+        private readonly int properties;
+
+        public AttributeInfo(NodeName nodeName, type.SimpleType type, string value, Location location, int properties)
+        {
+            this.nodeName = nodeName; this.type = type; this.value = value; this.location = location; this.properties = properties;
+        }
+
+        public NodeName getNodeName() => nodeName;
+        public type.SimpleType getType() => type;
+        public string getValue() => value;
+        public int getProperties() => properties;
+    }
+
+    // An immutable list of attributes; put gives a new map, replacing an attribute of the same name.
+    public interface AttributeMap
+    {
+        int size();
+        java.util.Iterator iterator();
+        AttributeMap put(AttributeInfo attribute);
+    }
+
+    public class AttributeList : AttributeMap
+    {
+        internal readonly List<AttributeInfo> list;
+        internal AttributeList(List<AttributeInfo> list) { this.list = list; }
+        public int size() => list.Count;
+        public java.util.Iterator iterator() => new java.util.IteratorImpl(list);
+
+        public AttributeMap put(AttributeInfo attribute) => new AttributeList(list.Where(a => a.getNodeName().getURI() != attribute.getNodeName().getURI()
+            || a.getNodeName().getLocalPart() != attribute.getNodeName().getLocalPart()).Append(attribute).ToList());
+    }
+
+    public sealed class EmptyAttributeMap : AttributeList
+    {
+        private static readonly EmptyAttributeMap instance = new EmptyAttributeMap();
+        private EmptyAttributeMap() : base(new List<AttributeInfo>()) { }
+        public static AttributeMap getInstance() => instance;
+    }
+
+    public interface NodeInfo : Item
+    {
+        int getNodeKind();
+        NodeInfo getParent();
+        NodeInfo getRoot();
+        string getPrefix();
+        string getURI();
+        string getLocalPart();
+        string getDisplayName();
+        string getBaseURI();
+        string getAttributeValue(string uri, string local);
+        NamespaceMap getAllNamespaces();
+        type.SchemaType getSchemaType();
+        bool isId();
+        bool isIdref();
+        AxisIterator iterateAxis(int axisNumber);
+        void copy(Receiver output, int copyOptions, Location location);
+    }
+
+    public interface MutableNodeInfo : NodeInfo
+    {
+        void rename(NodeName newName, bool inherit);
+        void removeTypeAnnotation();
+        void removeAttribute(NodeInfo attribute);
+        void addAttribute(NodeName name, type.SimpleType type, CharSequence value, int properties, bool inheritNamespaces);
+        bool isDeleted();
+        void replace(NodeInfo[] replacement, bool inherit);
+        void replaceStringValue(CharSequence value);
+        Builder newBuilder();
+    }
+
+    public static class AxisInfo
+    {
+        public const int ANCESTOR = 0, ANCESTOR_OR_SELF = 1, ATTRIBUTE = 2, CHILD = 3, DESCENDANT = 4, DESCENDANT_OR_SELF = 5, FOLLOWING = 6,
+            FOLLOWING_SIBLING = 7, NAMESPACE = 8, PARENT = 9, PRECEDING = 10, PRECEDING_SIBLING = 11, SELF = 12;
+        public static readonly bool[] isForwards = { false, false, true, true, true, true, true, true, true, true, false, false, true };
+        public static readonly string[] axisName = { "ancestor", "ancestor-or-self", "attribute", "child", "descendant", "descendant-or-self",
+            "following", "following-sibling", "namespace", "parent", "preceding", "preceding-sibling", "self" };
+    }
+
+    public interface SpaceStrippingRule { }
+
+    // Strips only whitespace that the parser reports as ignorable.
+    public sealed class IgnorableSpaceStrippingRule : SpaceStrippingRule
+    {
+        private static readonly IgnorableSpaceStrippingRule instance = new IgnorableSpaceStrippingRule();
+        public static IgnorableSpaceStrippingRule getInstance() => instance;
+    }
+
+    public sealed class NoElementsSpaceStrippingRule : SpaceStrippingRule
+    {
+        private static readonly NoElementsSpaceStrippingRule instance = new NoElementsSpaceStrippingRule();
+        public static NoElementsSpaceStrippingRule getInstance() => instance;
+    }
+
+    public sealed class ZeroOrOne : GroundedValue
+    {
+        private static readonly ZeroOrOne emptyInstance = new ZeroOrOne(null);
+        private readonly Item item;
+        public ZeroOrOne(Item item) { this.item = item; }
+        public static ZeroOrOne empty() => emptyInstance;
+        public Item head() => item;
+        public SequenceIterator iterate() => item == null ? EmptySequence.getInstance().iterate() : item.iterate();
+        public int getLength() => item == null ? 0 : 1;
+        public Item itemAt(int n) => n == 0 ? item : null;
+    }
 }
 
 namespace net.sf.saxon.type
 {
-    public interface SchemaType { }
+    public interface SchemaType
+    {
+        string getDescription();
+    }
+
+    public interface SimpleType : SchemaType { }
+
+    // xs:untyped, the type of elements that were not validated.
+    public sealed class Untyped : SchemaType
+    {
+        private static readonly Untyped instance = new Untyped();
+        public static Untyped getInstance() => instance;
+        public string getDescription() => "xs:untyped";
+        public bool equals(object o) => o == this;
+    }
 }

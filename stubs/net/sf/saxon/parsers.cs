@@ -21,6 +21,16 @@ namespace net.sf.saxon.expr.parser
 
     public class ParserExtension { }
 
+    public sealed class Loc : s9api.Location
+    {
+        public static readonly Loc NONE = new Loc(null, -1, -1);
+        private readonly string systemId;
+        private readonly int lineNumber, columnNumber;
+        public Loc(string systemId, int lineNumber, int columnNumber) { this.systemId = systemId; this.lineNumber = lineNumber; this.columnNumber = columnNumber; }
+        public string getSystemId() => systemId;
+        public int getLineNumber() => lineNumber;
+    }
+
     public class RetainedStaticContext
     {
         private readonly PackageData packageData;
@@ -66,6 +76,15 @@ namespace net.sf.saxon.sxpath
 
 namespace net.sf.saxon.style
 {
+    public class StylesheetPackage : PackageData
+    {
+        private readonly om.SpaceStrippingRule spaceStrippingRule;
+        private readonly bool stripsTypeAnnotations;
+        public StylesheetPackage(om.SpaceStrippingRule spaceStrippingRule, bool stripsTypeAnnotations) { this.spaceStrippingRule = spaceStrippingRule; this.stripsTypeAnnotations = stripsTypeAnnotations; }
+        public om.SpaceStrippingRule getSpaceStrippingRule() => spaceStrippingRule;
+        public bool isStripsTypeAnnotations() => stripsTypeAnnotations;
+    }
+
     public class Compilation
     {
         private readonly PackageData packageData;

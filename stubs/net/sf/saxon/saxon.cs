@@ -27,6 +27,7 @@ namespace net.sf.saxon
         private readonly Dictionary<Feature, object> properties = new Dictionary<Feature, object> { [Feature.ALLOW_EXTERNAL_FUNCTIONS] = true };
         private readonly Logger logger = new Logger();
         private readonly FunctionLibraryList integratedFunctionLibrary = new FunctionLibraryList();
+        private readonly tree.tiny.TreeStatistics treeStatistics = new tree.tiny.TreeStatistics();
         private SerializerFactory serializerFactory;
         private DynamicLoader dynamicLoader = new DynamicLoader();
         private StaticQueryContextFactory staticQueryContextFactory;
@@ -59,6 +60,24 @@ namespace net.sf.saxon
         public StaticQueryContext newStaticQueryContext() => staticQueryContextFactory.newStaticQueryContext(this, false);
         public object getInstance(string className, java.lang.ClassLoader classLoader) => dynamicLoader.getInstance(className, classLoader);
         public FunctionLibrary getIntegratedFunctionLibrary() => integratedFunctionLibrary;
+        public tree.tiny.TreeStatistics getTreeStatistics() => treeStatistics;
+        public @event.Receiver getAnnotationStripper(@event.Receiver destination) => new AnnotationStripper(destination);
+
+        // Passes document events on with their type annotations removed.
+        private sealed class AnnotationStripper : @event.ProxyReceiver
+        {
+            internal AnnotationStripper(@event.Receiver next) : base(next) { }
+            public override void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, s9api.Location location, int properties)
+            {
+                AttributeMap untyped = EmptyAttributeMap.getInstance();
+                for (var it = attributes.iterator(); it.hasNext();)
+                {
+                    var a = (AttributeInfo)it.next();
+                    untyped = untyped.put(new AttributeInfo(a.getNodeName(), null, a.getValue(), location, a.getProperties()));
+                }
+                base.startElement(elemName, Untyped.getInstance(), untyped, namespaces, location, properties);
+            }
+        }
 
         public virtual void setConfigurationProperty(Feature feature, object value)
         {
@@ -118,6 +137,9 @@ namespace net.sf.saxon
         public Controller(Configuration config) { this.config = config; }
         public Configuration getConfiguration() => config;
         public XPathContextMajor newXPathContext() => new XPathContextMajor(this);
+        public @event.PipelineConfiguration makePipelineConfiguration() => new @event.PipelineConfiguration(config);
+        public @event.Builder makeBuilder() => new tree.tiny.TinyBuilder(makePipelineConfiguration());
+        public ErrorReporter getErrorReporter() => null;
     }
 
     public interface Platform
