@@ -6,8 +6,6 @@ namespace ikvm.@internal
         public static readonly java.lang.Class Value = java.lang.Class.of(typeof(T));
     }
 
-    public static class ClassLiteral { }
-
     public abstract class CallerID
     {
         protected CallerID() { }

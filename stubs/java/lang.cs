@@ -76,6 +76,19 @@ namespace java.lang
             global::System.Array.Copy((global::System.Array)src, srcPos, (global::System.Array)dest, destPos, length);
     }
 
+    public sealed class Integer { public static readonly Class TYPE = Class.of(typeof(int)); }
+
+    public sealed class Long { public static readonly Class TYPE = Class.of(typeof(long)); }
+
+    public sealed class Double { public static readonly Class TYPE = Class.of(typeof(double)); }
+
+    public sealed class Float
+    {
+        public static readonly Class TYPE = Class.of(typeof(float));
+        public static bool isNaN(float f) => float.IsNaN(f);
+        public static bool isInfinite(float f) => float.IsInfinity(f);
+    }
+
     public sealed class Boolean
     {
         public static readonly Class TYPE = Class.of(typeof(bool));
@@ -110,6 +123,8 @@ namespace java.lang
         public RuntimeException(string message) : base(message) { }
         public RuntimeException(global::System.Exception cause) : base(cause) { }
     }
+
+    public class ArithmeticException : RuntimeException { public ArithmeticException(string message) : base(message) { } }
 
     public class IllegalStateException : RuntimeException { public IllegalStateException(string message) : base(message) { } }
 

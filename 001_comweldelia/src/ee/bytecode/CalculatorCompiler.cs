@@ -14,7 +14,7 @@ namespace com.weldelia.ee.bytecode
 	using IntegerValue = net.sf.saxon.value.IntegerValue;
 	using NumericValue = net.sf.saxon.value.NumericValue;
 
-	using ClassLiteral = ikvm.@internal.ClassLiteral;
+	using ikvm.@internal;
 
 	using BigDecimal = java.math.BigDecimal;
 	using BigInteger = java.math.BigInteger;
@@ -288,6 +288,7 @@ namespace com.weldelia.ee.bytecode
 			ga.invokeInstanceMethod(ClassLiteral<AtomicValue>.Value, "getItemType", new java.lang.Class[0]);
 			ga.invokeInstanceMethod(ClassLiteral<ItemType>.Value, "getPrimitiveType", new java.lang.Class[0]);
 			ga.push(majorCode);
+			ga.swap();
 			ga.push(true);
 			ga.invokeStaticMethod(ClassLiteral<Calculator>.Value, "getCalculator", new java.lang.Class[]{java.lang.Integer.TYPE, java.lang.Integer.TYPE, java.lang.Integer.TYPE, java.lang.Boolean.TYPE});
 			// dupX2 copies the calculator under both operands, giving calc a1 a0 calc. The top

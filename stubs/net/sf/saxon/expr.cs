@@ -55,3 +55,52 @@ namespace net.sf.saxon.expr
         public override SequenceIterator iterate(XPathContext context) => value.iterate();
     }
 }
+
+namespace net.sf.saxon.expr
+{
+    using java.math;
+    using net.sf.saxon.trans;
+    using B = net.sf.saxon.type.BuiltInAtomicType;
+
+    // Numeric arithmetic only: the operands are promoted to the wider of decimal (integers kept where XPath keeps them), float and double.
+    public class Calculator
+    {
+        public const int PLUS = 0, MINUS = 1, TIMES = 2, DIV = 3, IDIV = 4, MOD = 5;
+        private readonly int op, rank;
+        private Calculator(int op, int rank) { this.op = op; this.rank = rank; }
+
+        private static int rankOf(int t) => t == B.DOUBLE.getPrimitiveType() ? 3 : t == B.FLOAT.getPrimitiveType() ? 2 : t == B.DECIMAL.getPrimitiveType() || t == B.INTEGER.getPrimitiveType() ? 1 : 0;
+
+        public static Calculator getCalculator(int type0, int op, int type1, bool mustResolve) =>
+            rankOf(type0) == 0 || rankOf(type1) == 0 ? null : new Calculator(op, System.Math.Max(rankOf(type0), rankOf(type1)));
+
+        public static NumericValue decimalDivide(NumericValue a, NumericValue b)
+        {
+            decimal q = b.getDecimalValue().v;
+            return q == 0 ? throw new XPathException("Decimal divide by zero", "FOAR0001") : new BigDecimalValue(new BigDecimal(a.getDecimalValue().v / q));
+        }
+
+        public virtual AtomicValue compute(AtomicValue a, AtomicValue b, XPathContext context)
+        {
+            NumericValue x = (NumericValue)a, y = (NumericValue)b;
+            if (rank > 1)
+            {
+                double p = rank == 2 ? x.getFloatValue() : x.getDoubleValue(), q = rank == 2 ? y.getFloatValue() : y.getDoubleValue();
+                double r = op == PLUS ? p + q : op == MINUS ? p - q : op == TIMES ? p * q : op == MOD ? p % q : p / q;
+                if (rank == 2) r = (float)r;
+                if (op == IDIV)
+                    return q == 0 ? throw new XPathException("Integer division by zero", "FOAR0001")
+                        : !double.IsFinite(p) || double.IsNaN(q) ? throw new XPathException("Operand of idiv is NaN or infinity", "FOAR0002")
+                        : IntegerValue.make(new System.Numerics.BigInteger(r));
+                return rank == 2 ? new FloatValue((float)r) : new DoubleValue(r);
+            }
+            if (op == DIV) return decimalDivide(x, y);
+            if (x is IntegerValue i && y is IntegerValue j)
+                return op == PLUS ? i.plus(j) : op == MINUS ? i.minus(j) : op == TIMES ? i.times(j) : op == IDIV ? i.idiv(j) : i.mod(j);
+            BigDecimal d = x.getDecimalValue(), e = y.getDecimalValue();
+            if (op >= IDIV && e.signum() == 0) throw new XPathException("Decimal division by zero", "FOAR0001");
+            return op == IDIV ? BigIntegerValue.makeIntegerValue(d.divideToIntegralValue(e).toBigInteger())
+                : new BigDecimalValue(op == PLUS ? d.add(e) : op == MINUS ? d.subtract(e) : op == TIMES ? d.multiply(e) : d.remainder(e));
+        }
+    }
+}

@@ -3,7 +3,33 @@ using net.sf.saxon.value;
 
 namespace net.sf.saxon.type
 {
-    public interface ItemType { }
+    public interface ItemType
+    {
+        int getPrimitiveType() => 0;
+    }
+
+    // Atomic types by the fingerprint of their primitive type; integer keeps its own, as the facets expect.
+    public sealed class BuiltInAtomicType : ItemType
+    {
+        public static readonly BuiltInAtomicType DECIMAL = new BuiltInAtomicType(515), INTEGER = new BuiltInAtomicType(533), FLOAT = new BuiltInAtomicType(516), DOUBLE = new BuiltInAtomicType(517);
+        private readonly int primitiveType;
+        private BuiltInAtomicType(int primitiveType) { this.primitiveType = primitiveType; }
+        public int getPrimitiveType() => primitiveType;
+    }
+
+    public interface ConversionResult
+    {
+        AtomicValue asAtomic();
+    }
+
+    public abstract class Converter
+    {
+        public sealed class FloatToInteger : Converter
+        {
+            public static readonly FloatToInteger INSTANCE = new FloatToInteger();
+            public ConversionResult convert(AtomicValue input) => IntegerValue.make(new System.Numerics.BigInteger(((NumericValue)input).getFloatValue()));
+        }
+    }
 
     public interface FunctionItemType : ItemType
     {

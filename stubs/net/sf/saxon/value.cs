@@ -1,14 +1,21 @@
 // Stand-in for the host engine's net.sf.saxon.value package: atomic values, external objects, sequence types and extents.
 using System.Collections.Generic;
 using System.Globalization;
+using java.math;
+using net.sf.saxon.expr;
 using net.sf.saxon.om;
+using net.sf.saxon.s9api;
+using net.sf.saxon.trans;
 using net.sf.saxon.type;
+using BigInteger = System.Numerics.BigInteger;
 
 namespace net.sf.saxon.value
 {
-    public abstract class AtomicValue : Item
+    public abstract class AtomicValue : Item, ConversionResult
     {
         public abstract string getStringValue();
+        public virtual ItemType getItemType() => AnyItemType.getInstance();
+        public AtomicValue asAtomic() => this;
         public java.lang.CharSequence getStringValueCS() => java.lang.CharSequence.Cast(getStringValue());
         public override string ToString() => getStringValue();
     }
@@ -36,6 +43,9 @@ namespace net.sf.saxon.value
     public abstract class NumericValue : AtomicValue
     {
         public abstract double getDoubleValue();
+        public virtual float getFloatValue() => (float)getDoubleValue();
+        public virtual BigDecimal getDecimalValue() => new BigDecimal((decimal)getDoubleValue());
+        public int compareTo(long other) => getDoubleValue().CompareTo(other);
         public override bool Equals(object o) => o is NumericValue n && n.getDoubleValue() == getDoubleValue();
         public override int GetHashCode() => getDoubleValue().GetHashCode();
     }
@@ -43,6 +53,49 @@ namespace net.sf.saxon.value
     public abstract class IntegerValue : NumericValue
     {
         public abstract long longValue();
+        internal virtual BigInteger big() => longValue();
+        public override ItemType getItemType() => BuiltInAtomicType.INTEGER;
+        public override BigDecimal getDecimalValue() => new BigDecimal((decimal)big());
+        public IntegerValue plus(IntegerValue o) => make(big() + o.big());
+        public IntegerValue minus(IntegerValue o) => make(big() - o.big());
+        public IntegerValue times(IntegerValue o) => make(big() * o.big());
+        public NumericValue div(IntegerValue o, Location l) => Calculator.decimalDivide(this, o);
+        public IntegerValue idiv(IntegerValue o) => idiv(o, null);
+        public IntegerValue idiv(IntegerValue o, Location l) => make(BigInteger.Divide(big(), nonZero(o)));
+        public IntegerValue mod(IntegerValue o) => mod(o, null);
+        public IntegerValue mod(IntegerValue o, Location l) => make(BigInteger.Remainder(big(), nonZero(o)));
+        private static BigInteger nonZero(IntegerValue o) => !o.big().IsZero ? o.big() : throw new XPathException("Integer division by zero", "FOAR0001");
+        internal static IntegerValue make(BigInteger b) => b >= long.MinValue && b <= long.MaxValue ? new Int64Value((long)b) : new BigIntegerValue(b);
+    }
+
+    public sealed class BigIntegerValue : IntegerValue
+    {
+        private readonly BigInteger value;
+        internal BigIntegerValue(BigInteger value) { this.value = value; }
+        public static IntegerValue makeIntegerValue(java.math.BigInteger value) => make(value.v);
+        internal override BigInteger big() => value;
+        public override long longValue() => (long)value;
+        public override double getDoubleValue() => (double)value;
+        public override string getStringValue() => value.ToString(CultureInfo.InvariantCulture);
+    }
+
+    public sealed class BigDecimalValue : NumericValue
+    {
+        private readonly BigDecimal value;
+        public BigDecimalValue(BigDecimal value) { this.value = value; }
+        public override ItemType getItemType() => BuiltInAtomicType.DECIMAL;
+        public override BigDecimal getDecimalValue() => value;
+        public override double getDoubleValue() => (double)value.v;
+        public override string getStringValue() => value.v.ToString("0.############################", CultureInfo.InvariantCulture);
+    }
+
+    public sealed class FloatValue : NumericValue
+    {
+        private readonly float value;
+        public FloatValue(float value) { this.value = value; }
+        public override ItemType getItemType() => BuiltInAtomicType.FLOAT;
+        public override double getDoubleValue() => value;
+        public override string getStringValue() => value.ToString("R", CultureInfo.InvariantCulture);
     }
 
     public sealed class Int64Value : IntegerValue
@@ -59,6 +112,7 @@ namespace net.sf.saxon.value
     {
         private readonly double value;
         public DoubleValue(double value) { this.value = value; }
+        public override ItemType getItemType() => BuiltInAtomicType.DOUBLE;
         public override double getDoubleValue() => value;
         public override string getStringValue() => value.ToString("R", CultureInfo.InvariantCulture);
     }
