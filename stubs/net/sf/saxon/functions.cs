@@ -188,6 +188,11 @@ namespace net.sf.saxon.functions.hof
 
 namespace net.sf.saxon.ma.map
 {
+    public sealed class MapType : ItemType
+    {
+        public static readonly SequenceType ANY_MAP_TYPE = SequenceType.makeSequenceType(new MapType(), 57344);
+    }
+
     public interface MapItem : Item
     {
         Sequence get(AtomicValue key);
