@@ -56,6 +56,7 @@ namespace java.lang
     public static class String
     {
         public static bool instancehelper_equals(string s, object o) => s.Equals(o);
+        public static bool instancehelper_contains(string s, string part) => s.Contains(part);
     }
 
     public sealed class StringBuilder
@@ -95,6 +96,9 @@ namespace java.lang
         public Throwable(string message, global::System.Exception cause) : base(message, cause) { }
         public Throwable(global::System.Exception cause) : base(cause?.Message, cause) { }
         public virtual string getMessage() => Message;
+        public global::System.Exception getCause() => InnerException;
+        public static global::System.Exception instancehelper_getCause(global::System.Exception e) => e.InnerException;
+        public static string instancehelper_getMessage(global::System.Exception e) => e.Message;
     }
 
     public class Exception : Throwable
@@ -114,6 +118,28 @@ namespace java.lang
     public class IllegalStateException : RuntimeException { public IllegalStateException(string message) : base(message) { } }
 
     public class IllegalArgumentException : RuntimeException { public IllegalArgumentException(string message) : base(message) { } }
+
+    public class NumberFormatException : IllegalArgumentException { public NumberFormatException(string message) : base(message) { } }
+
+    public class InterruptedException : Exception { }
+
+    public static class Integer
+    {
+        public static int parseInt(string s) => int.TryParse(s, global::System.Globalization.NumberStyles.AllowLeadingSign, global::System.Globalization.CultureInfo.InvariantCulture, out int i)
+            ? i : throw new NumberFormatException("For input string: \"" + s + "\"");
+    }
+
+    public static class Thread
+    {
+        public static void sleep(long millis) => global::System.Threading.Thread.Sleep((int)millis);
+    }
+
+    public sealed class Runtime
+    {
+        private static readonly Runtime runtime = new Runtime();
+        public static Runtime getRuntime() => runtime;
+        public int availableProcessors() => global::System.Environment.ProcessorCount;
+    }
 
     public class ReflectiveOperationException : Exception { public ReflectiveOperationException(string message) : base(message) { } }
 

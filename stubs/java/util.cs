@@ -84,6 +84,8 @@ namespace java.util
         public Iterator iterator() => new IteratorImpl(order.ToList());
     }
 
+    public class EnumSet : HashSet { }
+
     public class HashMap : Map
     {
         private readonly Dictionary<object, object> map = new Dictionary<object, object>();
@@ -134,5 +136,13 @@ namespace java.util
             System.Array.Copy(original, from, copy, 0, System.Math.Min(to, original.Length) - from);
             return copy;
         }
+    }
+}
+
+namespace java.util.function
+{
+    public interface Function
+    {
+        object apply(object t);
     }
 }

@@ -104,6 +104,7 @@ public class MultithreadedForEach : ForEach
 	public override SequenceIterator iterate(XPathContext context)
 	{
 		int numberOfThreads = evaluateThreads(context);
+		if (numberOfThreads <= 1) return base.iterate(context);
 		XPathContextMinor newContext = context.newMinorContext();
 		newContext.trackFocus(getSelect().iterate(context));
 		return new MultithreadedContextMappingIterator(getAction(), newContext, numberOfThreads);

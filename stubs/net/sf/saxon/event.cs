@@ -27,7 +27,15 @@ namespace net.sf.saxon.@event
     {
         private readonly Configuration config;
         public PipelineConfiguration(Configuration config) { this.config = config; }
+        private expr.XPathContext context;
         public Configuration getConfiguration() => config;
+        public void setXPathContext(expr.XPathContext context) => this.context = context;
+    }
+
+    // A push destination for the items of a result.
+    public abstract class Outputter
+    {
+        public abstract void append(Item item);
     }
 
     // Passes every event on to the next receiver; subclasses change the events they care about.

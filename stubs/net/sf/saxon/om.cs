@@ -36,6 +36,71 @@ namespace net.sf.saxon.om
         Item next();
         void close() { }
         void System.IDisposable.Dispose() => close();
+        java.util.EnumSet getProperties() => __DefaultMethods.getProperties(this);
+        void forEachOrFail(ItemConsumer consumer) => __DefaultMethods.forEachOrFail(this, consumer);
+        GroundedValue materialize() => __DefaultMethods.materialize(this);
+
+        public static class __DefaultMethods
+        {
+            public static java.util.EnumSet getProperties(SequenceIterator iter) => new java.util.EnumSet();
+            public static void forEachOrFail(SequenceIterator iter, ItemConsumer consumer) { for (Item item; (item = iter.next()) != null;) consumer.accept(item); }
+            public static GroundedValue materialize(SequenceIterator iter) => SequenceExtent.makeSequenceExtent(iter);
+        }
+    }
+
+    public interface ItemConsumer
+    {
+        void accept(Item item);
+    }
+
+    public interface FocusIterator : SequenceIterator, LastPositionFinder
+    {
+        Item current();
+        int position();
+    }
+
+    // Tracks the current item and position of the iterator it wraps; last() reads the rest ahead into a buffer.
+    public class FocusTrackingIterator : FocusIterator
+    {
+        private readonly SequenceIterator @base;
+        private readonly Queue<Item> ahead = new Queue<Item>();
+        private Item item;
+        private int pos;
+        public FocusTrackingIterator(SequenceIterator @base) { this.@base = @base; }
+        public virtual SequenceIterator getUnderlyingIterator() => @base;
+
+        public virtual Item next()
+        {
+            item = ahead.Count > 0 ? ahead.Dequeue() : @base.next();
+            if (item != null) pos++;
+            return item;
+        }
+
+        public virtual Item current() => item;
+        public virtual int position() => pos;
+        public virtual int getLength() => pos + readAhead(int.MaxValue);
+        public virtual bool hasNext() => readAhead(1) > 0;
+        public virtual GroundedValue materialize() => SequenceTool.toGroundedValue(this);
+        public virtual GroundedValue getResidue() { readAhead(int.MaxValue); return new SequenceExtent(new List<Item>(ahead)); }
+        public virtual void close() => @base.close();
+        public virtual java.util.EnumSet getProperties() => @base.getProperties();
+        public virtual int getSiblingPosition(NodeInfo node, pattern.NodeTest nodeTest, int max) => throw new System.NotSupportedException("The stand-in tree has no sibling axis");
+
+        private int readAhead(int count)
+        {
+            for (Item next; ahead.Count < count && (next = @base.next()) != null;) ahead.Enqueue(next);
+            return ahead.Count;
+        }
+    }
+
+    internal sealed class FocusTrackerFactory : java.util.function.Function
+    {
+        public object apply(object iter) => new FocusTrackingIterator((SequenceIterator)iter);
+    }
+
+    public static class SequenceTool
+    {
+        public static GroundedValue toGroundedValue(SequenceIterator iter) => SequenceExtent.makeSequenceExtent(iter);
     }
 
     internal sealed class SingletonIterator : SequenceIterator

@@ -21,6 +21,18 @@ namespace net.sf.saxon.expr.parser
 
     public class ParserExtension { }
 
+    public class ExpressionVisitor { }
+
+    public class ContextItemStaticInfo { }
+
+    public class RebindingMap { }
+
+    public static class ExpressionTool
+    {
+        // The stand-in's expressions keep no variable references to look for, so any binding may be read.
+        public static bool dependsOnVariable(Expression e, Binding[] bindingList) => true;
+    }
+
     public class RetainedStaticContext
     {
         private readonly PackageData packageData;
@@ -48,6 +60,8 @@ namespace net.sf.saxon.query
 
 namespace net.sf.saxon.pattern
 {
+    public abstract class NodeTest { }
+
     public class PatternParser30 : XPathParser
     {
         public PatternParser30() { setLanguage(ParsedLanguage.XSLT_PATTERN, 30); }

@@ -110,6 +110,7 @@ namespace net.sf.saxon
             throw new XPathException("Lookup on external objects needs a licensed edition");
         public virtual Source resolveSource(Source source, Configuration config) => source is javax.xml.transform.sax.SAXSource || source is NodeInfo ? source : null;
         public virtual SimpleMode makeMode(StructuredQName modeName, CompilerInfo compilerInfo) => new SimpleMode(modeName);
+        public virtual java.util.function.Function getFocusTrackerFactory(bool multithreaded) => new FocusTrackerFactory();
     }
 
     public class Controller
@@ -118,6 +119,8 @@ namespace net.sf.saxon
         public Controller(Configuration config) { this.config = config; }
         public Configuration getConfiguration() => config;
         public XPathContextMajor newXPathContext() => new XPathContextMajor(this);
+        public java.util.function.Function getFocusTrackerFactory(bool multithreaded) => config.getFocusTrackerFactory(multithreaded);
+        public @event.PipelineConfiguration makePipelineConfiguration() => new @event.PipelineConfiguration(config);
     }
 
     public interface Platform

@@ -11,6 +11,7 @@ namespace net.sf.saxon.trans
     {
         private string errorCode;
         private XPathContext context;
+        private s9api.Location location;
 
         public XPathException(string message) : base(message) { }
         public XPathException(string message, string errorCode) : base(message) { this.errorCode = errorCode; }
@@ -21,6 +22,8 @@ namespace net.sf.saxon.trans
         public void setErrorCode(string code) => errorCode = code;
         public string getErrorCodeLocalPart() => errorCode;
         public XPathContext getXPathContext() => context;
+        public void setXPathContext(XPathContext context) => this.context = context;
+        public void setLocation(s9api.Location location) => this.location = location;
     }
 
     public class SymbolicName

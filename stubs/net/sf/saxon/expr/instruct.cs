@@ -1,0 +1,83 @@
+// Stand-in for the host engine's net.sf.saxon.expr.instruct package: a sequential for-each.
+using net.sf.saxon.@event;
+using net.sf.saxon.expr.parser;
+using net.sf.saxon.om;
+using net.sf.saxon.trace;
+
+namespace net.sf.saxon.expr.instruct
+{
+    public interface TailCall { }
+
+    public class ForEach : Expression
+    {
+        private readonly Expression select, action;
+        protected Operand threadsOp;
+        protected bool containsTailCall;
+        private bool instruction;
+
+        public ForEach(Expression select, Expression action, bool containsTailCall, Expression threads)
+        {
+            this.select = select;
+            this.action = action;
+            this.containsTailCall = containsTailCall;
+            threadsOp = threads == null ? null : new Operand(threads);
+            select.parentExpression = action.parentExpression = this;
+        }
+
+        public Expression getSelect() => select;
+        public Expression getAction() => action;
+        public Expression getThreads() => threadsOp?.getChildExpression();
+        public void setInstruction(bool instruction) => this.instruction = instruction;
+        public bool isInstruction() => instruction;
+        public virtual bool isMultiThreaded(Configuration config) => false;
+        public virtual Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo) => this;
+        public virtual int getImplementationMethod() => 4;
+        public virtual string getExpressionName() => "forEach";
+        public override SequenceIterator iterate(XPathContext context) => map(context);
+
+        public virtual TailCall processLeavingTail(Outputter output, XPathContext context)
+        {
+            SequenceIterator results = map(context);
+            for (Item item; (item = results.next()) != null;) output.append(item);
+            return null;
+        }
+
+        public override void export(ExpressionPresenter @out)
+        {
+            @out.emit(getExpressionName());
+            select.export(@out);
+            action.export(@out);
+            if (threadsOp != null) explainThreads(@out);
+        }
+
+        // A plain for-each runs on one thread and has no threads to explain.
+        protected internal virtual void explainThreads(ExpressionPresenter @out) { }
+
+        private SequenceIterator map(XPathContext context)
+        {
+            XPathContextMinor c = context.newMinorContext();
+            return new Mapping(c.trackFocus(select.iterate(context)), action, c);
+        }
+
+        // The action's results for each item of the focus in turn.
+        private sealed class Mapping : SequenceIterator
+        {
+            private readonly FocusIterator focus;
+            private readonly Expression action;
+            private readonly XPathContext context;
+            private SequenceIterator results;
+            internal Mapping(FocusIterator focus, Expression action, XPathContext context) { this.focus = focus; this.action = action; this.context = context; }
+
+            public Item next()
+            {
+                while (true)
+                {
+                    Item item = results?.next();
+                    if (item != null) return item;
+                    if (focus.next() == null) return null;
+                    results = action.iterate(context);
+                }
+            }
+        }
+    }
+}
