@@ -56,6 +56,7 @@ namespace java.lang
     public static class String
     {
         public static bool instancehelper_equals(string s, object o) => s.Equals(o);
+        public static bool instancehelper_contains(string s, string part) => s.Contains(part);
     }
 
     public sealed class StringBuilder
@@ -76,7 +77,12 @@ namespace java.lang
             global::System.Array.Copy((global::System.Array)src, srcPos, (global::System.Array)dest, destPos, length);
     }
 
-    public sealed class Integer { public static readonly Class TYPE = Class.of(typeof(int)); }
+    public sealed class Integer
+    {
+        public static readonly Class TYPE = Class.of(typeof(int));
+        public static int parseInt(string s) => int.TryParse(s, global::System.Globalization.NumberStyles.AllowLeadingSign, global::System.Globalization.CultureInfo.InvariantCulture, out int i)
+            ? i : throw new NumberFormatException("For input string: \"" + s + "\"");
+    }
 
     public sealed class Long { public static readonly Class TYPE = Class.of(typeof(long)); }
 
@@ -108,6 +114,9 @@ namespace java.lang
         public Throwable(string message, global::System.Exception cause) : base(message, cause) { }
         public Throwable(global::System.Exception cause) : base(cause?.Message, cause) { }
         public virtual string getMessage() => Message;
+        public global::System.Exception getCause() => InnerException;
+        public static global::System.Exception instancehelper_getCause(global::System.Exception e) => e.InnerException;
+        public static string instancehelper_getMessage(global::System.Exception e) => e.Message;
     }
 
     public class Exception : Throwable
@@ -129,6 +138,22 @@ namespace java.lang
     public class IllegalStateException : RuntimeException { public IllegalStateException(string message) : base(message) { } }
 
     public class IllegalArgumentException : RuntimeException { public IllegalArgumentException(string message) : base(message) { } }
+
+    public class NumberFormatException : IllegalArgumentException { public NumberFormatException(string message) : base(message) { } }
+
+    public class InterruptedException : Exception { }
+
+    public static class Thread
+    {
+        public static void sleep(long millis) => global::System.Threading.Thread.Sleep((int)millis);
+    }
+
+    public sealed class Runtime
+    {
+        private static readonly Runtime runtime = new Runtime();
+        public static Runtime getRuntime() => runtime;
+        public int availableProcessors() => global::System.Environment.ProcessorCount;
+    }
 
     public class ReflectiveOperationException : Exception { public ReflectiveOperationException(string message) : base(message) { } }
 

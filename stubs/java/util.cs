@@ -84,6 +84,8 @@ namespace java.util
         public Iterator iterator() => new IteratorImpl(order.ToList());
     }
 
+    public class EnumSet : HashSet { }
+
     public class HashMap : Map
     {
         private readonly Dictionary<object, object> map = new Dictionary<object, object>();

@@ -4,8 +4,8 @@ namespace java.util.function
     public interface Function
     {
         object apply(object t);
-        Function compose(Function before);
-        Function andThen(Function after);
+        Function compose(Function before) => __DefaultMethods.compose(this, before);
+        Function andThen(Function after) => __DefaultMethods.andThen(this, after);
 
         public static class __DefaultMethods
         {
@@ -18,8 +18,6 @@ namespace java.util.function
             private readonly Function first, second;
             internal Composed(Function first, Function second) { this.first = first; this.second = second; }
             public object apply(object t) => second.apply(first.apply(t));
-            public Function compose(Function before) => __DefaultMethods.compose(this, before);
-            public Function andThen(Function after) => __DefaultMethods.andThen(this, after);
         }
     }
 }

@@ -129,6 +129,7 @@ namespace net.sf.saxon
             throw new XPathException("Lookup on external objects needs a licensed edition");
         public virtual Source resolveSource(Source source, Configuration config) => source is javax.xml.transform.sax.SAXSource || source is NodeInfo ? source : null;
         public virtual SimpleMode makeMode(StructuredQName modeName, CompilerInfo compilerInfo) => new SimpleMode(modeName);
+        public virtual java.util.function.Function getFocusTrackerFactory(bool multithreaded) => new FocusTrackerFactory();
     }
 
     public class Controller
@@ -140,6 +141,7 @@ namespace net.sf.saxon
         public @event.PipelineConfiguration makePipelineConfiguration() => new @event.PipelineConfiguration(config);
         public @event.Builder makeBuilder() => new tree.tiny.TinyBuilder(makePipelineConfiguration());
         public ErrorReporter getErrorReporter() => null;
+        public java.util.function.Function getFocusTrackerFactory(bool multithreaded) => config.getFocusTrackerFactory(multithreaded);
     }
 
     public interface Platform
