@@ -43,6 +43,11 @@ namespace java.lang
 
     public class ClassLoader { }
 
+    public interface Iterable
+    {
+        java.util.Iterator iterator();
+    }
+
     public struct CharSequence
     {
         private readonly object value;

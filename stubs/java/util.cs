@@ -10,7 +10,7 @@ namespace java.util
         object next();
     }
 
-    public interface Collection
+    public interface Collection : java.lang.Iterable
     {
         Iterator iterator();
         int size();
@@ -116,6 +116,12 @@ namespace java.util
             foreach (var o in items) set.add(o);
             return set;
         }
+    }
+
+    public class Properties : HashMap
+    {
+        public string getProperty(string key) => (string)get(key);
+        public object setProperty(string key, string value) => put(key, value);
     }
 
     internal sealed class MapEntry : Map.Entry

@@ -33,8 +33,12 @@ namespace net.sf.saxon.@event
     public class PipelineConfiguration
     {
         private readonly Configuration config;
+        private expr.XPathContext context;
+        private HostLanguage hostLanguage;
         public PipelineConfiguration(Configuration config) { this.config = config; }
         public Configuration getConfiguration() => config;
+        public void setXPathContext(expr.XPathContext context) => this.context = context;
+        public void setHostLanguage(HostLanguage language) => hostLanguage = language;
     }
 
     // Passes every event on to the next receiver; subclasses change the events they care about.
@@ -67,6 +71,8 @@ namespace net.sf.saxon.s9api
         string getSystemId();
         int getLineNumber();
     }
+
+    public enum HostLanguage { XSLT, XQUERY }
 }
 
 namespace net.sf.saxon.@event

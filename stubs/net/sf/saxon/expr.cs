@@ -38,6 +38,7 @@ namespace net.sf.saxon.expr
         private int localLicenseId = -1;
         public int getLocalLicenseId() => localLicenseId;
         public void setLocalLicenseId(int id) => localLicenseId = id;
+        public s9api.HostLanguage getHostLanguage() => s9api.HostLanguage.XQUERY;
     }
 
     public abstract class Expression
@@ -45,7 +46,62 @@ namespace net.sf.saxon.expr
         public virtual Item evaluateItem(XPathContext context) => iterate(context).next();
 
         public virtual SequenceIterator iterate(XPathContext context) => (Sequence)evaluateItem(context) is Sequence s ? s.iterate() : EmptySequence.getInstance().iterate();
+
+        private s9api.Location location = parser.Loc.NONE;
+        public s9api.Location getLocation() => location;
+        public void setLocation(s9api.Location location) => this.location = location;
+        public PackageData getPackageData() => new PackageData();
+        public virtual type.ItemType getItemType() => type.AnyItemType.getInstance();
+        public virtual string getExpressionName() => GetType().Name;
+        public virtual java.lang.Iterable operands() => operandList();
+
+        protected static java.lang.Iterable operandList(params Operand[] operands)
+        {
+            var list = new java.util.ArrayList();
+            foreach (Operand o in operands) list.add(o);
+            return list;
+        }
+
+        protected void typeCheckChildren(parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo contextInfo)
+        {
+            for (var it = operands().iterator(); it.hasNext();)
+                if (it.next() is Operand o) o.setChildExpression(o.getChildExpression().typeCheck(visitor, contextInfo));
+        }
+
+        public virtual Expression typeCheck(parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo contextInfo)
+        {
+            typeCheckChildren(visitor, contextInfo);
+            return this;
+        }
+
+        // A shallow copy: a whole copy of an expression that has no operands.
+        public virtual Expression copy(parser.RebindingMap rebindings) => (Expression)MemberwiseClone();
+
+        public virtual void export(trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.endElement();
+        }
+
+        // An expression that updates nothing adds nothing to the list.
+        public virtual void evaluatePendingUpdates(XPathContext context, PendingUpdateList pul) { }
     }
+
+    public class Operand
+    {
+        private Expression child;
+        public Operand(Expression parent, Expression child, OperandRole role) { this.child = child; }
+        public Expression getChildExpression() => child;
+        public void setChildExpression(Expression child) => this.child = child;
+    }
+
+    // dqk: the operand that selects the node an update targets; dqq: an operand whose value the update uses.
+    public sealed class OperandRole
+    {
+        public static readonly OperandRole dqq = new OperandRole(), dqk = new OperandRole();
+    }
+
+    public interface PendingUpdateList { }
 
     public class Literal : Expression
     {
@@ -53,6 +109,7 @@ namespace net.sf.saxon.expr
         public Literal(GroundedValue value) { this.value = value; }
         public GroundedValue getValue() => value;
         public override SequenceIterator iterate(XPathContext context) => value.iterate();
+        public override type.ItemType getItemType() => value.getLength() == 1 && value.head() is AtomicValue a ? a.getItemType() : base.getItemType();
     }
 }
 

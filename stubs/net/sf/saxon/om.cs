@@ -101,6 +101,30 @@ namespace net.sf.saxon.om
         public override string ToString() => getDisplayName();
     }
 
+    public static class NameChecker
+    {
+        // The prefix ("" if none) and local part of a lexical QName.
+        public static string[] getQNameParts(CharSequence qname)
+        {
+            string s = qname.toString();
+            int colon = s.IndexOf(':');
+            string[] parts = { colon < 0 ? "" : s.Substring(0, colon), s.Substring(colon + 1) };
+            if (colon == 0 || !isNCName(parts[1]) || colon > 0 && !isNCName(parts[0])) throw new QNameException("'" + s + "' is not a valid QName");
+            return parts;
+        }
+
+        private static bool isNCName(string s)
+        {
+            try { return System.Xml.XmlConvert.VerifyNCName(s) != null; }
+            catch (System.Exception) { return false; }
+        }
+    }
+
+    public class QNameException : java.lang.Exception
+    {
+        public QNameException(string message) : base(message) { }
+    }
+
     public static class NameOfNode
     {
         public static NodeName makeName(NodeInfo node) => new FingerprintedQName(node.getPrefix(), node.getURI(), node.getLocalPart());

@@ -1,6 +1,7 @@
-// Stand-in for the host engine's parsers and static contexts (net.sf.saxon.expr.parser, query, pattern, sxpath, style, pull, serialize): plain holders, no parsing.
+// Stand-in for the host engine's parsers and static contexts (net.sf.saxon.expr.parser, query, pattern, sxpath, style, pull, serialize): plain holders, no parsing; static type checks; QueryResult writes a tree as XML.
 using net.sf.saxon.expr;
 using net.sf.saxon.expr.parser;
+using System.Xml;
 
 namespace net.sf.saxon.expr.parser
 {
@@ -31,6 +32,46 @@ namespace net.sf.saxon.expr.parser
         public int getLineNumber() => lineNumber;
     }
 
+    public class ExpressionVisitor
+    {
+        private readonly Configuration config;
+        public ExpressionVisitor(Configuration config) { this.config = config; }
+        public Configuration getConfiguration() => config;
+    }
+
+    public class ContextItemStaticInfo { }
+
+    public class RebindingMap { }
+
+    public static class ExpressionTool
+    {
+        public static void copyLocationInfo(Expression from, Expression to) => to.setLocation(from.getLocation());
+    }
+
+    // What a checked operand is for: the error code and wording of a failed check.
+    public class RoleDiagnostic
+    {
+        private readonly string operation;
+        private readonly int operand;
+        private string errorCode = "XPTY0004";
+        public RoleDiagnostic(int kind, string operation, int operand) { this.operation = operation; this.operand = operand; }
+        public void setErrorCode(string code) => errorCode = code;
+        public string getErrorCode() => errorCode;
+        public string getMessage() => "operand " + operand + " of " + operation;
+    }
+
+    public class TypeChecker
+    {
+        // Only a literal's value is known before evaluation, so only a literal can fail the check here.
+        public Expression staticTypeCheck(Expression exp, value.SequenceType required, RoleDiagnostic role, ExpressionVisitor visitor)
+        {
+            if (exp is not Literal literal || required.matches(literal.getValue())) return exp;
+            var e = new trans.XPathException("The supplied value does not match the required type of " + role.getMessage(), role.getErrorCode());
+            e.setLocation(exp.getLocation());
+            throw e;
+        }
+    }
+
     public class RetainedStaticContext
     {
         private readonly PackageData packageData;
@@ -50,6 +91,43 @@ namespace net.sf.saxon.query
 
     public class StaticQueryContext { }
 
+    public static class QueryResult
+    {
+        // Writes the node as XML to the file the result names, with the output properties "indent" and "omit-xml-declaration".
+        public static void serialize(om.NodeInfo node, javax.xml.transform.stream.StreamResult result, java.util.Properties properties)
+        {
+            string uri = result.getSystemId();
+            var settings = new XmlWriterSettings { Indent = properties?.getProperty("indent") == "yes", OmitXmlDeclaration = properties?.getProperty("omit-xml-declaration") == "yes",
+                Encoding = new System.Text.UTF8Encoding(false), ConformanceLevel = ConformanceLevel.Auto };
+            using XmlWriter w = XmlWriter.Create(new System.Uri(uri, System.UriKind.RelativeOrAbsolute) is { IsAbsoluteUri: true } u ? u.LocalPath : uri, settings);
+            if (!settings.OmitXmlDeclaration) w.WriteStartDocument();
+            write(w, node);
+        }
+
+        private static void write(XmlWriter w, om.NodeInfo node)
+        {
+            switch (node.getNodeKind())
+            {
+                case 1:
+                    w.WriteStartElement(node.getPrefix(), node.getLocalPart(), node.getURI());
+                    om.NamespaceMap ns = node.getAllNamespaces(), outer = node.getParent()?.getAllNamespaces() ?? om.NamespaceMap.emptyMap();
+                    foreach (string p in ns.getPrefixes())
+                        if (ns.getURIForPrefix(p, true) is string uri && uri != outer.getURIForPrefix(p, true) && (p.Length == 0 || uri.Length > 0))
+                            w.WriteAttributeString(p.Length == 0 ? null : "xmlns", p.Length == 0 ? "xmlns" : p, "http://www.w3.org/2000/xmlns/", uri);
+                    for (var it = node.iterateAxis(om.AxisInfo.ATTRIBUTE); it.next() is om.NodeInfo a;) w.WriteAttributeString(a.getPrefix(), a.getLocalPart(), a.getURI(), a.getStringValue());
+                    goto case 9;
+                case 9:
+                    for (var it = node.iterateAxis(om.AxisInfo.CHILD); it.next() is om.NodeInfo c;) write(w, c);
+                    if (node.getNodeKind() == 1) w.WriteEndElement();
+                    break;
+                case 3: w.WriteString(node.getStringValue()); break;
+                case 7: w.WriteProcessingInstruction(node.getLocalPart(), node.getStringValue()); break;
+                case 8: w.WriteComment(node.getStringValue()); break;
+                default: throw new trans.XPathException("Cannot serialize a node of kind " + node.getNodeKind(), "SENR0001");
+            }
+        }
+    }
+
     public abstract class StaticQueryContextFactory
     {
         public abstract StaticQueryContext newStaticQueryContext(Configuration config, bool updating);
@@ -58,6 +136,13 @@ namespace net.sf.saxon.query
 
 namespace net.sf.saxon.pattern
 {
+    public sealed class AnyNodeTest : type.ItemType
+    {
+        private static readonly AnyNodeTest instance = new AnyNodeTest();
+        public static AnyNodeTest getInstance() => instance;
+        public bool matches(om.Item item) => item is om.NodeInfo;
+    }
+
     public class PatternParser30 : XPathParser
     {
         public PatternParser30() { setLanguage(ParsedLanguage.XSLT_PATTERN, 30); }
@@ -105,7 +190,11 @@ namespace net.sf.saxon.pull
 
 namespace net.sf.saxon.serialize
 {
-    public class SerializationProperties { }
+    public class SerializationProperties
+    {
+        private readonly java.util.Properties properties = new java.util.Properties();
+        public java.util.Properties getProperties() => properties;
+    }
 }
 
 namespace net.sf.saxon.style

@@ -52,6 +52,8 @@ namespace net.sf.saxon
         public void internalSetBooleanProperty(Feature feature, object value) => properties[feature] = requireBoolean(feature.name, value);
         public bool getBooleanProperty(Feature feature) => properties.TryGetValue(feature, out object v) && (bool)v;
         public bool isTiming() => getBooleanProperty(Feature.TIMING);
+        public bool isLineNumbering() => false;
+        public TypeChecker getTypeChecker(bool backwardsCompatible) => new TypeChecker();
         public Logger getLogger() => logger;
         public void setSerializerFactory(SerializerFactory factory) => serializerFactory = factory;
         public SerializerFactory getSerializerFactory() => serializerFactory;
@@ -134,7 +136,9 @@ namespace net.sf.saxon
     public class Controller
     {
         private readonly Configuration config;
+        private readonly expr.instruct.Executable executable = new expr.instruct.Executable();
         public Controller(Configuration config) { this.config = config; }
+        public expr.instruct.Executable getExecutable() => executable;
         public Configuration getConfiguration() => config;
         public XPathContextMajor newXPathContext() => new XPathContextMajor(this);
         public @event.PipelineConfiguration makePipelineConfiguration() => new @event.PipelineConfiguration(config);

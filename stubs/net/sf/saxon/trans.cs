@@ -11,16 +11,24 @@ namespace net.sf.saxon.trans
     {
         private string errorCode;
         private XPathContext context;
+        private s9api.Location location;
+        private bool isTypeError;
 
         public XPathException(string message) : base(message) { }
         public XPathException(string message, string errorCode) : base(message) { this.errorCode = errorCode; }
         public XPathException(string message, string errorCode, XPathContext context) : this(message, errorCode) { this.context = context; }
+        public XPathException(string message, string errorCode, s9api.Location location) : this(message, errorCode) { this.location = location; }
         public XPathException(string message, System.Exception cause) : base(message, cause) { }
         public XPathException(System.Exception cause) : base(cause) { }
 
         public void setErrorCode(string code) => errorCode = code;
         public string getErrorCodeLocalPart() => errorCode;
         public XPathContext getXPathContext() => context;
+        public void setXPathContext(XPathContext context) => this.context = context;
+        public void maybeSetContext(XPathContext context) => this.context ??= context;
+        public void setLocation(s9api.Location location) => this.location = location;
+        public void maybeSetLocation(s9api.Location location) => this.location ??= location;
+        public void setIsTypeError(bool isTypeError) => this.isTypeError = isTypeError;
     }
 
     public class SymbolicName

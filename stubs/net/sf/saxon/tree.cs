@@ -104,8 +104,14 @@ namespace net.sf.saxon.tree.linked
         public void rename(NodeName newName, bool inherit)
         {
             name = newName;
-            if (kind == 1 && newName.getURI() != namespaces.getURIForPrefix(newName.getPrefix(), true))
-                namespaces = namespaces.put(newName.getPrefix(), newName.getURI());
+            (kind == 2 ? parent : this)?.bind(newName, kind == 1);
+        }
+
+        // Adds to the in-scope namespaces the binding that a new element name, or prefixed attribute name, uses.
+        private void bind(NodeName n, bool element)
+        {
+            if (kind == 1 && (element || n.getPrefix().Length > 0) && n.getURI() != namespaces.getURIForPrefix(n.getPrefix(), true))
+                namespaces = namespaces.put(n.getPrefix(), n.getURI());
         }
 
         public void removeTypeAnnotation() => type = null;
@@ -115,8 +121,11 @@ namespace net.sf.saxon.tree.linked
             if (attributes.Remove((NodeImpl)attribute)) ((NodeImpl)attribute).deleted = true;
         }
 
-        public void addAttribute(NodeName name, SimpleType type, CharSequence value, int properties, bool inheritNamespaces) =>
+        public void addAttribute(NodeName name, SimpleType type, CharSequence value, int properties, bool inheritNamespaces)
+        {
             attributes.Add(new NodeImpl(2, name, value.toString()) { parent = this, type = type, properties = properties });
+            bind(name, false);
+        }
 
         // Puts the replacement nodes where this node stands (among the attributes for an attribute), and deletes this node.
         public void replace(NodeInfo[] replacement, bool inherit)
@@ -129,7 +138,7 @@ namespace net.sf.saxon.tree.linked
                 n.parent?.children.Remove(n);
                 n.parent = parent;
                 if (inherit && n.kind == 1)
-                    foreach (string p in parent.namespaces.getPrefixes().Where(p => n.namespaces.getURIForPrefix(p, true) == null || p.Length == 0 && n.namespaces.getURIForPrefix("", true) == ""))
+                    foreach (string p in parent.namespaces.getPrefixes().Where(p => p.Length > 0 && n.namespaces.getURIForPrefix(p, true) == null))
                         n.namespaces = n.namespaces.put(p, parent.namespaces.getURIForPrefix(p, true));
                 list.Insert(at, n);
             }

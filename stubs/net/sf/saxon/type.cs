@@ -6,15 +6,28 @@ namespace net.sf.saxon.type
     public interface ItemType
     {
         int getPrimitiveType() => 0;
+        bool matches(om.Item item) => true;
     }
 
     // Atomic types by the fingerprint of their primitive type; integer keeps its own, as the facets expect.
-    public sealed class BuiltInAtomicType : ItemType
+    public sealed class BuiltInAtomicType : ItemType, SimpleType
     {
         public static readonly BuiltInAtomicType DECIMAL = new BuiltInAtomicType(515), INTEGER = new BuiltInAtomicType(533), FLOAT = new BuiltInAtomicType(516), DOUBLE = new BuiltInAtomicType(517);
+        // gtl: xs:string; gub: xs:untypedAtomic, the type of untyped attributes; gtz: xs:QName; ANY_ATOMIC takes every atomic value.
+        public static readonly BuiltInAtomicType gtl = new BuiltInAtomicType(0, "xs:string"), gub = new BuiltInAtomicType(0, "xs:untypedAtomic"),
+            gtz = new BuiltInAtomicType(0, "xs:QName"), ANY_ATOMIC = new BuiltInAtomicType(0, "xs:anyAtomicType");
         private readonly int primitiveType;
-        private BuiltInAtomicType(int primitiveType) { this.primitiveType = primitiveType; }
+        private readonly string name;
+        private BuiltInAtomicType(int primitiveType, string name = null) { this.primitiveType = primitiveType; this.name = name; }
         public int getPrimitiveType() => primitiveType;
+        public string getDescription() => name;
+        public bool matches(om.Item item) => item is AtomicValue a && (this == ANY_ATOMIC || a.getItemType() == this);
+    }
+
+    // How two item types relate; gsm: disjoint, no item is of both.
+    public sealed class Affinity
+    {
+        public static readonly Affinity gsm = new Affinity(), OVERLAPS = new Affinity();
     }
 
     public interface ConversionResult
@@ -65,6 +78,12 @@ namespace net.sf.saxon.type
     {
         private readonly Configuration config;
         public TypeHierarchy(Configuration config) { this.config = config; }
+
+        public Affinity relationship(ItemType t1, ItemType t2) => covers(t1, t2) || covers(t2, t1) ? Affinity.OVERLAPS : Affinity.gsm;
+
+        // Whether every item of type b is of type a; integer is the one built-in atomic type here under another (decimal).
+        private static bool covers(ItemType a, ItemType b) => a == b || a is AnyItemType || a == BuiltInAtomicType.ANY_ATOMIC && b is BuiltInAtomicType
+            || a == BuiltInAtomicType.DECIMAL && b == BuiltInAtomicType.INTEGER;
     }
 }
 

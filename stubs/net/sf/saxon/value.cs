@@ -26,8 +26,20 @@ namespace net.sf.saxon.value
         public StringValue(java.lang.CharSequence value) { this.value = value.toString() ?? ""; }
         public static StringValue makeStringValue(java.lang.CharSequence value) => new StringValue(value);
         public override string getStringValue() => value;
+        public override ItemType getItemType() => BuiltInAtomicType.gtl;
         public override bool Equals(object o) => o is StringValue s && s.GetType() == GetType() && s.value == value;
         public override int GetHashCode() => value.GetHashCode();
+    }
+
+    public sealed class QNameValue : AtomicValue
+    {
+        private readonly StructuredQName name;
+        public QNameValue(string prefix, string uri, string localName) { name = new StructuredQName(prefix, uri, localName); }
+        public string getPrefix() => name.getPrefix();
+        public string getNamespaceURI() => name.getURI();
+        public string getLocalName() => name.getLocalPart();
+        public override ItemType getItemType() => BuiltInAtomicType.gtz;
+        public override string getStringValue() => name.ToString();
     }
 
     public sealed class BooleanValue : AtomicValue
@@ -139,6 +151,7 @@ namespace net.sf.saxon.value
     {
         private readonly List<Item> items;
         internal SequenceExtent(List<Item> items) { this.items = items; }
+        public SequenceExtent(SequenceIterator iter) : this(((SequenceExtent)makeSequenceExtent(iter)).items) { }
 
         public static GroundedValue makeSequenceExtent(SequenceIterator iter)
         {
@@ -173,6 +186,15 @@ namespace net.sf.saxon.value
         private readonly ItemType primaryType;
         private readonly int cardinality;
         private SequenceType(ItemType primaryType, int cardinality) { this.primaryType = primaryType; this.cardinality = cardinality; }
+        // Cardinality bits: 8192 allows no item, 16384 one, 32768 more. hjb: item()+; his: exactly one node; hhf: exactly one atomic value.
+        public static readonly SequenceType hjb = new SequenceType(AnyItemType.getInstance(), 49152), his = new SequenceType(pattern.AnyNodeTest.getInstance(), 16384),
+            hhf = new SequenceType(BuiltInAtomicType.ANY_ATOMIC, 16384);
+
+        public bool matches(GroundedValue value)
+        {
+            for (int i = 0; i < value.getLength(); i++) if (!primaryType.matches(value.itemAt(i))) return false;
+            return (cardinality & (value.getLength() == 0 ? 8192 : value.getLength() == 1 ? 16384 : 32768)) != 0;
+        }
         public static SequenceType makeSequenceType(ItemType primaryType, int cardinality) => new SequenceType(primaryType, cardinality);
         public ItemType getPrimaryType() => primaryType;
         public int getCardinality() => cardinality;

@@ -1,0 +1,20 @@
+// Stand-in for the host engine's net.sf.saxon.trace package: ExpressionPresenter writes an expression tree as XML.
+using System.Xml;
+using net.sf.saxon.expr;
+
+namespace net.sf.saxon.trace
+{
+    public class ExpressionPresenter
+    {
+        private readonly XmlWriter writer;
+        public ExpressionPresenter(System.IO.TextWriter output) { writer = XmlWriter.Create(output, new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Fragment }); }
+        public void startElement(string name, Expression expr) => writer.WriteStartElement(name);
+        public void emitAttribute(string name, string value) => writer.WriteAttributeString(name, value);
+
+        public void endElement()
+        {
+            writer.WriteEndElement();
+            writer.Flush();
+        }
+    }
+}

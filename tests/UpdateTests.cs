@@ -1,0 +1,134 @@
+using System.IO;
+using com.weldelia.config;
+using com.weldelia.ee.stream.om;
+using com.weldelia.ee.update;
+using com.weldelia.functions.registry;
+using net.sf.saxon.@event;
+using net.sf.saxon.expr;
+using net.sf.saxon.expr.parser;
+using net.sf.saxon.lib;
+using net.sf.saxon.om;
+using net.sf.saxon.trace;
+using net.sf.saxon.trans;
+using net.sf.saxon.type;
+using net.sf.saxon.value;
+using Xunit;
+using static Weldelia.Tests.ConfigurationTests;
+using static Weldelia.Tests.ExtensionFunctionTests;
+
+namespace Weldelia.Tests
+{
+    public class UpdateTests
+    {
+        private readonly ProfessionalConfiguration config = NewConfig();
+        private readonly XPathContext context;
+        private readonly NamespaceMap ns = NamespaceMap.emptyMap().put("p", "urn:other");
+        public UpdateTests() { context = NewContext(config); }
+
+        private NodeInfo Doc(string xml)
+        {
+            var b = context.getController().makeBuilder();
+            Sender.send(XmlSource(xml), b, new ParseOptions());
+            return b.getCurrentRoot();
+        }
+
+        private static NodeInfo Child(NodeInfo n, int i) => Axis(n, AxisInfo.CHILD)[i];
+        private static Literal L(Sequence v) => new Literal((GroundedValue)v);
+        private static string Code(System.Action a) => Assert.Throws<XPathException>(a).getErrorCodeLocalPart();
+        private Expression Rename(NodeInfo target, Sequence name) => new RenameExpression(L(target), L(name), ns, "", true);
+        private static Expression Replace(Sequence target, Sequence by) => new ReplaceNodeExpression(L(target), L(by), 0, false);
+
+        private string Run(NodeInfo doc, params Expression[] updates)
+        {
+            var pul = new PendingUpdateListImpl();
+            foreach (Expression e in updates) e.evaluatePendingUpdates(context, pul);
+            Assert.True(pul.apply(context).contains(doc));
+            return Show(doc);
+        }
+
+        [Fact]
+        public void RenameElementAttributeAndInstruction()
+        {
+            var doc = Doc("<a x='1' xmlns:q='urn:q'><?pi data?></a>");
+            NodeInfo a = Child(doc, 0);
+            Expression rename = Rename(a, Str("p:b"));
+            Assert.Same(rename, rename.typeCheck(new ExpressionVisitor(config), null));
+            var w = new StringWriter();
+            rename.copy(new RebindingMap()).export(new ExpressionPresenter(w));
+            Assert.Equal("<rename flags=\"i\"><Literal /><Literal /></rename>", w.ToString());
+            Assert.Equal("<p:b q:y=1><?target data?></p:b>", Run(doc, rename, Rename(Axis(a, AxisInfo.ATTRIBUTE)[0], new QNameValue("q", "urn:q", "y")), Rename(Child(a, 0), Str("target"))));
+            Assert.Equal("urn:other", a.getURI());
+            Assert.Equal("urn:other", a.getAllNamespaces().getURIForPrefix("p", false));
+        }
+
+        [Fact]
+        public void RenameRefusesWrongTargetsAndNames()
+        {
+            NodeInfo a = Child(Doc("<a xmlns:p='urn:p'>t<?pi?></a>"), 0);
+            string Error(NodeInfo target, string name) => Code(() => Rename(target, Str(name)).evaluatePendingUpdates(context, new PendingUpdateListImpl()));
+            Assert.Equal("XUTY0012", Error(Child(a, 0), "b"));
+            Assert.Equal("XQDY0074", Error(a, "1b"));
+            Assert.Equal("XQDY0074", Error(a, "z:b"));
+            Assert.Equal("XUDY0023", Error(a, "p:b"));
+            Assert.Equal("XUDY0025", Error(Child(a, 1), "p:b"));
+            Assert.Equal("SXUP0081", Error(new FleetingNode(1, new FingerprintedQName("", "", "s"), null, "", null), "b"));
+            var visitor = new ExpressionVisitor(config);
+            Assert.Equal("XUTY0012", Code(() => new RenameExpression(L(Str("a")), L(Str("b")), ns, "", false).typeCheck(visitor, null)));
+            Assert.Equal("XPTY0004", Code(() => Rename(a, new Int64Value(1)).typeCheck(visitor, null)));
+        }
+
+        [Fact]
+        public void ReplaceElementAttributeAndDelete()
+        {
+            var doc = Doc("<a x='1' y='2'><b/><c/></a>");
+            NodeInfo a = Child(doc, 0), src = Child(Doc("<n z='3'><d/>text</n>"), 0);
+            Assert.Equal("<a y=2 z=3><d></d>text</a>", Run(doc, Replace(Child(a, 0), new SequenceExtent(src.iterateAxis(AxisInfo.CHILD))),
+                Replace(Axis(a, AxisInfo.ATTRIBUTE)[0], new SequenceExtent(src.iterateAxis(AxisInfo.ATTRIBUTE))), Replace(Child(a, 1), EmptySequence.getInstance())));
+            Assert.Same(BuiltInAtomicType.gub, Axis(a, AxisInfo.ATTRIBUTE)[1].getSchemaType());
+            Assert.Same(a, Child(a, 0).getParent());
+        }
+
+        [Fact]
+        public void ReplaceRefusesWrongTargetsAndReplacements()
+        {
+            var doc = Doc("<a x='1' y='2'><b/></a>");
+            NodeInfo a = Child(doc, 0), x = Axis(a, AxisInfo.ATTRIBUTE)[0], y = Axis(a, AxisInfo.ATTRIBUTE)[1];
+            string Error(Sequence target, Sequence by) => Code(() => Replace(target, by).evaluatePendingUpdates(context, new PendingUpdateListImpl()));
+            Assert.Equal("XUDY0027", Error(EmptySequence.getInstance(), a));
+            Assert.Equal("XUTY0008", Error(doc, a));
+            Assert.Equal("XUDY0009", Error(new FleetingNode(1, new FingerprintedQName("", "", "s"), null, "", null), a));
+            Assert.Equal("XUTY0010", Error(Child(a, 0), x));
+            Assert.Equal("XUTY0011", Error(x, a));
+            Assert.Equal("XUDY0027", Code(() => Replace(EmptySequence.getInstance(), a).typeCheck(new ExpressionVisitor(config), null)));
+            Assert.Throws<XPathException>(() => Run(doc, Replace(x, y)));
+        }
+
+        [Fact]
+        public void ReplaceValueOfElementAndAttribute()
+        {
+            var doc = Doc("<a x='1'><b>old</b></a>");
+            NodeInfo a = Child(doc, 0);
+            var element = new ReplaceValueAction("new", (MutableNodeInfo)a);
+            var attribute = new ReplaceValueAction("2", (MutableNodeInfo)Axis(a, AxisInfo.ATTRIBUTE)[0]);
+            Assert.Equal(4, element.getApplyPhase());
+            Assert.Equal(1, attribute.getApplyPhase());
+            var pul = new PendingUpdateListImpl();
+            pul.add(element);
+            pul.add(attribute);
+            Assert.True(pul.apply(context).contains(doc));
+            Assert.Equal("<a x=2>new</a>", Show(doc));
+        }
+
+        [Fact]
+        public void PutWritesTheUpdatedDocument()
+        {
+            var doc = Doc("<a xmlns:p='urn:p'><p:b x='1'/></a>");
+            string file = Path.GetTempFileName();
+            var put = (PutFn)config.getXQueryUpdateFunctionSet().makeFunction("put", 2);
+            context.getController().getExecutable().getPrimarySerializationProperties().getProperties().setProperty("omit-xml-declaration", "yes");
+            Run(doc, put.makeFunctionCall(L(doc), L(Str(new System.Uri(file).AbsoluteUri))), Rename(Child(doc, 0), Str("c")));
+            Assert.Equal("<c xmlns:p=\"urn:p\"><p:b x=\"1\" /></c>", File.ReadAllText(file));
+            File.Delete(file);
+        }
+    }
+}
