@@ -17,8 +17,12 @@ parse.setRetainedStaticContext(new RetainedStaticContext(new net.sf.saxon.expr.P
 try
 {
     var doc = (NodeInfo)parse.call(new Controller(config).newXPathContext(), new Sequence[] { new StringValue(java.lang.CharSequence.Cast(xml)) });
-    var root = (NodeInfo)doc.iterateAxis(AxisInfo.CHILD).next();
-    System.Console.WriteLine("Parsed: document element " + root.getDisplayName() + ", string value \"" + doc.getStringValue() + "\"");
+    string file = System.IO.Path.GetTempFileName();
+    var properties = new java.util.Properties();
+    properties.setProperty("omit-xml-declaration", "yes");
+    net.sf.saxon.query.QueryResult.serialize(doc, new javax.xml.transform.stream.StreamResult(file), properties);
+    System.Console.WriteLine("Parsed: " + System.IO.File.ReadAllText(file));
+    System.IO.File.Delete(file);
 }
 catch (net.sf.saxon.trans.XPathException e)
 {

@@ -33,10 +33,12 @@ namespace net.sf.saxon.@event
     public class PipelineConfiguration
     {
         private readonly Configuration config;
-        public PipelineConfiguration(Configuration config) { this.config = config; }
         private expr.XPathContext context;
+        private HostLanguage hostLanguage;
+        public PipelineConfiguration(Configuration config) { this.config = config; }
         public Configuration getConfiguration() => config;
         public void setXPathContext(expr.XPathContext context) => this.context = context;
+        public void setHostLanguage(HostLanguage language) => hostLanguage = language;
     }
 
     // A push destination for the items of a result.
@@ -75,6 +77,8 @@ namespace net.sf.saxon.s9api
         string getSystemId();
         int getLineNumber();
     }
+
+    public enum HostLanguage { XSLT, XQUERY }
 }
 
 namespace net.sf.saxon.@event

@@ -1,11 +1,18 @@
-// Stand-in for the host engine's net.sf.saxon.expr.instruct package: a sequential for-each.
+// Stand-in for the host engine's net.sf.saxon.expr.instruct package: the compiled executable and a sequential for-each.
 using net.sf.saxon.@event;
 using net.sf.saxon.expr.parser;
 using net.sf.saxon.om;
+using net.sf.saxon.serialize;
 using net.sf.saxon.trace;
 
 namespace net.sf.saxon.expr.instruct
 {
+    public class Executable
+    {
+        private readonly SerializationProperties primarySerializationProperties = new SerializationProperties();
+        public SerializationProperties getPrimarySerializationProperties() => primarySerializationProperties;
+    }
+
     public interface TailCall { }
 
     public class ForEach : Expression
@@ -20,7 +27,7 @@ namespace net.sf.saxon.expr.instruct
             this.select = select;
             this.action = action;
             this.containsTailCall = containsTailCall;
-            threadsOp = threads == null ? null : new Operand(threads);
+            threadsOp = threads == null ? null : new Operand(this, threads, OperandRole.dqq);
             select.parentExpression = action.parentExpression = this;
         }
 
@@ -44,10 +51,11 @@ namespace net.sf.saxon.expr.instruct
 
         public override void export(ExpressionPresenter @out)
         {
-            @out.emit(getExpressionName());
+            @out.startElement(getExpressionName(), this);
             select.export(@out);
             action.export(@out);
             if (threadsOp != null) explainThreads(@out);
+            @out.endElement();
         }
 
         // A plain for-each runs on one thread and has no threads to explain.
