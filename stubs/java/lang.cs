@@ -85,6 +85,9 @@ namespace java.lang
     public sealed class Integer
     {
         public static readonly Class TYPE = Class.of(typeof(int));
+        private readonly int value;
+        public Integer(int value) { this.value = value; }
+        public int intValue() => value;
         public static int parseInt(string s) => int.TryParse(s, global::System.Globalization.NumberStyles.AllowLeadingSign, global::System.Globalization.CultureInfo.InvariantCulture, out int i)
             ? i : throw new NumberFormatException("For input string: \"" + s + "\"");
     }
@@ -140,7 +143,11 @@ namespace java.lang
 
     public class ArithmeticException : RuntimeException { public ArithmeticException(string message) : base(message) { } }
 
-    public class IllegalStateException : RuntimeException { public IllegalStateException(string message) : base(message) { } }
+    public class IllegalStateException : RuntimeException
+    {
+        public IllegalStateException() : base((string)null) { }
+        public IllegalStateException(string message) : base(message) { }
+    }
 
     public class IllegalArgumentException : RuntimeException { public IllegalArgumentException(string message) : base(message) { } }
 

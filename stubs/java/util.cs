@@ -72,6 +72,11 @@ namespace java.util
         public Iterator iterator() => new IteratorImpl(items);
     }
 
+    public static class Collections
+    {
+        public static Map emptyMap() => new HashMap();
+    }
+
     public class HashSet : Set
     {
         private readonly List<object> order = new List<object>();

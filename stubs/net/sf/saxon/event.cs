@@ -45,6 +45,64 @@ namespace net.sf.saxon.@event
     public abstract class Outputter
     {
         public abstract void append(Item item);
+        public virtual void close() { }
+    }
+
+    // Turns a start tag followed by its attributes and namespaces, and appended items, into the events of a Receiver.
+    public class ComplexContentOutputter : Outputter
+    {
+        private readonly Receiver next;
+        private NodeName name;
+        private SchemaType type;
+        private AttributeMap attributes;
+        private NamespaceMap namespaces;
+        private Location location;
+        public ComplexContentOutputter(Receiver next) { this.next = next; }
+
+        private void startContent()
+        {
+            if (name != null) next.startElement(name, type, attributes, namespaces, location, 0);
+            name = null;
+        }
+
+        public void startDocument(int properties) => next.startDocument(properties);
+        public void endDocument() => next.endDocument();
+        public void startElement(NodeName elemName, SchemaType type, Location location, int properties)
+        {
+            startContent();
+            (name, this.type, attributes, namespaces, this.location) = (elemName, type, EmptyAttributeMap.getInstance(), NamespaceMap.emptyMap(), location);
+        }
+        public void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties)
+        {
+            startContent();
+            next.startElement(elemName, type, attributes, namespaces, location, properties);
+        }
+        public void @namespace(string prefix, string uri, int properties) => namespaces = namespaces.put(prefix, uri);
+        public void attribute(NodeName attName, SimpleType typeCode, CharSequence value, Location location, int properties) => attributes = attributes.put(new AttributeInfo(attName, typeCode, value.toString(), location, properties));
+        public void endElement() { startContent(); next.endElement(); }
+        public void characters(CharSequence chars, Location location, int properties) { startContent(); next.characters(chars, location, properties); }
+        public void processingInstruction(string name, CharSequence data, Location location, int properties) { startContent(); next.processingInstruction(name, data, location, properties); }
+        public void comment(CharSequence content, Location location, int properties) { startContent(); next.comment(content, location, properties); }
+        public override void append(Item item) { startContent(); next.append(item, Loc.NONE, 0); }
+    }
+
+    // Collects a sequence: appended items as they come, and each top-level node built from events once it is complete.
+    public class SequenceCollector : tree.linked.LinkedTreeBuilder
+    {
+        private readonly List<Item> items = new List<Item>();
+        private int depth;
+        public SequenceCollector(PipelineConfiguration pipe) : base(pipe) { }
+        public override void startDocument(int properties) { if (depth++ == 0) reset(); base.startDocument(properties); }
+        public override void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties)
+        {
+            if (depth++ == 0) reset();
+            base.startElement(elemName, type, attributes, namespaces, location, properties);
+        }
+        public override void endDocument() { base.endDocument(); ended(); }
+        public override void endElement() { base.endElement(); ended(); }
+        private void ended() { if (--depth == 0) items.Add(getCurrentRoot()); }
+        public override void append(Item item, Location location, int properties) { if (depth == 0) items.Add(item); else base.append(item, location, properties); }
+        public Sequence getSequence() => new value.SequenceExtent(items);
     }
 
     // Passes every event on to the next receiver; subclasses change the events they care about.

@@ -1,4 +1,5 @@
 // Stand-in for the host engine's net.sf.saxon.expr package: expressions, dynamic contexts and callables.
+using System.Linq;
 using net.sf.saxon.om;
 using net.sf.saxon.value;
 
@@ -10,22 +11,29 @@ namespace net.sf.saxon.expr
         Controller getController();
         XPathContextMajor newContext();
         XPathContextMinor newMinorContext();
+        void setLocalVariable(int slot, Sequence value);
+        Sequence evaluateLocalVariable(int slot);
+        int getImplicitTimezone();
     }
 
     public class XPathContextMinor : XPathContext
     {
         protected readonly Controller controller;
         protected FocusIterator currentIterator;
+        private System.Collections.Generic.Dictionary<int, Sequence> locals = new System.Collections.Generic.Dictionary<int, Sequence>();
         internal XPathContextMinor(Controller controller) { this.controller = controller; }
         public Configuration getConfiguration() => controller.getConfiguration();
         public Controller getController() => controller;
         public XPathContextMajor newContext() => new XPathContextMajor(controller) { currentIterator = currentIterator };
-        public XPathContextMinor newMinorContext() => new XPathContextMinor(controller) { currentIterator = currentIterator };
+        public XPathContextMinor newMinorContext() => new XPathContextMinor(controller) { currentIterator = currentIterator, locals = locals };
         public FocusIterator getCurrentIterator() => currentIterator;
         public void setCurrentIterator(FocusIterator iter) => currentIterator = iter;
         // The focus may be read from worker threads (a multithreaded for-each), so the thread-safe tracker is asked for.
         public FocusIterator trackFocus(SequenceIterator iter) => currentIterator = (FocusIterator)controller.getFocusTrackerFactory(true).apply(iter);
         public int getLast() => currentIterator.getLength();
+        public void setLocalVariable(int slot, Sequence value) => locals[slot] = value;
+        public Sequence evaluateLocalVariable(int slot) => locals.TryGetValue(slot, out Sequence value) ? value : null;
+        public int getImplicitTimezone() => (int)System.TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now).TotalMinutes;
     }
 
     public class XPathContextMajor : XPathContextMinor
@@ -61,12 +69,100 @@ namespace net.sf.saxon.expr
         }
     }
 
-    public interface Binding { }
+    public interface Binding
+    {
+        int getLocalSlotNumber();
+    }
 
-    public class LetExpression : Expression, Binding
+    // let $slot := sequence return action; the action is set once the references to the variable are made.
+    public class LetExpression : ExpressionWithOperands, Binding
     {
         private bool needsEagerEvaluation;
+        private readonly int slot;
+        public LetExpression(int slot, Expression sequence) : base(sequence, null) { this.slot = slot; }
         public void setNeedsEagerEvaluation(bool eager) => needsEagerEvaluation = eager;
+        public void setAction(Expression action) => getOperand(1).setChildExpression(action);
+        public Operand getSequenceOp() => getOperand(0);
+        public Expression getSequence() => getOperand(0).getChildExpression();
+        public Expression getAction() => getOperand(1).getChildExpression();
+        public int getLocalSlotNumber() => slot;
+        public Sequence eval(XPathContext context) => SequenceExtent.makeSequenceExtent(getSequence().iterate(context));
+    }
+
+    public class VariableReference : Expression
+    {
+        private readonly Binding binding;
+        public VariableReference(Binding binding) { this.binding = binding; }
+        public Binding getBinding() => binding;
+        public override SequenceIterator iterate(XPathContext context) => context.evaluateLocalVariable(binding.getLocalSlotNumber()).iterate();
+    }
+
+    public class AxisExpression : Expression
+    {
+        private readonly int axis;
+        private readonly pattern.NodeTest test;
+        public AxisExpression(int axis, pattern.NodeTest test) { this.axis = axis; this.test = test; }
+        public int getAxis() => axis;
+        public pattern.NodeTest getNodeTest() => test;
+    }
+
+    public class SlashExpression : ExpressionWithOperands
+    {
+        public SlashExpression(Expression start, Expression step) : base(start, step) { }
+
+        public pattern.Pattern toPattern(Configuration config) => getOperand(0).getChildExpression() is ContextItemExpression && getOperand(1).getChildExpression() is AxisExpression step
+            ? new pattern.AxisStepPattern(step.getAxis(), step.getNodeTest()) : throw new trans.XPathException("The path cannot be turned into a pattern", "XTSE0340");
+    }
+
+    public class SubscriptExpression : ExpressionWithOperands
+    {
+        public SubscriptExpression(Expression sequence, Expression subscript) : base(sequence, subscript) { }
+        public Expression getSubscriptExpression() => getOperand(1).getChildExpression();
+    }
+
+    public class TailExpression : ExpressionWithOperands
+    {
+        private readonly int start;
+        public TailExpression(Expression sequence, int start) : base(sequence) { this.start = start; }
+        public int getStart() => start;
+    }
+
+    // Operands: the subject, the action of each case (keys[i] selects operand i + 1), the otherwise action; keys compare by codepoints.
+    public class SwitchExpression : ExpressionWithOperands
+    {
+        private readonly java.util.Map caseMap = new java.util.HashMap();
+
+        public SwitchExpression(Expression subject, AtomicValue[] keys, Expression[] actions, Expression otherwise) : base(actions.Prepend(subject).Append(otherwise).ToArray())
+        {
+            for (int i = 0; i < keys.Length; i++) caseMap.put(keys[i].getXPathComparable(false, null, 0), new java.lang.Integer(i + 1));
+        }
+
+        public Expression getSubjectExpression() => getOperand(0).getChildExpression();
+        public java.util.Map getCaseMap() => caseMap;
+        public Operand getAction(int i) => getOperand(i);
+        public Operand getOtherwiseOperand() => getOperand(operanda.getNumberOfOperands() - 1);
+        public lib.StringCollator getCollation() => null;
+    }
+
+    public class UserFunctionCall : ExpressionWithOperands
+    {
+        private readonly instruct.UserFunction function;
+        public UserFunctionCall(instruct.UserFunction function, params Expression[] arguments) : base(arguments) { this.function = function; }
+        public instruct.UserFunction getFunction() => function;
+    }
+
+    public class AtomicSequenceConverter : ExpressionWithOperands
+    {
+        private readonly type.Converter converter;
+        public AtomicSequenceConverter(Expression sequence, type.Converter converter) : base(sequence) { this.converter = converter; }
+        public type.Converter getConverter() => converter;
+
+        public class AtomicSequenceMappingFunction : ItemMappingFunction
+        {
+            private type.Converter converter;
+            public void setConverter(type.Converter converter) => this.converter = converter;
+            public Item mapItem(Item item) => converter.convert((AtomicValue)item).asAtomic();
+        }
     }
 
     public interface Callable
@@ -104,6 +200,7 @@ namespace net.sf.saxon.expr
         public virtual type.ItemType getItemType() => type.AnyItemType.getInstance();
         public virtual string getExpressionName() => GetType().Name;
         public virtual java.lang.Iterable operands() => operandList();
+        public virtual void process(@event.Outputter output, XPathContext context) { for (SequenceIterator it = iterate(context); it.next() is Item item;) output.append(item); }
 
         protected static java.lang.Iterable operandList(params Operand[] operands)
         {
@@ -140,9 +237,26 @@ namespace net.sf.saxon.expr
     public class Operand
     {
         private Expression child;
+        private OperandUsage usage = OperandUsage.ABSORPTION;
         public Operand(Expression parent, Expression child, OperandRole role) { this.child = child; }
         public Expression getChildExpression() => child;
         public void setChildExpression(Expression child) => this.child = child;
+        public OperandUsage getUsage() => usage;
+        public void setUsage(OperandUsage usage) => this.usage = usage;
+        // An atomic type means the value is atomized; any other type keeps the nodes to navigate from.
+        public static OperandUsage typeDeterminedUsage(type.ItemType t) => t is type.BuiltInAtomicType ? OperandUsage.ABSORPTION : OperandUsage.NAVIGATION;
+    }
+
+    public enum OperandUsage { ABSORPTION, INSPECTION, NAVIGATION }
+
+    // An expression whose operands are held in an OperandArray, in the order given.
+    public abstract class ExpressionWithOperands : Expression
+    {
+        protected readonly oper.OperandArray operanda;
+        protected ExpressionWithOperands(params Expression[] operands) { operanda = new oper.OperandArray(this, operands); }
+        public override java.lang.Iterable operands() => operanda;
+        public oper.OperandArray getOperanda() => operanda;
+        public Operand getOperand(int i) => operanda.getOperand(i);
     }
 
     // dqk: an operand that selects the node an update targets; dqq: an operand whose value is used.
@@ -168,7 +282,10 @@ namespace net.sf.saxon.expr
         public string getStringValue() => getValue().head().getStringValue();
     }
 
-    public class ContextItemExpression : Expression { }
+    public class ContextItemExpression : Expression
+    {
+        public override Item evaluateItem(XPathContext context) => (context as XPathContextMinor)?.getCurrentIterator()?.current() ?? throw new trans.XPathException("The context item is absent", "XPDY0002");
+    }
 
     // An operator between two operands; comparisons give the operator's token code.
     public abstract class BinaryExpression : Expression
@@ -189,14 +306,32 @@ namespace net.sf.saxon.expr
 
     public class LookupExpression : BinaryExpression { public LookupExpression(Expression lhs, Expression rhs) : base(lhs, 0, rhs) { } }
 
-    public class SystemFunctionCall : Expression
+    public class SystemFunctionCall : ExpressionWithOperands
     {
         private readonly functions.SystemFunction target;
         private readonly Expression[] arguments;
-        public SystemFunctionCall(functions.SystemFunction target, Expression[] arguments) { this.target = target; this.arguments = arguments; }
+        public SystemFunctionCall(functions.SystemFunction target, Expression[] arguments) : base(arguments) { this.target = target; this.arguments = arguments; }
+        public functions.SystemFunction getTargetFunction() => target;
         public Expression getArg(int i) => arguments[i];
         public override bool isCallOn(java.lang.Class function) => function.isInstance(target);
     }
+}
+
+namespace net.sf.saxon.expr.oper
+{
+    public class OperandArray : java.lang.Iterable
+    {
+        private readonly Operand[] operands;
+        public OperandArray(Expression parent, Expression[] children) { operands = System.Array.ConvertAll(children, c => new Operand(parent, c, OperandRole.dqq)); }
+        public Operand getOperand(int i) => operands[i];
+        public int getNumberOfOperands() => operands.Length;
+        public java.util.Iterator iterator() => new java.util.IteratorImpl(operands);
+    }
+}
+
+namespace net.sf.saxon.expr.sort
+{
+    public interface AtomicMatchKey { }
 }
 
 namespace net.sf.saxon.expr

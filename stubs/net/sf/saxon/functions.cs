@@ -68,6 +68,9 @@ namespace net.sf.saxon.functions
         public Sequence call(XPathContext context, Sequence[] args) => callable.call(context, args);
     }
 
+    // fn:subsequence: only its arity is used here, by the streamed filter that selects the positions.
+    public sealed class Subsequence : SystemFunction { }
+
     public class NotFn : SystemFunction
     {
         public override Sequence call(XPathContext context, Sequence[] arguments) => BooleanValue.get(!effectiveBooleanValue(arguments[0].iterate()));
@@ -175,7 +178,12 @@ namespace net.sf.saxon.functions.registry
     public sealed class XPath31FunctionSet : BuiltInFunctionSet
     {
         private static readonly XPath31FunctionSet instance = new XPath31FunctionSet();
-        private XPath31FunctionSet() { register("not", 1, typeof(NotFn)); }
+        private XPath31FunctionSet()
+        {
+            register("not", 1, typeof(NotFn));
+            register("subsequence", 2, typeof(Subsequence));
+            register("subsequence", 3, typeof(Subsequence));
+        }
         public static XPath31FunctionSet getInstance() => instance;
         public override string getNamespace() => NamespaceConstant.FN;
     }
@@ -279,6 +287,21 @@ namespace net.sf.saxon.ma.arrays
         private static readonly ArrayFunctionSet instance = new ArrayFunctionSet();
         public static ArrayFunctionSet getInstance() => instance;
         public override string getNamespace() => "http://www.w3.org/2005/xpath-functions/array";
+    }
+
+    // [a, b, ...]: each operand gives one member.
+    public class SquareArrayConstructor : ExpressionWithOperands
+    {
+        public SquareArrayConstructor(params Expression[] members) : base(members) { }
+    }
+
+    public class SimpleArrayItem : Item
+    {
+        private readonly java.util.List members;
+        public SimpleArrayItem(java.util.List members) { this.members = members; }
+        public int arrayLength() => members.size();
+        public GroundedValue get(int i) => (GroundedValue)members.get(i);
+        public string getStringValue() => throw new XPathException("An array has no string value", "FOTY0014");
     }
 }
 

@@ -50,6 +50,14 @@ namespace net.sf.saxon.lib
 
     public interface ErrorReporter { }
 
+    public interface StringCollator { }
+
+    public interface TraceListener
+    {
+        void enter(trace.Traceable info, java.util.Map properties, expr.XPathContext context);
+        void leave(trace.Traceable info);
+    }
+
     public class ParseOptions
     {
         private SpaceStrippingRule spaceStrippingRule;

@@ -138,13 +138,57 @@ namespace net.sf.saxon.query
 
 namespace net.sf.saxon.pattern
 {
-    public abstract class NodeTest { }
+    public abstract class NodeTest : type.ItemType
+    {
+        public abstract bool matches(om.Item item);
+    }
 
-    public sealed class AnyNodeTest : type.ItemType
+    public sealed class AnyNodeTest : NodeTest
     {
         private static readonly AnyNodeTest instance = new AnyNodeTest();
         public static AnyNodeTest getInstance() => instance;
-        public bool matches(om.Item item) => item is om.NodeInfo;
+        public override bool matches(om.Item item) => item is om.NodeInfo;
+    }
+
+    public class NodeKindTest : NodeTest
+    {
+        private readonly int kind;
+        public NodeKindTest(int kind) { this.kind = kind; }
+        public int getNodeKind() => kind;
+        public override bool matches(om.Item item) => item is om.NodeInfo n && n.getNodeKind() == kind;
+    }
+
+    public sealed class NameTest : NodeKindTest
+    {
+        private readonly string uri, localName;
+        public NameTest(int kind, string uri, string localName) : base(kind) { this.uri = uri; this.localName = localName; }
+        public override bool matches(om.Item item) => base.matches(item) && ((om.NodeInfo)item).getURI() == uri && ((om.NodeInfo)item).getLocalPart() == localName;
+    }
+
+    public abstract class Pattern
+    {
+        public abstract bool matches(om.Item item);
+    }
+
+    public class NodeTestPattern : Pattern
+    {
+        private readonly NodeTest test;
+        public NodeTestPattern(NodeTest test) { this.test = test; }
+        public override bool matches(om.Item item) => test.matches(item);
+    }
+
+    // The nodes a forward axis step selects from the root of their tree (the context item of a streamed evaluation).
+    public sealed class AxisStepPattern : NodeTestPattern
+    {
+        private readonly int axis;
+        public AxisStepPattern(int axis, NodeTest test) : base(test) { this.axis = axis; }
+
+        public override bool matches(om.Item item)
+        {
+            int depth = 0;
+            for (om.NodeInfo p = (item as om.NodeInfo)?.getParent(); p != null; p = p.getParent()) depth++;
+            return base.matches(item) && (axis == om.AxisInfo.SELF ? depth == 0 : axis == om.AxisInfo.DESCENDANT_OR_SELF || depth > 0 && (axis == om.AxisInfo.DESCENDANT || depth == 1));
+        }
     }
 
     public class PatternParser30 : XPathParser

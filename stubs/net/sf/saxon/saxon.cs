@@ -145,6 +145,10 @@ namespace net.sf.saxon
         public @event.PipelineConfiguration makePipelineConfiguration() => new @event.PipelineConfiguration(config);
         public @event.Builder makeBuilder() => new tree.tiny.TinyBuilder(makePipelineConfiguration());
         public ErrorReporter getErrorReporter() => null;
+        private TraceListener traceListener;
+        public void setTraceListener(TraceListener listener) => traceListener = listener;
+        public bool isTracing() => traceListener != null;
+        public TraceListener getTraceListener() => traceListener;
         public java.util.function.Function getFocusTrackerFactory(bool multithreaded) => config.getFocusTrackerFactory(multithreaded);
     }
 

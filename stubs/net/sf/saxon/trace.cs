@@ -4,6 +4,8 @@ using net.sf.saxon.expr;
 
 namespace net.sf.saxon.trace
 {
+    public interface Traceable { }
+
     public class ExpressionPresenter
     {
         private readonly XmlWriter writer;

@@ -27,7 +27,7 @@ namespace net.sf.saxon.type
     // How two item types relate; gsm: disjoint, no item is of both.
     public sealed class Affinity
     {
-        public static readonly Affinity gsm = new Affinity(), OVERLAPS = new Affinity();
+        public static readonly Affinity gsm = new Affinity(), OVERLAPS = new Affinity(), SUBSUMED_BY = new Affinity();
     }
 
     public interface ConversionResult
@@ -37,10 +37,12 @@ namespace net.sf.saxon.type
 
     public abstract class Converter
     {
+        public abstract ConversionResult convert(AtomicValue input);
+
         public sealed class FloatToInteger : Converter
         {
             public static readonly FloatToInteger INSTANCE = new FloatToInteger();
-            public ConversionResult convert(AtomicValue input) => IntegerValue.make(new System.Numerics.BigInteger(((NumericValue)input).getFloatValue()));
+            public override ConversionResult convert(AtomicValue input) => IntegerValue.make(new System.Numerics.BigInteger(((NumericValue)input).getFloatValue()));
         }
     }
 
@@ -79,16 +81,24 @@ namespace net.sf.saxon.type
         private readonly Configuration config;
         public TypeHierarchy(Configuration config) { this.config = config; }
 
-        public Affinity relationship(ItemType t1, ItemType t2) => covers(t1, t2) || covers(t2, t1) ? Affinity.OVERLAPS : Affinity.gsm;
+        public Affinity relationship(ItemType t1, ItemType t2) => t1 != t2 && covers(t2, t1) ? Affinity.SUBSUMED_BY : covers(t1, t2) ? Affinity.OVERLAPS : Affinity.gsm;
 
         // Whether every item of type b is of type a; integer is the one built-in atomic type here under another (decimal).
         private static bool covers(ItemType a, ItemType b) => a == b || a is AnyItemType || a == BuiltInAtomicType.ANY_ATOMIC && b is BuiltInAtomicType
-            || a == BuiltInAtomicType.DECIMAL && b == BuiltInAtomicType.INTEGER;
+            || a == BuiltInAtomicType.DECIMAL && b == BuiltInAtomicType.INTEGER || a is pattern.AnyNodeTest && b is pattern.NodeTest;
     }
 }
 
 namespace net.sf.saxon.type
 {
+    // The type of no item: a node test that nothing passes.
+    public sealed class ErrorType : pattern.NodeTest
+    {
+        private static readonly ErrorType instance = new ErrorType();
+        public static ErrorType getInstance() => instance;
+        public override bool matches(om.Item item) => false;
+    }
+
     public sealed class AnyItemType : ItemType
     {
         private static readonly AnyItemType instance = new AnyItemType();

@@ -11,8 +11,10 @@ using BigInteger = System.Numerics.BigInteger;
 
 namespace net.sf.saxon.value
 {
-    public abstract class AtomicValue : Item, ConversionResult
+    // A value is its own match key: strings and numbers compare by their value.
+    public abstract class AtomicValue : Item, ConversionResult, expr.sort.AtomicMatchKey
     {
+        public virtual expr.sort.AtomicMatchKey getXPathComparable(bool ordered, lib.StringCollator collator, int implicitTimezone) => this;
         public abstract string getStringValue();
         public virtual ItemType getItemType() => AnyItemType.getInstance();
         public AtomicValue asAtomic() => this;
@@ -29,6 +31,12 @@ namespace net.sf.saxon.value
         public override ItemType getItemType() => BuiltInAtomicType.gtl;
         public override bool Equals(object o) => o is StringValue s && s.GetType() == GetType() && s.value == value;
         public override int GetHashCode() => value.GetHashCode();
+    }
+
+    public sealed class UntypedAtomicValue : StringValue
+    {
+        public UntypedAtomicValue(java.lang.CharSequence value) : base(value) { }
+        public override ItemType getItemType() => BuiltInAtomicType.gub;
     }
 
     public sealed class QNameValue : AtomicValue
@@ -58,13 +66,22 @@ namespace net.sf.saxon.value
         public virtual float getFloatValue() => (float)getDoubleValue();
         public virtual BigDecimal getDecimalValue() => new BigDecimal((decimal)getDoubleValue());
         public int compareTo(long other) => getDoubleValue().CompareTo(other);
+        public virtual long longValue() => (long)getDoubleValue();
+        public bool isWholeNumber() => getDoubleValue() % 1 == 0;
+
+        // Rounds half up, at the given number of decimal places.
+        public NumericValue round(int scale)
+        {
+            double factor = System.Math.Pow(10, scale);
+            return new DoubleValue(System.Math.Floor(getDoubleValue() * factor + 0.5) / factor);
+        }
         public override bool Equals(object o) => o is NumericValue n && n.getDoubleValue() == getDoubleValue();
         public override int GetHashCode() => getDoubleValue().GetHashCode();
     }
 
     public abstract class IntegerValue : NumericValue
     {
-        public abstract long longValue();
+        public abstract override long longValue();
         internal virtual BigInteger big() => longValue();
         public override ItemType getItemType() => BuiltInAtomicType.INTEGER;
         public override BigDecimal getDecimalValue() => new BigDecimal((decimal)big());

@@ -88,4 +88,27 @@ namespace net.sf.saxon.expr.instruct
             }
         }
     }
+
+    public class UserFunction
+    {
+        private readonly value.SequenceType[] argumentTypes;
+        private readonly value.SequenceType resultType;
+        public UserFunction(value.SequenceType[] argumentTypes, value.SequenceType resultType) { this.argumentTypes = argumentTypes; this.resultType = resultType; }
+        public value.SequenceType getArgumentType(int i) => argumentTypes[i];
+        public value.SequenceType getResultType() => resultType;
+    }
+
+    // Reports the evaluation of its child, a traceable instruction, to the trace listener.
+    public class TraceExpression : ExpressionWithOperands
+    {
+        public TraceExpression(Expression child) : base(child) { }
+        public Expression getChild() => getOperand(0).getChildExpression();
+    }
+
+    // Reports the evaluation of a component (a function or template body) to the trace listener.
+    public class ComponentTracer : ExpressionWithOperands
+    {
+        public ComponentTracer(Expression child) : base(child) { }
+        public Expression getChild() => getOperand(0).getChildExpression();
+    }
 }
