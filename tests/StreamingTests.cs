@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.Linq;
+using com.weldelia.ee.stream;
+using com.weldelia.ee.stream.adjunct;
+using com.weldelia.ee.stream.feed;
+using com.weldelia.ee.stream.watch;
+using com.weldelia.ee.trans;
+using net.sf.saxon.@event;
+using net.sf.saxon.expr;
+using net.sf.saxon.expr.parser;
+using net.sf.saxon.lib;
+using net.sf.saxon.om;
+using net.sf.saxon.pattern;
+using Xunit;
+using static net.sf.saxon.om.AxisInfo;
+using static Weldelia.Tests.ConfigurationTests;
+
+namespace Weldelia.Tests
+{
+    public class StreamingTests
+    {
+        private readonly XPathContext ctx = NewContext(NewConfig());
+
+        // The output of a streamed evaluation.
+        private sealed class Sink : ItemFeed
+        {
+            internal readonly List<Item> items = new List<Item>();
+            internal Sink(XPathContext context) : base(null, context) { }
+            public override void append(Item item) => items.Add(item);
+        }
+
+        private static NameTest El(string name) => new NameTest(1, "", name);
+        private static string Names(List<Item> items) => string.Join(",", items.Select(i => ((NodeInfo)i).getLocalPart()));
+
+        // As the engine does: the expression is analysed from a striding context, its watch set, and a document streamed through it.
+        private List<Item> Stream(object exp, string xml)
+        {
+            var adjunct = exp as StreamingAdjunct ?? StreamingAdjunct.makeStreamingAdjunct(ctx.getConfiguration(), (Expression)exp);
+            adjunct.computeStreamability(new ContextItemStaticInfoEE(Posture.STRIDING), null);
+            var sink = new Sink(ctx);
+            var wm = new WatchManager(ctx.getController().makePipelineConfiguration());
+            wm.addTrigger(adjunct.getWatchMaker(false).makeWatch(wm, sink, ctx));
+            Sender.send(XmlSource(xml), wm, new ParseOptions());
+            return sink.items;
+        }
+
+        private const string Doc = "<r><x/><y><x/></y><x/></r>";
+
+        [Fact]
+        public void AxisStepFollowsThePostureTableAndWatchesEachMatchingNode()
+        {
+            var reasons = new java.util.ArrayList();
+            string Of(int axis, NodeTest test, Posture p)
+            {
+                var step = new AxisExpression(axis, test);
+                step.setLocation(new Loc(null, 7, 1));
+                var ps = StreamingAdjunct.makeStreamingAdjunct(ctx.getConfiguration(), step).computeStreamability(new ContextItemStaticInfoEE(p), reasons);
+                return ps.getPosture() + "/" + ps.getSweep();
+            }
+            Assert.Equal(new[] { "STRIDING/CONSUMING", "CLIMBING/MOTIONLESS", "STRIDING/CONSUMING", "CRAWLING/CONSUMING", "GROUNDED/MOTIONLESS", "ROAMING/FREE_RANGING" },
+                new[] { Of(CHILD, El("x"), Posture.STRIDING), Of(ANCESTOR, El("x"), Posture.CLIMBING), Of(DESCENDANT, new NodeKindTest(3), Posture.STRIDING),
+                    Of(DESCENDANT, El("x"), Posture.STRIDING), Of(FOLLOWING, El("x"), Posture.GROUNDED), Of(CHILD, El("x"), Posture.CRAWLING) });
+            Assert.Equal("Cannot use the child axis when context posture is CRAWLING (line 7)", reasons.get(0));
+            Assert.Equal("x,x,x", Names(Stream(new AxisExpression(DESCENDANT, El("x")), Doc)));
+            Assert.Equal("r", Names(Stream(new AxisExpression(CHILD, AnyNodeTest.getInstance()), Doc)));
+        }
+    }
+}
