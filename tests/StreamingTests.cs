@@ -7,10 +7,12 @@ using com.weldelia.ee.stream.watch;
 using com.weldelia.ee.trans;
 using net.sf.saxon.@event;
 using net.sf.saxon.expr;
+using net.sf.saxon.expr.instruct;
 using net.sf.saxon.expr.parser;
 using net.sf.saxon.lib;
 using net.sf.saxon.om;
 using net.sf.saxon.pattern;
+using net.sf.saxon.value;
 using Xunit;
 using static net.sf.saxon.om.AxisInfo;
 using static Weldelia.Tests.ConfigurationTests;
@@ -63,6 +65,21 @@ namespace Weldelia.Tests
             Assert.Equal("Cannot use the child axis when context posture is CRAWLING (line 7)", reasons.get(0));
             Assert.Equal("x,x,x", Names(Stream(new AxisExpression(DESCENDANT, El("x")), Doc)));
             Assert.Equal("r", Names(Stream(new AxisExpression(CHILD, AnyNodeTest.getInstance()), Doc)));
+        }
+
+        private string AscentCall(SequenceType result, Posture posture, Expression arg, java.util.List reasons = null)
+        {
+            var call = new UserFunctionCall(new UserFunction(new[] { SequenceType.his, SequenceType.hhf }, result), new ContextItemExpression(), arg);
+            var ps = StreamingAdjunct.makeStreamingAdjunct(ctx.getConfiguration(), call).computeStreamability(new ContextItemStaticInfoEE(posture), reasons);
+            return ps.getPosture() + "/" + ps.getSweep();
+        }
+
+        [Fact]
+        public void AscentCallInspectingTheContextIsClimbingOrGroundedByItsResultType()
+        {
+            Assert.Equal("CLIMBING/MOTIONLESS", AscentCall(SequenceType.hhf, Posture.STRIDING, new StringLiteral("a")));
+            Assert.Equal("GROUNDED/MOTIONLESS", AscentCall(SequenceType.makeSequenceType(El("x"), 16384), Posture.STRIDING, new StringLiteral("a")));
+            Assert.Equal("GROUNDED/MOTIONLESS", AscentCall(SequenceType.hhf, Posture.GROUNDED, new StringLiteral("a")));
         }
     }
 }
