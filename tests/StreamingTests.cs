@@ -10,6 +10,7 @@ using net.sf.saxon.expr;
 using net.sf.saxon.expr.instruct;
 using net.sf.saxon.expr.parser;
 using net.sf.saxon.lib;
+using net.sf.saxon.ma.arrays;
 using net.sf.saxon.om;
 using net.sf.saxon.pattern;
 using net.sf.saxon.value;
@@ -35,11 +36,11 @@ namespace Weldelia.Tests
         private static string Names(List<Item> items) => string.Join(",", items.Select(i => ((NodeInfo)i).getLocalPart()));
 
         // As the engine does: the expression is analysed from a striding context, its watch set, and a document streamed through it.
-        private List<Item> Stream(object exp, string xml)
+        private List<Item> Stream(object exp, string xml, Sink sink = null)
         {
             var adjunct = exp as StreamingAdjunct ?? StreamingAdjunct.makeStreamingAdjunct(ctx.getConfiguration(), (Expression)exp);
             adjunct.computeStreamability(new ContextItemStaticInfoEE(Posture.STRIDING), null);
-            var sink = new Sink(ctx);
+            sink ??= new Sink(ctx);
             var wm = new WatchManager(ctx.getController().makePipelineConfiguration());
             wm.addTrigger(adjunct.getWatchMaker(false).makeWatch(wm, sink, ctx));
             Sender.send(XmlSource(xml), wm, new ParseOptions());
@@ -80,6 +81,22 @@ namespace Weldelia.Tests
             Assert.Equal("CLIMBING/MOTIONLESS", AscentCall(SequenceType.hhf, Posture.STRIDING, new StringLiteral("a")));
             Assert.Equal("GROUNDED/MOTIONLESS", AscentCall(SequenceType.makeSequenceType(El("x"), 16384), Posture.STRIDING, new StringLiteral("a")));
             Assert.Equal("GROUNDED/MOTIONLESS", AscentCall(SequenceType.hhf, Posture.GROUNDED, new StringLiteral("a")));
+        }
+
+        [Fact]
+        public void LetOfTheInspectedContextRunsItsActionOnTheCapturedNodeAndLetBEvaluatesItsBindingFirst()
+        {
+            var let = new LetExpression(0, new ContextItemExpression());
+            let.setAction(new VariableReference(let));
+            var adjunct = new LetExpressionAdjunct();
+            adjunct.setExpression(let);
+            Assert.Equal(9, ((NodeInfo)Assert.Single(Stream(adjunct, Doc))).getNodeKind());
+            Assert.Equal(OperandUsage.INSPECTION, let.getSequenceOp().getUsage());
+            let = new LetExpression(1, new StringLiteral("a"));
+            let.setAction(new SquareArrayConstructor(new VariableReference(let), new AxisExpression(DESCENDANT, El("x"))));
+            var array = (SimpleArrayItem)Assert.Single(Stream(let, Doc));
+            Assert.Equal("a", array.get(0).head().getStringValue());
+            Assert.Equal(3, array.get(1).getLength());
         }
     }
 }
