@@ -33,7 +33,7 @@ namespace Weldelia.Tests
         }
 
         private static NameTest El(string name) => new NameTest(1, "", name);
-        private static string Names(List<Item> items) => string.Join(",", items.Select(i => ((NodeInfo)i).getLocalPart()));
+        private static string Names(IEnumerable<Item> items) => string.Join(",", items.Select(i => ((NodeInfo)i).getLocalPart()));
 
         // As the engine does: the expression is analysed from a striding context, its watch set, and a document streamed through it.
         private List<Item> Stream(object exp, string xml, Sink sink = null)
@@ -97,6 +97,14 @@ namespace Weldelia.Tests
             var array = (SimpleArrayItem)Assert.Single(Stream(let, Doc));
             Assert.Equal("a", array.get(0).head().getStringValue());
             Assert.Equal(3, array.get(1).getLength());
+        }
+
+        [Fact]
+        public void ArrayConstructorPutsTheStreamedMemberInPlace()
+        {
+            var array = (SimpleArrayItem)Assert.Single(Stream(new SquareArrayConstructor(new Literal(new Int64Value(1)), new AxisExpression(DESCENDANT, El("x")), new Literal(new Int64Value(3))), Doc));
+            Assert.Equal(3, array.arrayLength());
+            Assert.Equal("1 x,x,x 3", array.get(0).head().getStringValue() + " " + Names(Enumerable.Range(0, 3).Select(array.get(1).itemAt)) + " " + array.get(2).head().getStringValue());
         }
     }
 }
