@@ -13,6 +13,7 @@ using net.sf.saxon.lib;
 using net.sf.saxon.ma.arrays;
 using net.sf.saxon.om;
 using net.sf.saxon.pattern;
+using net.sf.saxon.type;
 using net.sf.saxon.value;
 using Xunit;
 using static net.sf.saxon.om.AxisInfo;
@@ -105,6 +106,21 @@ namespace Weldelia.Tests
             var array = (SimpleArrayItem)Assert.Single(Stream(new SquareArrayConstructor(new Literal(new Int64Value(1)), new AxisExpression(DESCENDANT, El("x")), new Literal(new Int64Value(3))), Doc));
             Assert.Equal(3, array.arrayLength());
             Assert.Equal("1 x,x,x 3", array.get(0).head().getStringValue() + " " + Names(Enumerable.Range(0, 3).Select(array.get(1).itemAt)) + " " + array.get(2).head().getStringValue());
+        }
+
+        [Fact]
+        public void AtomizerGivesStreamedNodesTheirTypedValuesAndConverterConvertsEachItem()
+        {
+            var sink = new Sink(ctx);
+            var wm = new WatchManager(ctx.getController().makePipelineConfiguration());
+            wm.addTrigger(new Trigger(new NodeTestPattern(new NodeKindTest(3)), new AtomizerAdjunct().getFeedMaker(0).makeItemFeed(wm, sink, ctx), ctx));
+            Sender.send(XmlSource("<r><a>1</a><b>two</b></r>"), wm, new ParseOptions());
+            Assert.Equal("1:xs:untypedAtomic two:xs:untypedAtomic", string.Join(" ", sink.items.Select(i => i.getStringValue() + ":" + ((BuiltInAtomicType)((AtomicValue)i).getItemType()).getDescription())));
+            var converter = StreamingAdjunct.makeStreamingAdjunct(ctx.getConfiguration(), new AtomicSequenceConverter(new ContextItemExpression(), Converter.FloatToInteger.INSTANCE));
+            var feed = converter.getFeedMaker(0).makeItemFeed(wm, sink = new Sink(ctx), ctx);
+            feed.append(new FloatValue(2.5f));
+            feed.append(new FloatValue(-3f));
+            Assert.Equal(new long[] { 2, -3 }, sink.items.Select(i => ((IntegerValue)i).longValue()));
         }
     }
 }
