@@ -9,6 +9,7 @@ using net.sf.saxon.@event;
 using net.sf.saxon.expr;
 using net.sf.saxon.expr.instruct;
 using net.sf.saxon.expr.parser;
+using net.sf.saxon.functions.registry;
 using net.sf.saxon.lib;
 using net.sf.saxon.ma.arrays;
 using net.sf.saxon.om;
@@ -121,6 +122,20 @@ namespace Weldelia.Tests
             feed.append(new FloatValue(2.5f));
             feed.append(new FloatValue(-3f));
             Assert.Equal(new long[] { 2, -3 }, sink.items.Select(i => ((IntegerValue)i).longValue()));
+        }
+
+        [Fact]
+        public void TailSubsequenceAndSubscriptPassExactlyThePositionsTheyName()
+        {
+            Expression N(double d) => new Literal(new DoubleValue(d));
+            Expression Subsequence(params Expression[] args) => new SystemFunctionCall(XPath31FunctionSet.getInstance().makeFunction("subsequence", args.Length), args);
+            string Run(System.Func<Expression, Expression> filter) =>
+                string.Concat(Stream(filter(new AxisExpression(DESCENDANT, new NodeKindTest(3))), "<r><i>1</i><i>2</i><i>3</i><i>4</i><i>5</i></r>").Select(i => i.getStringValue()));
+            Assert.Equal("2345", Run(t => new TailExpression(t, 2)));
+            Assert.Equal("345", Run(t => Subsequence(t, N(2.6))));
+            Assert.Equal("23", Run(t => Subsequence(t, N(1.5), N(2))));
+            Assert.Equal("4", Run(t => new SubscriptExpression(t, N(4))));
+            Assert.Equal("", Run(t => new SubscriptExpression(t, N(1.5))));
         }
     }
 }
