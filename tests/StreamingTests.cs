@@ -38,13 +38,13 @@ namespace Weldelia.Tests
         private static string Names(IEnumerable<Item> items) => string.Join(",", items.Select(i => ((NodeInfo)i).getLocalPart()));
 
         // As the engine does: the expression is analysed from a striding context, its watch set, and a document streamed through it.
-        private List<Item> Stream(object exp, string xml, Sink sink = null)
+        private List<Item> Stream(object exp, string xml, Sink sink = null, bool flow = false)
         {
             var adjunct = exp as StreamingAdjunct ?? StreamingAdjunct.makeStreamingAdjunct(ctx.getConfiguration(), (Expression)exp);
             adjunct.computeStreamability(new ContextItemStaticInfoEE(Posture.STRIDING), null);
             sink ??= new Sink(ctx);
             var wm = new WatchManager(ctx.getController().makePipelineConfiguration());
-            wm.addTrigger(adjunct.getWatchMaker(false).makeWatch(wm, sink, ctx));
+            wm.addTrigger(flow ? ((TransmissionAdjunct)adjunct).makeTransmissionFlow(wm, adjunct.getExpression(), sink, ctx) : adjunct.getWatchMaker(false).makeWatch(wm, sink, ctx));
             Sender.send(XmlSource(xml), wm, new ParseOptions());
             return sink.items;
         }
@@ -136,6 +136,15 @@ namespace Weldelia.Tests
             Assert.Equal("23", Run(t => Subsequence(t, N(1.5), N(2))));
             Assert.Equal("4", Run(t => new SubscriptExpression(t, N(4))));
             Assert.Equal("", Run(t => new SubscriptExpression(t, N(1.5))));
+        }
+
+        [Fact]
+        public void SwitchRunsTheMatchingCaseOrElseTheOtherwiseBranch()
+        {
+            List<Item> Run(Expression subject, bool flow = false) => Stream(new SwitchExpression(subject, new[] { (AtomicValue)Str("a"), (AtomicValue)Str("b") },
+                new Expression[] { new StringLiteral("A"), new AxisExpression(DESCENDANT, El("x")) }, new StringLiteral("none")), Doc, null, flow);
+            Assert.Equal("x,x,x", Names(Run(new StringLiteral("b"), true)));
+            Assert.Equal("A none none", string.Join(" ", new[] { Run(new StringLiteral("a")), Run(new StringLiteral("z")), Run(new Literal(EmptySequence.getInstance())) }.Select(r => Assert.Single(r).getStringValue())));
         }
     }
 }
