@@ -14,6 +14,7 @@ using net.sf.saxon.lib;
 using net.sf.saxon.ma.arrays;
 using net.sf.saxon.om;
 using net.sf.saxon.pattern;
+using net.sf.saxon.trace;
 using net.sf.saxon.type;
 using net.sf.saxon.value;
 using Xunit;
@@ -145,6 +146,31 @@ namespace Weldelia.Tests
                 new Expression[] { new StringLiteral("A"), new AxisExpression(DESCENDANT, El("x")) }, new StringLiteral("none")), Doc, null, flow);
             Assert.Equal("x,x,x", Names(Run(new StringLiteral("b"), true)));
             Assert.Equal("A none none", string.Join(" ", new[] { Run(new StringLiteral("a")), Run(new StringLiteral("z")), Run(new Literal(EmptySequence.getInstance())) }.Select(r => Assert.Single(r).getStringValue())));
+        }
+
+        private sealed class TracedStep : AxisExpression, Traceable
+        {
+            internal TracedStep(NodeTest test) : base(DESCENDANT, test) { }
+        }
+
+        // Logs "<" on enter and, on leave, how many items had reached the output and ">".
+        private sealed class Listener : TraceListener
+        {
+            internal string log = "";
+            internal Sink sink;
+            public void enter(Traceable info, java.util.Map properties, XPathContext context) => log += "<";
+            public void leave(Traceable info) => log += sink.items.Count + ">";
+        }
+
+        [Fact]
+        public void TraceWrapsEachItemAndSelectedNodeInTheListenersEnterAndLeave()
+        {
+            var listener = new Listener { sink = new Sink(ctx) };
+            ctx.getController().setTraceListener(listener);
+            Stream(new TraceExpression(new TracedStep(El("x"))), "<r><x>a</x><y/><x/></r>", listener.sink);
+            listener.sink = new Sink(ctx);
+            Stream(new TraceExpression(new TracedStep(new NodeKindTest(3))), "<r><x>a</x><y/><x>b</x></r>", listener.sink);
+            Assert.Equal("<1><2><1><2>", listener.log);
         }
     }
 }
