@@ -15,6 +15,7 @@ using net.sf.saxon.ma.arrays;
 using net.sf.saxon.om;
 using net.sf.saxon.pattern;
 using net.sf.saxon.trace;
+using net.sf.saxon.trans;
 using net.sf.saxon.type;
 using net.sf.saxon.value;
 using Xunit;
@@ -39,13 +40,13 @@ namespace Weldelia.Tests
         private static string Names(IEnumerable<Item> items) => string.Join(",", items.Select(i => ((NodeInfo)i).getLocalPart()));
 
         // As the engine does: the expression is analysed from a striding context, its watch set, and a document streamed through it.
-        private List<Item> Stream(object exp, string xml, Sink sink = null, bool flow = false)
+        private List<Item> Stream(object exp, string xml, Sink sink = null, bool flow = false, bool grouping = false)
         {
             var adjunct = exp as StreamingAdjunct ?? StreamingAdjunct.makeStreamingAdjunct(ctx.getConfiguration(), (Expression)exp);
             adjunct.computeStreamability(new ContextItemStaticInfoEE(Posture.STRIDING), null);
             sink ??= new Sink(ctx);
             var wm = new WatchManager(ctx.getController().makePipelineConfiguration());
-            wm.addTrigger(flow ? ((TransmissionAdjunct)adjunct).makeTransmissionFlow(wm, adjunct.getExpression(), sink, ctx) : adjunct.getWatchMaker(false).makeWatch(wm, sink, ctx));
+            wm.addTrigger(flow ? ((TransmissionAdjunct)adjunct).makeTransmissionFlow(wm, adjunct.getExpression(), sink, ctx) : adjunct.getWatchMaker(grouping).makeWatch(wm, sink, ctx));
             Sender.send(XmlSource(xml), wm, new ParseOptions());
             return sink.items;
         }
@@ -69,6 +70,7 @@ namespace Weldelia.Tests
             Assert.Equal("Cannot use the child axis when context posture is CRAWLING (line 7)", reasons.get(0));
             Assert.Equal("x,x,x", Names(Stream(new AxisExpression(DESCENDANT, El("x")), Doc)));
             Assert.Equal("r", Names(Stream(new AxisExpression(CHILD, AnyNodeTest.getInstance()), Doc)));
+            Assert.Single(Stream(new AxisExpression(DESCENDANT, El("x")), Doc, null, false, true));
         }
 
         private string AscentCall(SequenceType result, Posture posture, Expression arg, java.util.List reasons = null)
@@ -171,6 +173,26 @@ namespace Weldelia.Tests
             listener.sink = new Sink(ctx);
             Stream(new TraceExpression(new TracedStep(new NodeKindTest(3))), "<r><x>a</x><y/><x>b</x></r>", listener.sink);
             Assert.Equal("<1><2><1><2>", listener.log);
+        }
+
+        [Fact]
+        public void RefusedCallsFailedBindingsAndUnstreamableExpressionsStopTheStream()
+        {
+            var reasons = new java.util.ArrayList();
+            Assert.Equal("ROAMING/FREE_RANGING", AscentCall(SequenceType.hhf, Posture.STRIDING, new AxisExpression(CHILD, El("x")), reasons));
+            Assert.Equal("The sweep of the function is not motionless", reasons.get(0));
+            var let = new LetExpression(0, new ContextItemExpression());
+            let.setAction(new SquareArrayConstructor(new AxisExpression(DESCENDANT, El("x")), new VariableReference(let)));
+            var adjunct = new LetExpressionAdjunct();
+            adjunct.setExpression(let);
+            adjunct.computeStreamability(new ContextItemStaticInfoEE(Posture.STRIDING), null);
+            Assert.IsType<LetExpressionAdjunctB.InversionWatchMaker>(adjunct.getWatchMaker(false));
+            let.setAction(new SquareArrayConstructor(new AxisExpression(DESCENDANT, El("x"))));
+            var sink = new Sink(ctx);
+            Assert.Equal("XPDY0002", Assert.Throws<XPathException>(() => Stream(let, Doc, sink)).getErrorCodeLocalPart());
+            Assert.Empty(sink.items);
+            Assert.Equal("XTSE3430", Assert.Throws<XPathException>(() => Stream(new TailExpression(new StringLiteral("a"), 2), Doc)).getErrorCodeLocalPart());
+            Assert.Throws<java.lang.IllegalStateException>(() => new TraceExprAdjunct().makeItemFeed(null, sink, ctx).open(new Terminator()));
         }
     }
 }
