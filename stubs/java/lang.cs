@@ -33,6 +33,7 @@ namespace java.lang
         public string getName() => type.FullName.Replace('+', '$');
         public bool isInstance(object o) => type.IsInstanceOfType(o);
         public object newInstance() => global::System.Activator.CreateInstance(type);
+        public bool desiredAssertionStatus() => false;
 
         public reflect.Method[] getMethods(ikvm.@internal.CallerID callerID) =>
             type.GetMethods(global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Static)
@@ -56,6 +57,10 @@ namespace java.lang
     public static class String
     {
         public static bool instancehelper_equals(string s, object o) => s.Equals(o);
+        public static char instancehelper_charAt(string s, int index) => s[index];
+        public static string instancehelper_substring(string s, int begin) => s.Substring(begin);
+        public static int instancehelper_indexOf(string s, int ch) => s.IndexOf((char)ch);
+        public static int instancehelper_length(string s) => s.Length;
     }
 
     public sealed class StringBuilder
@@ -142,6 +147,7 @@ namespace java.lang
 
     public class AssertionError : Error
     {
+        public AssertionError() : base(null, null) { }
         public AssertionError(object detail) : base(detail?.ToString(), detail as global::System.Exception) { }
     }
 }

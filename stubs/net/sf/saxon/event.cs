@@ -33,8 +33,13 @@ namespace net.sf.saxon.@event
     public class PipelineConfiguration
     {
         private readonly Configuration config;
+        private ErrorReporter errorReporter;
+        private HostLanguage hostLanguage;
         public PipelineConfiguration(Configuration config) { this.config = config; }
         public Configuration getConfiguration() => config;
+        public void setErrorReporter(ErrorReporter reporter) => errorReporter = reporter;
+        public ErrorReporter getErrorReporter() => errorReporter ??= config.makeErrorReporter();
+        public void setHostLanguage(HostLanguage language) => hostLanguage = language;
     }
 
     // Passes every event on to the next receiver; subclasses change the events they care about.
@@ -67,6 +72,8 @@ namespace net.sf.saxon.s9api
         string getSystemId();
         int getLineNumber();
     }
+
+    public enum HostLanguage { XSLT }
 }
 
 namespace net.sf.saxon.@event

@@ -14,6 +14,7 @@ namespace net.sf.saxon.lib
         public static readonly Feature LICENSE_FILE_LOCATION = new Feature("license-file-location", false);
         public static readonly Feature STRICT_JAVA_URI_FORMAT = new Feature("strict-java-uri-format", true);
         public static readonly Feature TIMING = new Feature("timing", true);
+        public static readonly Feature DANGLING_REFERENCES_IN_TYPE_HIERARCHY = new Feature("dangling-references-in-type-hierarchy", true);
 
         public readonly string name;
         internal readonly bool isBoolean;
@@ -48,7 +49,22 @@ namespace net.sf.saxon.lib
         public virtual void warning(string message) => System.Console.Error.WriteLine("Warning: " + message);
     }
 
-    public interface ErrorReporter { }
+    public interface ErrorReporter
+    {
+        void report(trans.XmlProcessingIncident error);
+    }
+
+    public sealed class StandardErrorReporter : ErrorReporter
+    {
+        public void report(trans.XmlProcessingIncident error) => System.Console.Error.WriteLine((error.isWarning() ? "Warning: " : "Error: ") + error.getMessage());
+    }
+
+    public interface SchemaURIResolver
+    {
+        javax.xml.transform.Source[] resolve(string targetNamespace, string baseURI, string[] locations);
+    }
+
+    public class ConversionRules { }
 
     public class ParseOptions
     {

@@ -210,6 +210,20 @@ namespace net.sf.saxon.om
             "following", "following-sibling", "namespace", "parent", "preceding", "preceding-sibling", "self" };
     }
 
+    public sealed class TreeInfo
+    {
+        private readonly NodeInfo root;
+        public TreeInfo(NodeInfo root) { this.root = root; }
+        public NodeInfo getRootNode() => root;
+    }
+
+    public sealed class NamePool { }
+
+    public interface AtomicSequence : GroundedValue
+    {
+        java.util.Iterator iterator() => new java.util.IteratorImpl(Enumerable.Range(0, getLength()).Select(i => (object)itemAt(i)));
+    }
+
     public interface SpaceStrippingRule { }
 
     // Strips only whitespace that the parser reports as ignorable.
@@ -243,9 +257,15 @@ namespace net.sf.saxon.type
     public interface SchemaType
     {
         string getDescription();
+        int getFingerprint() => -1;
+        bool isAtomicType() => false;
     }
 
-    public interface SimpleType : SchemaType { }
+    public interface SimpleType : SchemaType
+    {
+        bool isNamespaceSensitive() => false;
+        om.AtomicSequence getTypedValue(java.lang.CharSequence value, om.NamespaceResolver resolver, lib.ConversionRules rules);
+    }
 
     // xs:untyped, the type of elements that were not validated.
     public sealed class Untyped : SchemaType

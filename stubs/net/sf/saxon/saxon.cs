@@ -31,6 +31,8 @@ namespace net.sf.saxon
         private SerializerFactory serializerFactory;
         private DynamicLoader dynamicLoader = new DynamicLoader();
         private StaticQueryContextFactory staticQueryContextFactory;
+        private readonly ConversionRules conversionRules = new ConversionRules();
+        private readonly NamePool namePool = new NamePool();
 
         public static Configuration instantiateConfiguration(string className, java.lang.ClassLoader classLoader)
         {
@@ -61,6 +63,10 @@ namespace net.sf.saxon
         public object getInstance(string className, java.lang.ClassLoader classLoader) => dynamicLoader.getInstance(className, classLoader);
         public FunctionLibrary getIntegratedFunctionLibrary() => integratedFunctionLibrary;
         public tree.tiny.TreeStatistics getTreeStatistics() => treeStatistics;
+        public ConversionRules getConversionRules() => conversionRules;
+        public NamePool getNamePool() => namePool;
+        public virtual ErrorReporter makeErrorReporter() => new StandardErrorReporter();
+        public @event.PipelineConfiguration makePipelineConfiguration() => new @event.PipelineConfiguration(this);
         public @event.Receiver getAnnotationStripper(@event.Receiver destination) => new AnnotationStripper(destination);
 
         // Passes document events on with their type annotations removed.

@@ -23,6 +23,23 @@ namespace net.sf.saxon.trans
         public XPathContext getXPathContext() => context;
     }
 
+    public class XmlProcessingIncident
+    {
+        private readonly string message, errorCode;
+        private readonly s9api.Location location;
+        protected bool warning;
+        public XmlProcessingIncident(string message, string errorCode, s9api.Location location) { this.message = message; this.errorCode = errorCode; this.location = location; }
+        public XmlProcessingIncident asWarning() { warning = true; return this; }
+        public bool isWarning() => warning;
+        public string getMessage() => message;
+    }
+
+    public class XmlProcessingException : XmlProcessingIncident
+    {
+        public XmlProcessingException(XPathException e) : base(e.getMessage(), e.getErrorCodeLocalPart(), null) { }
+        public void setWarning(bool warning) => this.warning = warning;
+    }
+
     public class SymbolicName
     {
         public class F : SymbolicName

@@ -1,5 +1,9 @@
 // Stand-in for the host engine's net.sf.saxon.type package: item types, function types and the type hierarchy.
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using net.sf.saxon.value;
+using CharSequence = java.lang.CharSequence;
 
 namespace net.sf.saxon.type
 {
@@ -9,12 +13,102 @@ namespace net.sf.saxon.type
     }
 
     // Atomic types by the fingerprint of their primitive type; integer keeps its own, as the facets expect.
-    public sealed class BuiltInAtomicType : ItemType
+    public sealed class BuiltInAtomicType : ItemType, AtomicType
     {
         public static readonly BuiltInAtomicType DECIMAL = new BuiltInAtomicType(515), INTEGER = new BuiltInAtomicType(533), FLOAT = new BuiltInAtomicType(516), DOUBLE = new BuiltInAtomicType(517);
-        private readonly int primitiveType;
-        private BuiltInAtomicType(int primitiveType) { this.primitiveType = primitiveType; }
+        public static readonly BuiltInAtomicType STRING = new BuiltInAtomicType(513), BOOLEAN = new BuiltInAtomicType(514), NON_NEGATIVE_INTEGER = new BuiltInAtomicType(533, 534);
+        private static readonly Dictionary<string, BuiltInAtomicType> byName = new Dictionary<string, BuiltInAtomicType> { ["string"] = STRING, ["boolean"] = BOOLEAN,
+            ["decimal"] = DECIMAL, ["float"] = FLOAT, ["double"] = DOUBLE, ["integer"] = INTEGER, ["nonNegativeInteger"] = NON_NEGATIVE_INTEGER };
+        private readonly int primitiveType, fingerprint;
+        private BuiltInAtomicType(int primitiveType, int fingerprint = 0) { this.primitiveType = primitiveType; this.fingerprint = fingerprint == 0 ? primitiveType : fingerprint; }
         public int getPrimitiveType() => primitiveType;
+        public static BuiltInAtomicType getSchemaType(string localName) => byName.GetValueOrDefault(localName);
+        public int getFingerprint() => fingerprint;
+        public bool isAtomicType() => true;
+        public string getDescription() => "xs:" + byName.First(e => e.Value == this).Key;
+        public AtomicType getPrimitiveItemType() => fingerprint == primitiveType ? this : INTEGER;
+        public StringConverter getStringConverter(lib.ConversionRules rules) => new StringConverter(this);
+        public om.AtomicSequence getTypedValue(CharSequence value, om.NamespaceResolver resolver, lib.ConversionRules rules) => getStringConverter(rules).convertString(value).asAtomic();
+    }
+
+    // Converts a lexical form to a value of a built-in atomic type.
+    public class StringConverter
+    {
+        private readonly BuiltInAtomicType target;
+        public StringConverter(BuiltInAtomicType target) { this.target = target; }
+
+        public ConversionResult convertString(CharSequence input)
+        {
+            string s = input.toString().Trim();
+            var c = CultureInfo.InvariantCulture;
+            try
+            {
+                return target.getFingerprint() switch
+                {
+                    513 => new StringValue(input),
+                    514 => BooleanValue.get(s is "true" or "1" || (s is "false" or "0" ? false : throw new System.FormatException())),
+                    515 => new BigDecimalValue(new java.math.BigDecimal(decimal.Parse(s, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, c))),
+                    516 => new FloatValue(float.Parse(s.Replace("INF", "Infinity"), NumberStyles.Float, c)),
+                    517 => new DoubleValue(double.Parse(s.Replace("INF", "Infinity"), NumberStyles.Float, c)),
+                    533 or 534 => long.Parse(s, NumberStyles.AllowLeadingSign, c) is long n && (n >= 0 || target == BuiltInAtomicType.INTEGER) ? new Int64Value(n) : throw new System.FormatException(),
+                    _ => new UntypedAtomicValue(input)
+                };
+            }
+            catch (System.Exception e) when (e is System.FormatException or System.OverflowException)
+            {
+                return new ValidationFailure("The string \"" + s + "\" is not a valid " + target.getDescription());
+            }
+        }
+    }
+
+    public interface AtomicType : SimpleType, ItemType
+    {
+        AtomicType getPrimitiveItemType();
+        StringConverter getStringConverter(lib.ConversionRules rules);
+    }
+
+    public interface ComplexType : SchemaType
+    {
+        bool isSimpleContent();
+        SchemaType getSimpleContentType();
+    }
+
+    public sealed class AnySimpleType : SimpleType
+    {
+        private static readonly AnySimpleType instance = new AnySimpleType();
+        public static AnySimpleType getInstance() => instance;
+        public string getDescription() => "xs:anySimpleType";
+        public om.AtomicSequence getTypedValue(CharSequence value, om.NamespaceResolver resolver, lib.ConversionRules rules) => new UntypedAtomicValue(value);
+    }
+
+    public interface SchemaComponent
+    {
+        static readonly FunctionItemType COMPONENT_FUNCTION_TYPE = AnyFunctionType.getInstance();
+        enum ValidationStatus { UNVALIDATED, VALIDATING, VALIDATED, INVALID }
+    }
+
+    public class SchemaException : trans.XPathException
+    {
+        public SchemaException(string message) : base(message) { }
+        public SchemaException(string message, System.Exception cause) : base(message, cause) { }
+        public SchemaException(trans.XPathException e) : base(e.getMessage(), e) { setErrorCode(e.getErrorCodeLocalPart()); }
+        public java.lang.Throwable getException() => InnerException as java.lang.Throwable;
+    }
+
+    public class ValidationException : trans.XPathException
+    {
+        public ValidationException(trans.XPathException e) : base(e.getMessage(), e.getErrorCodeLocalPart()) { }
+    }
+
+    // Why a value is invalid; thrown as a ValidationException when a value is asked of it.
+    public class ValidationFailure : ConversionResult
+    {
+        private readonly string message;
+        private string constraint;
+        public ValidationFailure(string message) { this.message = message; }
+        public void setConstraintReference(int schemaPart, string constraintName, string clause) => constraint = " (" + constraintName + "." + clause + ")";
+        public AtomicValue asAtomic() => throw makeException();
+        public ValidationException makeException() => new ValidationException(new trans.XPathException(message + constraint, "FORG0001"));
     }
 
     public interface ConversionResult

@@ -11,9 +11,10 @@ using BigInteger = System.Numerics.BigInteger;
 
 namespace net.sf.saxon.value
 {
-    public abstract class AtomicValue : Item, ConversionResult
+    public abstract class AtomicValue : Item, ConversionResult, AtomicSequence
     {
         public abstract string getStringValue();
+        public virtual object getSchemaComparable() => getStringValue();
         public virtual ItemType getItemType() => AnyItemType.getInstance();
         public AtomicValue asAtomic() => this;
         public java.lang.CharSequence getStringValueCS() => java.lang.CharSequence.Cast(getStringValue());
@@ -28,6 +29,21 @@ namespace net.sf.saxon.value
         public override string getStringValue() => value;
         public override bool Equals(object o) => o is StringValue s && s.GetType() == GetType() && s.value == value;
         public override int GetHashCode() => value.GetHashCode();
+    }
+
+    public class UntypedAtomicValue : StringValue { public UntypedAtomicValue(java.lang.CharSequence value) : base(value) { } }
+
+    public class AnyURIValue : StringValue { public AnyURIValue(string value) : base(java.lang.CharSequence.Cast(value)) { } }
+
+    // The items of a list-typed value.
+    public sealed class AtomicArray : AtomicSequence
+    {
+        private readonly List<Item> values;
+        public AtomicArray(IEnumerable<AtomicValue> values) { this.values = new List<Item>(values); }
+        public Item head() => itemAt(0);
+        public SequenceIterator iterate() => new SequenceExtent(values).iterate();
+        public int getLength() => values.Count;
+        public Item itemAt(int n) => n >= 0 && n < values.Count ? values[n] : null;
     }
 
     public sealed class BooleanValue : AtomicValue
@@ -48,9 +64,12 @@ namespace net.sf.saxon.value
         public int compareTo(long other) => getDoubleValue().CompareTo(other);
         public override bool Equals(object o) => o is NumericValue n && n.getDoubleValue() == getDoubleValue();
         public override int GetHashCode() => getDoubleValue().GetHashCode();
+        public override object getSchemaComparable() => getDoubleValue();
     }
 
-    public abstract class IntegerValue : NumericValue
+    public abstract class DecimalValue : NumericValue { }
+
+    public abstract class IntegerValue : DecimalValue
     {
         public abstract long longValue();
         internal virtual BigInteger big() => longValue();
@@ -79,7 +98,7 @@ namespace net.sf.saxon.value
         public override string getStringValue() => value.ToString(CultureInfo.InvariantCulture);
     }
 
-    public sealed class BigDecimalValue : NumericValue
+    public sealed class BigDecimalValue : DecimalValue
     {
         private readonly BigDecimal value;
         public BigDecimalValue(BigDecimal value) { this.value = value; }

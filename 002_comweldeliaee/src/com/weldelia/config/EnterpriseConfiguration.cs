@@ -1,6 +1,20 @@
+using System.Collections.Generic;
+using net.sf.saxon.lib;
+using net.sf.saxon.om;
+
 namespace com.weldelia.config
 {
     public class EnterpriseConfiguration : ProfessionalConfiguration
     {
+        private readonly SchemaURIResolver schemaURIResolver = new com.weldelia.ee.schema.sdoc.StandardSchemaResolver();
+        private readonly List<NodeInfo> importedComponents = new List<NodeInfo>();
+
+        public virtual SchemaURIResolver getSchemaURIResolver() => schemaURIResolver;
+
+        // Occurrence counts above these (minOccurs, maxOccurs) are approximated when content models become automata.
+        public virtual int[] getOccurrenceLimits() => new[] { 100, 250 };
+
+        // Compiled schema component documents are kept as they are imported.
+        public virtual void importComponents(NodeInfo componentModel) => importedComponents.Add(componentModel);
     }
 }
