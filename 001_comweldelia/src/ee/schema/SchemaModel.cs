@@ -196,13 +196,13 @@ public class UserComplexType : SchemaStructure, ComplexType, UserSchemaComponent
     internal StructuredQName baseName;
     internal string derivation;
     internal bool simple;
-    internal Particle particle;
+    internal readonly ContentType content = new ContentType();
+    internal Particle particle { get => content.particle; set => content.particle = value; }
     internal readonly List<Declaration> attributes = new List<Declaration>();
     internal AttributeWildcard attributeWildcard;
-    private SchemaType simpleContentType;
     private FiniteStateMachine machine;
-    public bool isSimpleContent() => simpleContentType != null;
-    public SchemaType getSimpleContentType() => simpleContentType;
+    public bool isSimpleContent() => content.simpleTypeDefinition != null;
+    public SchemaType getSimpleContentType() => content.simpleTypeDefinition;
     public FiniteStateMachine getFiniteStateMachine() => machine;
     public void makeAutomaton(SchemaCompiler compiler)
     {
@@ -218,7 +218,7 @@ public class UserComplexType : SchemaStructure, ComplexType, UserSchemaComponent
         if (b is UserComplexType c)
         {
             ok &= c.validate(compiler);
-            if (simple && (simpleContentType = c.simpleContentType) == null) ok = fail(compiler, "The base of a type with simple content must have simple content");
+            if (simple && (content.simpleTypeDefinition = c.content.simpleTypeDefinition) == null) ok = fail(compiler, "The base of a type with simple content must have simple content");
             if (derivation == "extension")
             {
                 particle = particle == null ? c.particle : c.particle == null ? particle : new ModelGroupParticle(new ModelGroup { contentModel = { items = { c.particle, particle } } });
@@ -233,7 +233,7 @@ public class UserComplexType : SchemaStructure, ComplexType, UserSchemaComponent
                 compiler.scheduleAutomatonCheck(c, this);
             }
         }
-        else if (b != null) ok &= simple ? (simpleContentType = b) != null : fail(compiler, "The base of a type with complex content must be a complex type");
+        else if (b != null) ok &= simple ? (content.simpleTypeDefinition = b as SimpleType) != null : fail(compiler, "The base of a type with complex content must be a complex type");
         else ok &= baseName == null;
         ok &= attributeWildcard?.validate(compiler) != false;
         if (particle != null) compiler.scheduleAutomaton(this);

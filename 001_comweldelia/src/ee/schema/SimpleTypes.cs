@@ -93,3 +93,17 @@ public class EnumerationFacetSet : Facet
             catch (XPathException e) { throw new SchemaException("The enumeration value " + v + " is not valid for " + @base.getDescription() + ": " + e.getMessage()); }
     }
 }
+
+public class TotalDigitsFacet : DigitsFacet
+{
+    public override string getName() => "totalDigits";
+    public override void setValue(string value) => setNumericValue(parse(value, 1, getName()));
+    internal static int parse(string value, int min, string facet) => int.TryParse(value, out int n) && n >= min ? n
+        : throw new SchemaException("The value of " + facet + " must be an integer of at least " + min + ", not " + value);
+}
+
+public class FractionDigitsFacet : DigitsFacet
+{
+    public override string getName() => "fractionDigits";
+    public override void setValue(string value) => setNumericValue(TotalDigitsFacet.parse(value, 0, getName()));
+}

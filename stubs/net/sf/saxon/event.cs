@@ -103,6 +103,31 @@ namespace net.sf.saxon.@event
         public abstract void append(Item item, Location location, int properties);
     }
 
+    // A receiver that ignores the events its subclass does not take.
+    public abstract class AbstractReceiver : Receiver
+    {
+        private PipelineConfiguration pipe;
+        public void setPipelineConfiguration(PipelineConfiguration pipe) => this.pipe = pipe;
+        public PipelineConfiguration getPipelineConfiguration() => pipe;
+        public Configuration getConfiguration() => pipe.getConfiguration();
+        public void open() { }
+        public void startDocument(int properties) { }
+        public void endDocument() { }
+        public abstract void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties);
+        public abstract void endElement();
+        public abstract void characters(CharSequence chars, Location location, int properties);
+        public void processingInstruction(string name, CharSequence data, Location location, int properties) { }
+        public void comment(CharSequence content, Location location, int properties) { }
+        public void append(Item item, Location location, int properties) { }
+        public abstract void close();
+        public abstract bool usesTypeAnnotations();
+    }
+
+    public static class ReceiverOption
+    {
+        public static bool contains(int options, int option) => (options & option) == option;
+    }
+
     // Takes items appended to a tree under construction: nodes are copied as events, atomic values become text.
     public class TreeReceiver : ProxyReceiver
     {

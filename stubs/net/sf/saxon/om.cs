@@ -268,8 +268,10 @@ namespace net.sf.saxon.type
     }
 
     // xs:untyped, the type of elements that were not validated.
-    public sealed class Untyped : SchemaType
+    public sealed class Untyped : ComplexType
     {
+        public bool isSimpleContent() => false;
+        public SchemaType getSimpleContentType() => null;
         private static readonly Untyped instance = new Untyped();
         public static Untyped getInstance() => instance;
         public string getDescription() => "xs:untyped";

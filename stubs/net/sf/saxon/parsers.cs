@@ -58,6 +58,13 @@ namespace net.sf.saxon.query
 
 namespace net.sf.saxon.pattern
 {
+    public class Pattern
+    {
+        private readonly type.UType uType;
+        public Pattern(type.UType uType) { this.uType = uType; }
+        public type.UType getUType() => uType;
+    }
+
     public class PatternParser30 : XPathParser
     {
         public PatternParser30() { setLanguage(ParsedLanguage.XSLT_PATTERN, 30); }

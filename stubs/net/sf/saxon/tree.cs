@@ -201,6 +201,19 @@ namespace net.sf.saxon.tree.linked
     }
 }
 
+namespace net.sf.saxon.tree.util
+{
+    public sealed class FastStringBuffer
+    {
+        private readonly System.Text.StringBuilder buffer;
+        public FastStringBuffer(int capacity) { buffer = new System.Text.StringBuilder(capacity); }
+        public void setLength(int length) => buffer.Length = length;
+        public FastStringBuffer cat(CharSequence s) { buffer.Append(s.toString()); return this; }
+        public string toString() => buffer.ToString();
+        public override string ToString() => buffer.ToString();
+    }
+}
+
 namespace net.sf.saxon.tree.tiny
 {
     public sealed class Statistics { }

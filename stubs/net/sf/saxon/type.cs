@@ -17,8 +17,9 @@ namespace net.sf.saxon.type
     {
         public static readonly BuiltInAtomicType DECIMAL = new BuiltInAtomicType(515), INTEGER = new BuiltInAtomicType(533), FLOAT = new BuiltInAtomicType(516), DOUBLE = new BuiltInAtomicType(517);
         public static readonly BuiltInAtomicType STRING = new BuiltInAtomicType(513), BOOLEAN = new BuiltInAtomicType(514), NON_NEGATIVE_INTEGER = new BuiltInAtomicType(533, 534);
+        public static readonly BuiltInAtomicType gub = new BuiltInAtomicType(631);
         private static readonly Dictionary<string, BuiltInAtomicType> byName = new Dictionary<string, BuiltInAtomicType> { ["string"] = STRING, ["boolean"] = BOOLEAN,
-            ["decimal"] = DECIMAL, ["float"] = FLOAT, ["double"] = DOUBLE, ["integer"] = INTEGER, ["nonNegativeInteger"] = NON_NEGATIVE_INTEGER };
+            ["decimal"] = DECIMAL, ["float"] = FLOAT, ["double"] = DOUBLE, ["integer"] = INTEGER, ["nonNegativeInteger"] = NON_NEGATIVE_INTEGER, ["untypedAtomic"] = gub };
         private readonly int primitiveType, fingerprint;
         private BuiltInAtomicType(int primitiveType, int fingerprint = 0) { this.primitiveType = primitiveType; this.fingerprint = fingerprint == 0 ? primitiveType : fingerprint; }
         public int getPrimitiveType() => primitiveType;
@@ -59,6 +60,15 @@ namespace net.sf.saxon.type
                 return new ValidationFailure("The string \"" + s + "\" is not a valid " + target.getDescription());
             }
         }
+    }
+
+    // Kinds of item; ELEMENT (hcp) is the one the callers ask about.
+    public sealed class UType
+    {
+        public static readonly UType hcp = new UType(2);
+        private readonly int kinds;
+        private UType(int kinds) { this.kinds = kinds; }
+        public bool overlaps(UType other) => (kinds & other.kinds) != 0;
     }
 
     public interface AtomicType : SimpleType, ItemType

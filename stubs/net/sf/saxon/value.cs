@@ -121,6 +121,7 @@ namespace net.sf.saxon.value
     {
         private readonly long value;
         public Int64Value(long value) { this.value = value; }
+        public Int64Value(long value, BuiltInAtomicType type, bool check) : this(value) { }
         public static IntegerValue makeIntegerValue(long value) => new Int64Value(value);
         public override long longValue() => value;
         public override double getDoubleValue() => value;

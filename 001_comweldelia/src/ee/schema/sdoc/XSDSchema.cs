@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using javax.xml.transform;
 using net.sf.saxon.expr.parser;
+using net.sf.saxon.lib;
 using net.sf.saxon.om;
 using net.sf.saxon.type;
 
@@ -227,6 +228,17 @@ public class XSDSchema
                 case "enumeration":
                     if (!(t.facets.OfType<EnumerationFacetSet>().FirstOrDefault() is EnumerationFacetSet e)) t.facets.Add(e = new EnumerationFacetSet());
                     e.values.Add(v);
+                    break;
+                case "totalDigits": case "fractionDigits": case "Q{" + NamespaceConstant.SAXON + "}distinct":
+                    try
+                    {
+                        Facet facet = name(f) == "totalDigits" ? new TotalDigitsFacet() : name(f) == "fractionDigits" ? new FractionDigitsFacet() : new DistinctFacet();
+                        if (facet is DigitsFacet d) d.setValue(v);
+                        else ((DistinctFacet)facet).setValue(v);
+                        facet.@fixed = f.getAttributeValue("", "fixed") == "true";
+                        t.facets.Add(facet);
+                    }
+                    catch (SchemaException x) { error(x.getMessage(), f); }
                     break;
                 case "simpleType": case "annotation": break;
                 default: compiler.warning("The facet " + f.getDisplayName() + " is not supported and is ignored", new Loc(f.getBaseURI(), -1, -1)); break;
