@@ -147,6 +147,13 @@ namespace net.sf.saxon.pattern
         public bool matches(om.Item item) => item is om.NodeInfo;
     }
 
+    public class Pattern
+    {
+        private readonly type.UType uType;
+        public Pattern(type.UType uType) { this.uType = uType; }
+        public type.UType getUType() => uType;
+    }
+
     public class PatternParser30 : XPathParser
     {
         public PatternParser30() { setLanguage(ParsedLanguage.XSLT_PATTERN, 30); }

@@ -49,7 +49,7 @@ namespace net.sf.saxon.tree.linked
         public string getStringValue() => kind is 1 or 9 ? string.Concat(descendantsOrSelf().Where(n => n.kind == 3).Select(n => n.value)) : value;
         public string getAttributeValue(string uri, string local) => attributes.FirstOrDefault(a => a.getURI() == uri && a.getLocalPart() == local)?.value;
         public NamespaceMap getAllNamespaces() => kind == 1 ? namespaces : null;
-        public SchemaType getSchemaType() => type ?? (kind == 1 ? Untyped.getInstance() : null);
+        public SchemaType getSchemaType() => type ?? (kind == 1 ? Untyped.getInstance() : kind == 2 ? BuiltInAtomicType.gub : null);
         public bool isId() => (properties & 2048) != 0;
         public bool isIdref() => (properties & 4096) != 0;
         public bool isDeleted() => deleted || (parent != null && parent.isDeleted());
@@ -207,6 +207,19 @@ namespace net.sf.saxon.tree.linked
             if (item is NodeInfo node) node.copy(this, properties, location);
             else characters(item.getStringValueCS(), location, properties);
         }
+    }
+}
+
+namespace net.sf.saxon.tree.util
+{
+    public sealed class FastStringBuffer
+    {
+        private readonly System.Text.StringBuilder buffer;
+        public FastStringBuffer(int capacity) { buffer = new System.Text.StringBuilder(capacity); }
+        public void setLength(int length) => buffer.Length = length;
+        public FastStringBuffer cat(CharSequence s) { buffer.Append(s.toString()); return this; }
+        public string toString() => buffer.ToString();
+        public override string ToString() => buffer.ToString();
     }
 }
 

@@ -11,9 +11,10 @@ using BigInteger = System.Numerics.BigInteger;
 
 namespace net.sf.saxon.value
 {
-    public abstract class AtomicValue : Item, ConversionResult
+    public abstract class AtomicValue : Item, ConversionResult, AtomicSequence
     {
         public abstract string getStringValue();
+        public virtual object getSchemaComparable() => getStringValue();
         public virtual ItemType getItemType() => AnyItemType.getInstance();
         public AtomicValue asAtomic() => this;
         public java.lang.CharSequence getStringValueCS() => java.lang.CharSequence.Cast(getStringValue());
@@ -42,6 +43,25 @@ namespace net.sf.saxon.value
         public override string getStringValue() => name.ToString();
     }
 
+    public class UntypedAtomicValue : StringValue
+    {
+        public UntypedAtomicValue(java.lang.CharSequence value) : base(value) { }
+        public override ItemType getItemType() => BuiltInAtomicType.gub;
+    }
+
+    public class AnyURIValue : StringValue { public AnyURIValue(string value) : base(java.lang.CharSequence.Cast(value)) { } }
+
+    // The items of a list-typed value.
+    public sealed class AtomicArray : AtomicSequence
+    {
+        private readonly List<Item> values;
+        public AtomicArray(IEnumerable<AtomicValue> values) { this.values = new List<Item>(values); }
+        public Item head() => itemAt(0);
+        public SequenceIterator iterate() => new SequenceExtent(values).iterate();
+        public int getLength() => values.Count;
+        public Item itemAt(int n) => n >= 0 && n < values.Count ? values[n] : null;
+    }
+
     public sealed class BooleanValue : AtomicValue
     {
         public static readonly BooleanValue TRUE = new BooleanValue(true), FALSE = new BooleanValue(false);
@@ -60,9 +80,12 @@ namespace net.sf.saxon.value
         public int compareTo(long other) => getDoubleValue().CompareTo(other);
         public override bool Equals(object o) => o is NumericValue n && n.getDoubleValue() == getDoubleValue();
         public override int GetHashCode() => getDoubleValue().GetHashCode();
+        public override object getSchemaComparable() => getDoubleValue();
     }
 
-    public abstract class IntegerValue : NumericValue
+    public abstract class DecimalValue : NumericValue { }
+
+    public abstract class IntegerValue : DecimalValue
     {
         public abstract long longValue();
         internal virtual BigInteger big() => longValue();
@@ -91,7 +114,7 @@ namespace net.sf.saxon.value
         public override string getStringValue() => value.ToString(CultureInfo.InvariantCulture);
     }
 
-    public sealed class BigDecimalValue : NumericValue
+    public sealed class BigDecimalValue : DecimalValue
     {
         private readonly BigDecimal value;
         public BigDecimalValue(BigDecimal value) { this.value = value; }
@@ -114,6 +137,7 @@ namespace net.sf.saxon.value
     {
         private readonly long value;
         public Int64Value(long value) { this.value = value; }
+        public Int64Value(long value, BuiltInAtomicType type, bool check) : this(value) { }
         public static IntegerValue makeIntegerValue(long value) => new Int64Value(value);
         public override long longValue() => value;
         public override double getDoubleValue() => value;
