@@ -37,7 +37,7 @@ namespace com.weldelia.ee.stream.om
         public virtual string getDisplayName() => this.name?.getDisplayName() ?? "";
         public virtual string getBaseURI() => this.parent?.getBaseURI();
         public virtual string getStringValue() => this.stringValue ?? throw new net.sf.saxon.trans.XPathException("The string value of a streamed " + this.getDisplayName() + " is not available", "XTDE3430");
-        public virtual SchemaType getSchemaType() => this.type;
+        public virtual SchemaType getSchemaType() => this.type ?? (this.kind == 1 ? Untyped.getInstance() : this.kind == 2 ? BuiltInAtomicType.gub : null);
         public virtual string getAttributeValue(string uri, string local) => null;
         public virtual NamespaceMap getAllNamespaces() => null;
         public virtual bool isId() => false;

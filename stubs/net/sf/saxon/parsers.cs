@@ -165,11 +165,6 @@ namespace net.sf.saxon.pattern
         public override bool matches(om.Item item) => base.matches(item) && ((om.NodeInfo)item).getURI() == uri && ((om.NodeInfo)item).getLocalPart() == localName;
     }
 
-    public abstract class Pattern
-    {
-        public abstract bool matches(om.Item item);
-    }
-
     public class NodeTestPattern : Pattern
     {
         private readonly NodeTest test;
@@ -189,6 +184,16 @@ namespace net.sf.saxon.pattern
             for (om.NodeInfo p = (item as om.NodeInfo)?.getParent(); p != null; p = p.getParent()) depth++;
             return base.matches(item) && (axis == om.AxisInfo.SELF ? depth == 0 : axis == om.AxisInfo.DESCENDANT_OR_SELF || depth > 0 && (axis == om.AxisInfo.DESCENDANT || depth == 1));
         }
+    }
+
+    public class Pattern
+    {
+        private readonly type.UType uType;
+        public Pattern(type.UType uType) { this.uType = uType; }
+        protected Pattern() { }
+        public type.UType getUType() => uType;
+        // Subclasses say which items they match; a pattern known only by the kinds of item it selects is not matched.
+        public virtual bool matches(om.Item item) => throw new System.NotSupportedException("This pattern is known only by the kinds of item it selects");
     }
 
     public class PatternParser30 : XPathParser

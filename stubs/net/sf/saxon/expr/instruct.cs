@@ -1,4 +1,5 @@
-// Stand-in for the host engine's net.sf.saxon.expr.instruct package: the compiled executable and a sequential for-each.
+// Stand-in for the host engine's net.sf.saxon.expr.instruct package: the compiled executable, global parameters and a sequential for-each.
+using System.Collections.Generic;
 using net.sf.saxon.@event;
 using net.sf.saxon.expr.parser;
 using net.sf.saxon.om;
@@ -87,6 +88,13 @@ namespace net.sf.saxon.expr.instruct
                 }
             }
         }
+    }
+
+    public class GlobalParam { }
+
+    public class GlobalParameterSet : Dictionary<StructuredQName, Sequence>
+    {
+        public void put(StructuredQName name, Sequence value) => this[name] = value;
     }
 
     public class UserFunction
