@@ -17,7 +17,7 @@ namespace com.weldelia.ee.stream.watch
         Trigger makeWatch(WatchManager watchManager, ItemFeed next, XPathContext context);
     }
 
-    // Takes the events of a streamed document and hands each node, as a fleeting node, to the triggers.
+    // Takes the events of a streamed document and hands each node but attributes and namespaces, as a fleeting node, to the triggers.
     public class WatchManager : Receiver
     {
         private PipelineConfiguration pipe;
