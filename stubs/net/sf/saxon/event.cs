@@ -129,6 +129,23 @@ namespace net.sf.saxon.@event
         public virtual void close() => nextReceiver.close();
         public virtual bool usesTypeAnnotations() => nextReceiver.usesTypeAnnotations();
     }
+
+    // Passes document events on with their type annotations removed: elements untyped, attributes untypedAtomic.
+    public class TypeStrippingFilter : ProxyReceiver
+    {
+        public TypeStrippingFilter(Receiver next) : base(next) { }
+
+        public override void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties)
+        {
+            AttributeMap untyped = EmptyAttributeMap.getInstance();
+            for (var it = attributes.iterator(); it.hasNext();)
+            {
+                var a = (AttributeInfo)it.next();
+                untyped = untyped.put(new AttributeInfo(a.getNodeName(), BuiltInAtomicType.gub, a.getValue(), location, a.getProperties()));
+            }
+            base.startElement(elemName, Untyped.getInstance(), untyped, namespaces, location, properties);
+        }
+    }
 }
 
 namespace net.sf.saxon.s9api

@@ -69,23 +69,7 @@ namespace net.sf.saxon
         public NamePool getNamePool() => namePool;
         public virtual ErrorReporter makeErrorReporter() => new StandardErrorReporter();
         public @event.PipelineConfiguration makePipelineConfiguration() => new @event.PipelineConfiguration(this);
-        public @event.Receiver getAnnotationStripper(@event.Receiver destination) => new AnnotationStripper(destination);
-
-        // Passes document events on with their type annotations removed.
-        private sealed class AnnotationStripper : @event.ProxyReceiver
-        {
-            internal AnnotationStripper(@event.Receiver next) : base(next) { }
-            public override void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, s9api.Location location, int properties)
-            {
-                AttributeMap untyped = EmptyAttributeMap.getInstance();
-                for (var it = attributes.iterator(); it.hasNext();)
-                {
-                    var a = (AttributeInfo)it.next();
-                    untyped = untyped.put(new AttributeInfo(a.getNodeName(), null, a.getValue(), location, a.getProperties()));
-                }
-                base.startElement(elemName, Untyped.getInstance(), untyped, namespaces, location, properties);
-            }
-        }
+        public @event.Receiver getAnnotationStripper(@event.Receiver destination) => new @event.TypeStrippingFilter(destination);
 
         public virtual void setConfigurationProperty(Feature feature, object value)
         {
