@@ -1,4 +1,4 @@
-// Stand-in for org.xml.sax: the SAX input source.
+// Stand-in for org.xml.sax: the SAX input source, reader, filter, content handler and attributes.
 namespace org.xml.sax
 {
     public class InputSource

@@ -55,7 +55,7 @@ namespace com.weldelia.ee.stream.om
                 AxisInfo.ATTRIBUTE => this.attributeNodes(),
                 _ => throw new net.sf.saxon.trans.XPathException("The " + AxisInfo.axisName[axisNumber] + " axis is not available on a streamed node", "XTSE3430")
             };
-            return new FleetingIterator(nodes.GetEnumerator());
+            return new NodeListIterator(nodes);
         }
 
         private static IEnumerable<Item> Axis(NodeInfo node, int axis)
@@ -68,13 +68,6 @@ namespace com.weldelia.ee.stream.om
         public virtual void copy(Receiver output, int copyOptions, Location location)
         {
             throw new net.sf.saxon.trans.XPathException("A streamed node cannot be copied after its events have passed", "XTDE3430");
-        }
-
-        private sealed class FleetingIterator : AxisIterator
-        {
-            private readonly IEnumerator<Item> e;
-            internal FleetingIterator(IEnumerator<Item> e) { this.e = e; }
-            public Item next() => this.e.MoveNext() ? this.e.Current : null;
         }
     }
 

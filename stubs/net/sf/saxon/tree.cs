@@ -8,18 +8,6 @@ using net.sf.saxon.tree.iter;
 using net.sf.saxon.type;
 using CharSequence = java.lang.CharSequence;
 
-namespace net.sf.saxon.tree.iter
-{
-    public interface AxisIterator : SequenceIterator { }
-
-    internal sealed class NodeListIterator : AxisIterator
-    {
-        private readonly IEnumerator<Item> e;
-        internal NodeListIterator(IEnumerable<Item> nodes) { e = nodes.ToList().GetEnumerator(); }
-        public Item next() => e.MoveNext() ? e.Current : null;
-    }
-}
-
 namespace net.sf.saxon.tree.linked
 {
     // A node of any kind (1 element, 2 attribute, 3 text, 7 processing instruction, 8 comment, 9 document).
