@@ -75,6 +75,8 @@ namespace Weldelia.Tests
             var visitor = new ExpressionVisitor(config);
             Assert.Equal("XUTY0012", Code(() => new RenameExpression(L(Str("a")), L(Str("b")), ns, "", false).typeCheck(visitor, null)));
             Assert.Equal("XPTY0004", Code(() => Rename(a, new Int64Value(1)).typeCheck(visitor, null)));
+            var none = new net.sf.saxon.expr.instruct.ForEach(L(EmptySequence.getInstance()), L(Str("x")), false, null);
+            Assert.Equal("XUDY0027", Code(() => new RenameExpression(none, L(Str("b")), ns, "", false).typeCheck(visitor, null).evaluatePendingUpdates(context, new PendingUpdateListImpl())));
         }
 
         [Fact]

@@ -64,13 +64,30 @@ namespace net.sf.saxon.expr.parser
 
     public class TypeChecker
     {
-        // Only a literal's value is known before evaluation, so only a literal can fail the check here.
+        // A literal's value is checked now; any other operand is checked each time it is evaluated.
         public Expression staticTypeCheck(Expression exp, value.SequenceType required, RoleDiagnostic role, ExpressionVisitor visitor)
         {
-            if (exp is not Literal literal || required.matches(literal.getValue())) return exp;
+            if (exp is not Literal literal) return new CheckedExpression(exp, required, role);
+            check(literal.getValue(), required, role, exp);
+            return exp;
+        }
+
+        private static om.GroundedValue check(om.GroundedValue value, value.SequenceType required, RoleDiagnostic role, Expression exp)
+        {
+            if (required.matches(value)) return value;
             var e = new trans.XPathException("The supplied value does not match the required type of " + role.getMessage(), role.getErrorCode());
             e.setLocation(exp.getLocation());
             throw e;
+        }
+
+        private sealed class CheckedExpression : Expression
+        {
+            private readonly Expression exp;
+            private readonly value.SequenceType required;
+            private readonly RoleDiagnostic role;
+            internal CheckedExpression(Expression exp, value.SequenceType required, RoleDiagnostic role) { this.exp = exp; this.required = required; this.role = role; }
+            public override om.SequenceIterator iterate(XPathContext context) => check(value.SequenceExtent.makeSequenceExtent(exp.iterate(context)), required, role, this).iterate();
+            public override void export(trace.ExpressionPresenter @out) => exp.export(@out);
         }
     }
 
