@@ -14,7 +14,6 @@ namespace java.io
     public class BufferedReader : Reader
     {
         public BufferedReader(Reader reader) { inner = reader.inner; }
-        public string readLine() => inner.ReadLine();
     }
 
     public class IOException : java.lang.Exception { public IOException(string message) : base(message) { } }

@@ -200,7 +200,6 @@ namespace java.lang.reflect
         public string getName() => method.Name;
         public int getParameterCount() => method.GetParameters().Length;
         public Class[] getParameterTypes() => method.GetParameters().Select(p => Class.of(p.ParameterType)).ToArray();
-        public Class getReturnType() => Class.of(method.ReturnType);
         public object invoke(object target, object[] args)
         {
             try { return method.Invoke(target, args); }

@@ -177,9 +177,7 @@ namespace net.sf.saxon.expr
 
     public class PackageData
     {
-        private int localLicenseId = -1;
-        public int getLocalLicenseId() => localLicenseId;
-        public void setLocalLicenseId(int id) => localLicenseId = id;
+        public int getLocalLicenseId() => -1;
         public s9api.HostLanguage getHostLanguage() => s9api.HostLanguage.XQUERY;
     }
 

@@ -58,7 +58,6 @@ namespace net.sf.saxon
         public TypeChecker getTypeChecker(bool backwardsCompatible) => new TypeChecker();
         public Logger getLogger() => logger;
         public void setSerializerFactory(SerializerFactory factory) => serializerFactory = factory;
-        public SerializerFactory getSerializerFactory() => serializerFactory;
         public void setDynamicLoader(DynamicLoader loader) => dynamicLoader = loader;
         public void setStaticQueryContextFactory(StaticQueryContextFactory factory) => staticQueryContextFactory = factory;
         public StaticQueryContext newStaticQueryContext() => staticQueryContextFactory.newStaticQueryContext(this, false);

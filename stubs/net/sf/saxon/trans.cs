@@ -23,7 +23,6 @@ namespace net.sf.saxon.trans
 
         public void setErrorCode(string code) => errorCode = code;
         public string getErrorCodeLocalPart() => errorCode;
-        public XPathContext getXPathContext() => context;
         public void setXPathContext(XPathContext context) => this.context = context;
         public void maybeSetContext(XPathContext context) => this.context ??= context;
         public void setLocation(s9api.Location location) => this.location = location;

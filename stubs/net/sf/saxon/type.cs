@@ -181,9 +181,7 @@ namespace net.sf.saxon.type
 
     public class JavaExternalObjectType : ItemType
     {
-        private readonly java.lang.Class javaClass;
-        public JavaExternalObjectType(Configuration config, java.lang.Class javaClass) { this.javaClass = javaClass; }
-        public java.lang.Class getJavaClass() => javaClass;
+        public JavaExternalObjectType(Configuration config, java.lang.Class javaClass) { }
     }
 
     public class TypeHierarchy

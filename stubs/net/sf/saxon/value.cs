@@ -232,6 +232,5 @@ namespace net.sf.saxon.value
         }
         public static SequenceType makeSequenceType(ItemType primaryType, int cardinality) => new SequenceType(primaryType, cardinality);
         public ItemType getPrimaryType() => primaryType;
-        public int getCardinality() => cardinality;
     }
 }
