@@ -27,6 +27,7 @@ namespace Weldelia.Tests
     public class Calc
     {
         public long Add(long a, long b) => a + b;
+        public static string Greet(long n, string who) => who;
         public string Greet(string who) => "hello " + who;
         public string Greet(string who, string how) => how + " " + who;
         public static long Twice(long a) => 2 * a;
@@ -104,6 +105,10 @@ namespace Weldelia.Tests
             config.bindExtensions("urn:calc", typeof(Calc));
             Function twice = list.getFunctionItem(new SymbolicName.F(new StructuredQName("c", "urn:calc", "Twice"), 1), null);
             Assert.Equal("42", twice.call(NewContext(config), new[] { (Sequence)new Int64Value(21) }).head().getStringValue());
+            var java = (JavaExtensionLibrary)config.getExtensionBinder("java");
+            config.setConfigurationProperty(Feature.STRICT_JAVA_URI_FORMAT, true);
+            Assert.Null(java.getFunctionItem(new SymbolicName.F(new StructuredQName("c", "urn:x/Weldelia.Tests.Calc", "Twice"), 1), null));
+            Assert.NotNull(java.getFunctionItem(new SymbolicName.F(new StructuredQName("c", "java:Weldelia.Tests.Calc", "Twice"), 1), null));
 
             Assert.True(config.isExtensionElementAvailable(new StructuredQName("saxon", "http://saxon.sf.net/", "while")));
             Assert.True(config.isExtensionElementAvailable(new StructuredQName("saxon", "http://icl.com/saxon", "output")));
@@ -127,7 +132,7 @@ namespace Weldelia.Tests
             Assert.Equal(XPathParser.ParsedLanguage.XQUERY, xq.getLanguage());
             Assert.Equal(31, xq.getLanguageVersion());
             Assert.IsNotType<XQueryParserExtensionPE>(xq.getParserExtension());
-            Assert.IsType<XPathParser>(config.newExpressionParser("XP", false, 31));
+            Assert.Equal(20, Assert.IsType<XPathParser>(config.newExpressionParser("XP", false, 20)).getLanguageVersion());
             Assert.IsType<PatternParser30>(config.newExpressionParser("PATTERN", false, 30));
             Assert.Throws<java.lang.IllegalArgumentException>(() => config.newExpressionParser("XQ", true, 31));
             Assert.Equal("Unknown XQuery version 20", Assert.Throws<java.lang.IllegalArgumentException>(() => config.newExpressionParser("XQ", false, 20)).getMessage());
@@ -151,6 +156,8 @@ namespace Weldelia.Tests
             java.lang.Class calc = java.lang.Class.of(typeof(Calc));
             Assert.Same(config.getJavaExternalObjectType(calc), config.getJavaExternalObjectType(calc));
             Assert.NotSame(config.getJavaExternalObjectType(calc), config.getJavaExternalObjectType(java.lang.Class.of(typeof(string))));
+            Assert.True(config.getJavaExternalObjectType(calc).matches(new ObjectValue(new Calc())));
+            Assert.False(config.getJavaExternalObjectType(calc).matches(new ObjectValue("s")));
             var modeName = new StructuredQName("", "", "m");
             Assert.Same(modeName, Assert.IsType<ModePE>(config.makeMode(modeName, null)).getModeName());
             Assert.IsType<PackageLoaderPE>(config.makePackageLoader());
@@ -163,6 +170,8 @@ namespace Weldelia.Tests
             Assert.IsType<XQUpdate10FunctionSet>(config.getXQueryUpdateFunctionSet());
             Expression lookup = config.makeObjectLookupExpression(new Literal(new ObjectValue(new Calc())), new Literal((GroundedValue)Str("Add")));
             Assert.Null(Assert.IsType<ObjectLookupExpression>(lookup).iterate(NewContext(config)).next());
+            Assert.Null(config.makeObjectLookupExpression(new Literal(EmptySequence.getInstance()), new Literal((GroundedValue)Str("Add"))).iterate(NewContext(config)).next());
+            Assert.Equal("XPTY0004", Assert.Throws<XPathException>(() => config.makeObjectLookupExpression(new Literal((GroundedValue)Str("s")), new Literal((GroundedValue)Str("Add"))).iterate(NewContext(config))).getErrorCodeLocalPart());
             Source sax = XmlSource("<a/>");
             Assert.Same(sax, config.resolveSource(sax, config));
             Assert.Throws<LicenseException>(() => config.resolveSource(new PullSource(), config));
@@ -183,6 +192,8 @@ namespace Weldelia.Tests
             Sequence sum = add.call(context, new[] { (Sequence)new ObjectValue(new Calc()), new Int64Value(2), new Int64Value(3) });
             Assert.Equal("5", sum.head().getStringValue());
             Assert.Equal("hi you", ((Function)map.get("Greet_2")).call(context, new[] { new ObjectValue(new Calc()), Str("you"), Str("hi") }).head().getStringValue());
+            Assert.Equal("hello you", ((Function)map.get("Greet_1")).call(context, new[] { new ObjectValue(new Calc()), Str("you") }).head().getStringValue());
+            Assert.Equal("XPTY0004", Assert.Throws<XPathException>(() => add.call(context, new[] { (Sequence)new ObjectValue(new Calc()), Str("2"), new Int64Value(3) })).getErrorCodeLocalPart());
             Assert.Equal(1, ObjectMap.makeMethodMap(config, java.lang.Class.of(typeof(Calc)), "Add").size());
 
             Assert.Equal(0, ObjectMap.toMap(config, new ObjectValue(new Calc()), null).size());

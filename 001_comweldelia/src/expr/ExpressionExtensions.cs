@@ -41,7 +41,10 @@ namespace com.weldelia.expr
 
         public override SequenceIterator iterate(XPathContext context)
         {
-            ObjectValue value = (ObjectValue)this.lhs.evaluateItem(context);
+            Item item = this.lhs.evaluateItem(context);
+            if (item == null)
+                return EmptySequence.getInstance().iterate();
+            ObjectValue value = item as ObjectValue ?? throw new net.sf.saxon.trans.XPathException("The left-hand side of a lookup is not an external object", "XPTY0004", context);
             StringValue key = new StringValue(this.rhs.evaluateItem(context).getStringValueCS());
             Sequence entry = context.getConfiguration().externalObjectAsMap(value, key.getStringValue()).get(key);
             return (entry ?? EmptySequence.getInstance()).iterate();

@@ -98,13 +98,18 @@ namespace net.sf.saxon
         public virtual TypeAliasManager makeTypeAliasManager() => new TypeAliasManager();
         public virtual StyleNodeFactory makeStyleNodeFactory(Compilation compilation) => new StyleNodeFactory(this, compilation);
 
-        public virtual XPathParser newExpressionParser(string language, bool updating, int languageVersion) => language switch
+        public virtual XPathParser newExpressionParser(string language, bool updating, int languageVersion)
         {
-            "XQ" => new XQueryParser(),
-            "XP" => new XPathParser(),
-            "PATTERN" => new PatternParser30(),
-            _ => throw new java.lang.IllegalArgumentException("Unknown expression language " + language)
-        };
+            XPathParser parser = language switch
+            {
+                "XQ" => new XQueryParser(),
+                "XP" => new XPathParser(),
+                "PATTERN" => new PatternParser30(),
+                _ => throw new java.lang.IllegalArgumentException("Unknown expression language " + language)
+            };
+            parser.setLanguage(parser.getLanguage(), languageVersion);
+            return parser;
+        }
 
         public virtual BuiltInFunctionSet getXQueryUpdateFunctionSet() => null;
         public virtual SystemFunction bindSaxonExtensionFunction(string localName, int arity) =>

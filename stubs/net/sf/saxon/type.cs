@@ -181,7 +181,9 @@ namespace net.sf.saxon.type
 
     public class JavaExternalObjectType : ItemType
     {
-        public JavaExternalObjectType(Configuration config, java.lang.Class javaClass) { }
+        private readonly java.lang.Class javaClass;
+        public JavaExternalObjectType(Configuration config, java.lang.Class javaClass) { this.javaClass = javaClass; }
+        public bool matches(om.Item item) => item is value.ObjectValue o && javaClass.type.IsInstanceOfType(o.getObject());
     }
 
     public class TypeHierarchy

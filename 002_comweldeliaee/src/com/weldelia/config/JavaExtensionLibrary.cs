@@ -9,7 +9,7 @@ using net.sf.saxon.value;
 namespace com.weldelia.config
 {
     // Binds extension function calls to public methods of a class named in the function's namespace URI,
-    // "java:" + class name (a query such as "?void=this" is ignored). Unless the strict format is required,
+    // "java:" + class name (the query "?void=this" binds instance methods only). Unless the strict format is required,
     // the last segment of any other URI is taken as the class name. An instance method takes its target
     // object as an extra first argument; a leading XPathContext parameter is supplied by the processor.
     public class JavaExtensionLibrary : FunctionLibrary
@@ -56,7 +56,7 @@ namespace com.weldelia.config
             if (cl == null)
                 return null;
             int arity = functionName.getArity();
-            System.Reflection.MethodInfo method = cl.type.GetMethods().FirstOrDefault(m => m.Name == name.getLocalPart() && arity == (m.IsStatic ? 0 : 1)
+            System.Reflection.MethodInfo method = cl.type.GetMethods().FirstOrDefault(m => m.Name == name.getLocalPart() && !(m.IsStatic && name.getURI().EndsWith("?void=this")) && arity == (m.IsStatic ? 0 : 1)
                 + m.GetParameters().Count(p => p.ParameterType != typeof(XPathContext)));
             if (method == null)
                 return null;
@@ -79,8 +79,17 @@ namespace com.weldelia.config
             public Sequence call(XPathContext context, Sequence[] arguments)
             {
                 int next = this.method.IsStatic ? 0 : 1;
-                object target = this.method.IsStatic ? null : ((ObjectValue)arguments[0].head()).getObject();
-                object[] args = this.method.GetParameters().Select(p => p.ParameterType == typeof(XPathContext) ? context : toDotNet(arguments[next++].head(), p.ParameterType)).ToArray();
+                object target;
+                object[] args;
+                try
+                {
+                    target = this.method.IsStatic ? null : ((ObjectValue)arguments[0].head()).getObject();
+                    args = this.method.GetParameters().Select(p => p.ParameterType == typeof(XPathContext) ? context : toDotNet(arguments[next++].head(), p.ParameterType)).ToArray();
+                }
+                catch (System.Exception e) when (e is System.InvalidCastException or System.FormatException)
+                {
+                    throw new XPathException("An argument of " + this.method.Name + " does not convert to its parameter type", "XPTY0004", context);
+                }
                 return fromDotNet(new java.lang.reflect.Method(this.method).invoke(target, args));
             }
 

@@ -121,7 +121,7 @@ namespace com.weldelia.config
       {
         this.internalSetBooleanProperty(Feature.STRICT_JAVA_URI_FORMAT, value);
         bool flag = Configuration.requireBoolean(feature.name, value);
-        ((JavaExtensionLibrary) this.getExtensionBinder("java")).setStrictJavaUriFormat(!flag);
+        ((JavaExtensionLibrary) this.getExtensionBinder("java")).setStrictJavaUriFormat(flag);
       }
       else if (feature == Feature.LICENSE_FILE_LOCATION)
       {
