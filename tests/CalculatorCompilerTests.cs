@@ -17,7 +17,7 @@ namespace Weldelia.Tests
         static AtomicValue F(float v) => new FloatValue(v);
 
         // The calculator's emitted code, compiled by the CompilerService over the two operands and run.
-        static Item Run(CC calculator, AtomicValue a, AtomicValue b)
+        static Item Run(CC calculator, GroundedValue a, GroundedValue b)
         {
             calculator.setExpressions(new Literal(a), new Literal(b));
             return new CompilerService().compile(calculator, null)(ConfigurationTests.NewContext(ConfigurationTests.NewConfig()));
@@ -65,6 +65,8 @@ namespace Weldelia.Tests
                 Item r = Run(c, a, b);
                 Assert.True(result == r.getStringValue() && type == r.GetType(), c.GetType().Name + " gave " + r.GetType().Name + " " + r.getStringValue());
             }
+            Assert.Null(Run(new CC.IntegerPlusInteger(), EmptySequence.getInstance(), I(1)));
+            Assert.Null(Run(new CC.AnyTimesAny(), I(1), EmptySequence.getInstance()));
         }
 
         [Fact]

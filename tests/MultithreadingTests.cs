@@ -70,6 +70,12 @@ namespace Weldelia.Tests
             Mfe(one, "1").processLeavingTail(sink = new Sink(), NewContext(config));
             Assert.Equal(seq, sink.got);
             Assert.Equal(new[] { Environment.CurrentManagedThreadId }, one.threads.Keys);
+            var none = new Twice();
+            Assert.Equal(seq, Longs(Mfe(none, "0").iterate(NewContext(config))));
+            Assert.Equal(new[] { Environment.CurrentManagedThreadId }, none.threads.Keys);
+            XPathContext c = NewContext(config);
+            c.setLocalVariable(0, new Int64Value(7));
+            Assert.Equal(Enumerable.Repeat(7L, 50), Longs(Mfe(new VariableReference(new LetExpression(0, null)), "4").iterate(c)));
         }
 
         [Fact]

@@ -94,6 +94,11 @@ namespace Weldelia.Tests
             Assert.Equal("SXSQ0004", e.getErrorCodeLocalPart());
             Assert.Contains("Failed to prepare query {SELEKT ?}", e.getMessage());
             Assert.Equal("XPTY0004", Assert.Throws<XPathException>(() => Call("table", Str("books"), Str("books"))).getErrorCodeLocalPart());
+            e = Assert.Throws<XPathException>(() => Call("query", connection, Str("books"), Str("title"), Str("year > ?")));
+            Assert.Equal("SXSQ0004", e.getErrorCodeLocalPart());
+            Assert.StartsWith("sql:query() failed: Must add values for the following parameters", e.getMessage());
+            var f = (Function)Call("prepared-query", connection, Str("SELECT title FROM books WHERE year > ? AND year < ?"));
+            Assert.All(new[] { 1, 3 }, n => Assert.Equal("XPTY0004", Assert.Throws<XPathException>(() => f.call(context, new Sequence[n])).getErrorCodeLocalPart()));
         }
 
         [Fact]

@@ -47,7 +47,7 @@ namespace java.sql
         internal static T run<T>(System.Func<T> f)
         {
             try { return f(); }
-            catch (SqliteException e) { throw new SQLException(e.Message, e); }
+            catch (System.Exception e) { throw new SQLException(e.Message, e); }
         }
     }
 

@@ -106,7 +106,7 @@ public class MultithreadedForEach : ForEach
 		int numberOfThreads = evaluateThreads(context);
 		XPathContextMinor newContext = context.newMinorContext();
 		newContext.trackFocus(getSelect().iterate(context));
-		return new MultithreadedContextMappingIterator(getAction(), newContext, numberOfThreads);
+		return numberOfThreads <= 1 ? base.iterate(context) : new MultithreadedContextMappingIterator(getAction(), newContext, numberOfThreads);
 	}
 
 	public override string getExpressionName()

@@ -24,7 +24,7 @@ namespace net.sf.saxon.expr
         internal XPathContextMinor(Controller controller) { this.controller = controller; }
         public Configuration getConfiguration() => controller.getConfiguration();
         public Controller getController() => controller;
-        public XPathContextMajor newContext() => new XPathContextMajor(controller) { currentIterator = currentIterator };
+        public XPathContextMajor newContext() => new XPathContextMajor(controller) { currentIterator = currentIterator, locals = new System.Collections.Generic.Dictionary<int, Sequence>(locals) };
         public XPathContextMinor newMinorContext() => new XPathContextMinor(controller) { currentIterator = currentIterator, locals = locals };
         public FocusIterator getCurrentIterator() => currentIterator;
         public void setCurrentIterator(FocusIterator iter) => currentIterator = iter;

@@ -65,7 +65,7 @@ namespace net.sf.saxon.functions
         public CallableFunction(int arity, Callable callable, FunctionItemType type) { this.arity = arity; this.callable = callable; this.type = type; }
         public int getArity() => arity;
         public FunctionItemType getFunctionItemType() => type;
-        public Sequence call(XPathContext context, Sequence[] args) => callable.call(context, args);
+        public Sequence call(XPathContext context, Sequence[] args) => args.Length == arity ? callable.call(context, args) : throw new XPathException("Function of arity " + arity + " called with " + args.Length + " arguments", "XPTY0004", context);
     }
 
     // fn:subsequence: only its arity is used here, by the streamed filter that selects the positions.

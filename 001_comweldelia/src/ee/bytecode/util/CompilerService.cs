@@ -65,7 +65,7 @@ namespace com.weldelia.ee.bytecode.util
             g.throwException();
         }
 
-        // Emits a method that evaluates the calculator's two operands on the context and leaves its result, and hands it to the stack machine to run.
+        // Emits a method that evaluates the calculator's two operands on the context and leaves its result (empty when an operand is empty), and hands it to the stack machine to run.
         public System.Func<XPathContext, Item> compile(CalculatorCompiler calculator, SourceLocator locator)
         {
             currentMethod = new GeneratedMethodInfo();
@@ -76,6 +76,11 @@ namespace com.weldelia.ee.bytecode.util
                 ExpressionCompiler.allocateStatic(this, operand);
                 generateGetContext();
                 g.invokeInstanceMethod(ClassLiteral<Expression>.Value, "evaluateItem", new[] { ClassLiteral<XPathContext>.Value });
+                Label present = new Label();
+                g.dup();
+                g.ifNonNull(present);
+                g.returnValue();
+                g.mark(present);
             }
             calculator.compute(g, locator);
             g.returnValue();
