@@ -82,11 +82,13 @@ namespace Weldelia.Tests
         [Fact]
         public void ReplaceElementAttributeAndDelete()
         {
-            var doc = Doc("<a x='1' y='2'><b/><c/></a>");
+            var doc = Doc("<a x='1' y='2'><b/><c/><f/></a>");
             NodeInfo a = Child(doc, 0), src = Child(Doc("<n z='3'><d/>text</n>"), 0);
-            Assert.Equal("<a y=2 z=3><d></d>text</a>", Run(doc, Replace(Child(a, 0), new SequenceExtent(src.iterateAxis(AxisInfo.CHILD))),
-                Replace(Axis(a, AxisInfo.ATTRIBUTE)[0], new SequenceExtent(src.iterateAxis(AxisInfo.ATTRIBUTE))), Replace(Child(a, 1), EmptySequence.getInstance())));
-            Assert.Same(BuiltInAtomicType.gub, Axis(a, AxisInfo.ATTRIBUTE)[1].getSchemaType());
+            var atts = Axis(a, AxisInfo.ATTRIBUTE);
+            Assert.Equal("<a z=3><d></d>text<e></e></a>", Run(doc, Replace(Child(a, 0), new SequenceExtent(src.iterateAxis(AxisInfo.CHILD))), Replace(atts[0], new SequenceExtent(src.iterateAxis(AxisInfo.ATTRIBUTE))),
+                Replace(atts[1], EmptySequence.getInstance()), Replace(Child(a, 1), Doc("<e/>")), Replace(Child(a, 2), EmptySequence.getInstance())));
+            Assert.Equal(1, Child(a, 2).getNodeKind());
+            Assert.Same(BuiltInAtomicType.gub, Axis(a, AxisInfo.ATTRIBUTE)[0].getSchemaType());
             Assert.Same(a, Child(a, 0).getParent());
         }
 
@@ -110,15 +112,22 @@ namespace Weldelia.Tests
         {
             var doc = Doc("<a x='1'><b>old</b></a>");
             NodeInfo a = Child(doc, 0);
-            var element = new ReplaceValueAction("new", (MutableNodeInfo)a);
-            var attribute = new ReplaceValueAction("2", (MutableNodeInfo)Axis(a, AxisInfo.ATTRIBUTE)[0]);
-            Assert.Equal(4, element.getApplyPhase());
-            Assert.Equal(1, attribute.getApplyPhase());
-            var pul = new PendingUpdateListImpl();
-            pul.add(element);
-            pul.add(attribute);
-            Assert.True(pul.apply(context).contains(doc));
-            Assert.Equal("<a x=2>new</a>", Show(doc));
+            Assert.Equal("<a x=2>new 3</a>", Run(doc, new ReplaceValueExpression(L(a), L(new SequenceExtent(Child(Doc("<v><i>new</i><i>3</i></v>"), 0).iterateAxis(AxisInfo.CHILD)))),
+                new ReplaceValueExpression(L(Axis(a, AxisInfo.ATTRIBUTE)[0]), L(Str("2")))));
+        }
+
+        [Fact]
+        public void ReplaceValueRefusesWrongTargetsAndValues()
+        {
+            var doc = Doc("<a><!--c--><?p d?></a>");
+            NodeInfo a = Child(doc, 0);
+            string Error(Sequence target, string value) => Code(() => new ReplaceValueExpression(L(target), L(Str(value))).evaluatePendingUpdates(context, new PendingUpdateListImpl()));
+            Assert.Equal("XUDY0027", Error(EmptySequence.getInstance(), "v"));
+            Assert.Equal("XUTY0008", Error(new SequenceExtent(a.iterateAxis(AxisInfo.CHILD)), "v"));
+            Assert.Equal("XUTY0008", Error(doc, "v"));
+            Assert.Equal("XQDY0072", Error(Child(a, 0), "x--y"));
+            Assert.Equal("XQDY0072", Error(Child(a, 0), "x-"));
+            Assert.Equal("XQDY0026", Error(Child(a, 1), "x?>"));
         }
 
         [Fact]
@@ -127,10 +136,32 @@ namespace Weldelia.Tests
             var doc = Doc("<a xmlns:p='urn:p'><p:b x='1'/></a>");
             string file = Path.GetTempFileName();
             var put = (PutFn)config.getXQueryUpdateFunctionSet().makeFunction("put", 2);
+            put.setRetainedStaticContext(new RetainedStaticContext(new PackageData(), new System.Uri(file).AbsoluteUri));
             context.getController().getExecutable().getPrimarySerializationProperties().getProperties().setProperty("omit-xml-declaration", "yes");
-            Run(doc, put.makeFunctionCall(L(doc), L(Str(new System.Uri(file).AbsoluteUri))), Rename(Child(doc, 0), Str("c")));
+            Run(doc, put.makeFunctionCall(L(doc), L(Str(Path.GetFileName(file)))), Rename(Child(doc, 0), Str("c")));
             Assert.Equal("<c xmlns:p=\"urn:p\"><p:b x=\"1\" /></c>", File.ReadAllText(file));
             File.Delete(file);
+        }
+
+        [Fact]
+        public void BadPutsAndConflictingUpdatesFailBeforeAnythingIsApplied()
+        {
+            var doc = Doc("<a x='1'>t</a>");
+            NodeInfo a = Child(doc, 0), x = Axis(a, AxisInfo.ATTRIBUTE)[0];
+            var put = (PutFn)config.getXQueryUpdateFunctionSet().makeFunction("put", 2);
+            Expression Put(Sequence node, string uri) => put.makeFunctionCall(L(node), L(Str(uri)));
+            string Error(Expression e) => Code(() => e.evaluatePendingUpdates(context, new PendingUpdateListImpl()));
+            Assert.Equal("FOUP0001", Error(Put(x, "file:///tmp/o.xml")));
+            Assert.Equal("XPTY0004", Error(Put(EmptySequence.getInstance(), "file:///tmp/o.xml")));
+            Assert.Equal("FOUP0002", Error(Put(doc, "http://[bad")));
+            Assert.Equal("FOUP0002", Error(Put(doc, "relative.xml")));
+            string Conflict(Expression e) => Code(() => Run(doc, e, e));
+            Assert.Equal("XUDY0015", Conflict(Rename(a, Str("b"))));
+            Assert.Equal("XUDY0016", Conflict(Replace(Child(a, 0), EmptySequence.getInstance())));
+            Assert.Equal("XUDY0016", Conflict(Replace(x, EmptySequence.getInstance())));
+            Assert.Equal("XUDY0017", Conflict(new ReplaceValueExpression(L(x), L(Str("2")))));
+            Assert.Equal("XUDY0031", Conflict(Put(doc, "file:///tmp/o.xml")));
+            Assert.Equal("<a x=1>t</a>", Show(doc));
         }
     }
 }

@@ -63,6 +63,11 @@ namespace com.weldelia.ee.update
 			return node;
 		}
 
+		public virtual string getOutputUri()
+		{
+			return outputUri;
+		}
+
 		public override int getApplyPhase()
 		{
 			return 6;

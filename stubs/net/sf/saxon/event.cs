@@ -218,7 +218,8 @@ namespace net.sf.saxon.@event
 
         public override void append(Item item, Location location, int properties)
         {
-            if (item is NodeInfo node) node.copy(nextReceiver, properties, location);
+            if (item is NodeInfo doc && doc.getNodeKind() == 9) for (var it = doc.iterateAxis(AxisInfo.CHILD); it.next() is Item child;) append(child, location, properties);
+            else if (item is NodeInfo node) node.copy(nextReceiver, properties, location);
             else characters(item.getStringValueCS(), location, properties);
         }
     }
