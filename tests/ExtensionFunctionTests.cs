@@ -6,6 +6,7 @@ using com.weldelia.xsltextn.pedigree;
 using net.sf.saxon.expr;
 using net.sf.saxon.expr.parser;
 using net.sf.saxon.functions;
+using net.sf.saxon.ma.arrays;
 using net.sf.saxon.ma.map;
 using net.sf.saxon.om;
 using net.sf.saxon.trans;
@@ -57,6 +58,9 @@ namespace Weldelia.Tests
             options.initialPut("strip-space", Str("none"));
             Assert.Equal("http://example.com/doc.xml", ((NodeInfo)Call("parse", Str("<a/>"), options)).getBaseURI());
             Assert.Equal("SXXP0003", Assert.Throws<XPathException>(() => Call("parse", Str("<a><b></a>"))).getErrorCodeLocalPart());
+            const string dtd = "<!DOCTYPE n [<!ENTITY co 'Acme'><!ELEMENT n (a)*><!ELEMENT a (#PCDATA)>]><n> <a> &co; </a> <b> </b> </n>";
+            Assert.Equal("<n> <a> Acme </a> <b> </b> </n>", Show((NodeInfo)Call("parse", Str(dtd), options)));
+            Assert.Equal("<n><a> Acme </a><b> </b></n>", Show((NodeInfo)Call("parse", Str(dtd))));
             options.initialPut("strip-space", Str("sometimes"));
             Assert.Throws<XPathException>(() => Call("parse", Str("<a/>"), options));
         }
@@ -75,17 +79,25 @@ namespace Weldelia.Tests
             var inner = new DictionaryMap();
             var outer = new DictionaryMap();
             outer.initialPut("inner", inner);
-            var root = new PedigreeMapItem(outer, new Pedigree(null, -1, null));
-            var found = (Item)root.get((AtomicValue)Str("inner"));
-            var ped = (MapItem)Call("pedigree", found).head();
+            var nested = new java.util.ArrayList();
+            nested.add(inner);
+            var members = new java.util.ArrayList();
+            members.add(Str("x"));
+            members.add(new SimpleArrayItem(nested));
+            outer.initialPut("list", new SimpleArrayItem(members));
+            var root = (MapItem)Call("with-pedigree", outer);
+            Assert.Equal(0, ((MapItem)Call("pedigree", root).head()).size());
+            var ped = (MapItem)Call("pedigree", (Item)root.get((AtomicValue)Str("inner"))).head();
             Assert.Same(root, ped.get((AtomicValue)Str("container")));
             Assert.Equal("inner", ped.get((AtomicValue)Str("key")).head().getStringValue());
             Assert.Null(ped.get((AtomicValue)Str("index")));
-            var inArray = (MapItem)Call("pedigree", new PedigreeMapItem(inner, new Pedigree(null, 2, null))).head();
-            Assert.Equal("3", inArray.get((AtomicValue)Str("index")).head().getStringValue());
-            Assert.Equal(0, inArray.size() - 1);
+            var list = (ArrayItem)root.get((AtomicValue)Str("list"));
+            var inArray = (MapItem)Call("pedigree", ((ArrayItem)list.get(1)).get(0)).head();
+            Assert.Equal("1", inArray.get((AtomicValue)Str("index")).head().getStringValue());
+            Assert.Same(list, ((MapItem)Call("pedigree", list.get(1)).head()).get((AtomicValue)Str("container")));
+            Assert.Null(Call("pedigree", list.get(0)).head());
             Assert.Null(Call("pedigree", inner).head());
-            Assert.Null(Call("pedigree", EmptySequence.getInstance()).head());
+            Assert.Equal("XPTY0004", Assert.Throws<XPathException>(() => Call("with-pedigree", Str("x"))).getErrorCodeLocalPart());
         }
 
         private sealed class Upper : Callable

@@ -14,6 +14,7 @@ namespace com.weldelia.functions.extfn
             this.register("parse-html", 1, typeof(ParseHtml));
             this.register("parse-html", 2, typeof(ParseHtml)).defaults = new OptionsParameter("base-uri", "strip-space");
             this.register("pedigree", 1, typeof(PedigreeFn));
+            this.register("with-pedigree", 1, typeof(WithPedigree));
             this.register("replace-with", 3, typeof(ReplaceWith));
             this.register("replace-with", 4, typeof(ReplaceWith));
             this.register("object-map", 1, typeof(ObjectMap));

@@ -1,3 +1,4 @@
+using net.sf.saxon.ma.arrays;
 using net.sf.saxon.ma.map;
 using net.sf.saxon.om;
 using net.sf.saxon.value;
@@ -33,6 +34,13 @@ namespace com.weldelia.xsltextn.pedigree
         {
             return this.key;
         }
+
+        // A map or array found in a container comes out carrying where it was found; other values as they are.
+        public static Sequence found(Sequence value, Item container, int index, AtomicValue key)
+        {
+            return value is MapItem map ? new PedigreeMapItem(map, new Pedigree(container, index, key))
+                : value is ArrayItem array ? new PedigreeArrayItem(array, new Pedigree(container, index, key)) : value;
+        }
     }
 
     public interface PedigreeValue
@@ -40,8 +48,8 @@ namespace com.weldelia.xsltextn.pedigree
         Pedigree getPedigree();
     }
 
-    // A map that remembers where it was found; the maps it holds come out of a lookup carrying it as
-    // their container and the key they were found under.
+    // A map that remembers where it was found; the maps and arrays it holds come out of a lookup carrying
+    // it as their container and the key they were found under.
     public class PedigreeMapItem : MapItem, PedigreeValue
     {
         private readonly MapItem baseMap;
@@ -60,8 +68,7 @@ namespace com.weldelia.xsltextn.pedigree
 
         public virtual Sequence get(AtomicValue key)
         {
-            Sequence value = this.baseMap.get(key);
-            return value is MapItem map ? new PedigreeMapItem(map, new Pedigree(this, -1, key)) : value;
+            return Pedigree.found(this.baseMap.get(key), this, -1, key);
         }
 
         public virtual int size()
@@ -72,6 +79,34 @@ namespace com.weldelia.xsltextn.pedigree
         public virtual SequenceIterator keys()
         {
             return this.baseMap.keys();
+        }
+    }
+
+    // An array that remembers where it was found; its maps and arrays carry it and their zero-based index.
+    public class PedigreeArrayItem : ArrayItem, PedigreeValue
+    {
+        private readonly ArrayItem baseArray;
+        private readonly Pedigree pedigree;
+
+        public PedigreeArrayItem(ArrayItem baseArray, Pedigree pedigree)
+        {
+            this.baseArray = baseArray;
+            this.pedigree = pedigree;
+        }
+
+        public virtual Pedigree getPedigree()
+        {
+            return this.pedigree;
+        }
+
+        public virtual GroundedValue get(int i)
+        {
+            return (GroundedValue)Pedigree.found(this.baseArray.get(i), this, i, null);
+        }
+
+        public virtual int arrayLength()
+        {
+            return this.baseArray.arrayLength();
         }
     }
 }

@@ -292,7 +292,12 @@ namespace net.sf.saxon.@event
                 filter.parse(((javax.xml.transform.sax.SAXSource)source).getInputSource());
                 return;
             }
-            var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
+            // Validating against the internal subset tells element-only whitespace (Whitespace) from mixed (SignificantWhitespace); validity errors are ignored.
+            var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Parse, XmlResolver = null, ValidationType = ValidationType.DTD };
+            settings.ValidationEventHandler += delegate { };
+            bool strip = options.getSpaceStrippingRule() is IgnorableSpaceStrippingRule;
+            string subset = "";
+            var declared = new Stack<bool>();
             using XmlReader xr = XmlReader.Create(open(source), settings, source.getSystemId());
             var info = (IXmlLineInfo)xr;
             var stack = new Stack<NamespaceMap>();
@@ -315,15 +320,20 @@ namespace net.sf.saxon.@event
                                 if (xr.NamespaceURI == "http://www.w3.org/2000/xmlns/") ns = ns.put(xr.Prefix == "xmlns" ? xr.LocalName : "", xr.Value);
                                 else atts = atts.put(new AttributeInfo(new FingerprintedQName(xr.Prefix, xr.NamespaceURI, xr.LocalName), null, xr.Value, loc, 0));
                             xr.MoveToElement();
+                            declared.Push(System.Text.RegularExpressions.Regex.IsMatch(subset, "<!ELEMENT\\s+" + System.Text.RegularExpressions.Regex.Escape(xr.Name) + "[\\s(]"));
                             receiver.startElement(name, Untyped.getInstance(), atts, ns, loc, 0);
                             if (empty) goto case XmlNodeType.EndElement;
                             break;
                         case XmlNodeType.EndElement:
                             receiver.endElement();
                             ns = stack.Pop();
+                            declared.Pop();
                             break;
                         case XmlNodeType.Text or XmlNodeType.CDATA or XmlNodeType.Whitespace or XmlNodeType.SignificantWhitespace:
-                            if (xr.Depth > 0) receiver.characters(CharSequence.Cast(xr.Value), loc, 0);
+                            if (xr.Depth > 0 && !(strip && xr.NodeType == XmlNodeType.Whitespace && declared.Peek())) receiver.characters(CharSequence.Cast(xr.Value), loc, 0);
+                            break;
+                        case XmlNodeType.DocumentType:
+                            subset = xr.Value;
                             break;
                         case XmlNodeType.Comment:
                             receiver.comment(CharSequence.Cast(xr.Value), loc, 0);

@@ -295,13 +295,19 @@ namespace net.sf.saxon.ma.arrays
         public SquareArrayConstructor(params Expression[] members) : base(members) { }
     }
 
-    public class SimpleArrayItem : Item
+    public interface ArrayItem : Item
+    {
+        int arrayLength();
+        GroundedValue get(int i);
+        string Item.getStringValue() => throw new XPathException("An array has no string value", "FOTY0014");
+    }
+
+    public class SimpleArrayItem : ArrayItem
     {
         private readonly java.util.List members;
         public SimpleArrayItem(java.util.List members) { this.members = members; }
         public int arrayLength() => members.size();
         public GroundedValue get(int i) => (GroundedValue)members.get(i);
-        public string getStringValue() => throw new XPathException("An array has no string value", "FOTY0014");
     }
 }
 
