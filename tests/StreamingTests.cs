@@ -93,9 +93,7 @@ namespace Weldelia.Tests
         {
             var let = new LetExpression(0, new ContextItemExpression());
             let.setAction(new VariableReference(let));
-            var adjunct = new LetExpressionAdjunct();
-            adjunct.setExpression(let);
-            Assert.Equal(9, ((NodeInfo)Assert.Single(Stream(adjunct, Doc))).getNodeKind());
+            Assert.Equal(9, ((NodeInfo)Assert.Single(Stream(new TailExpression(let, 1), Doc))).getNodeKind());
             Assert.Equal(OperandUsage.INSPECTION, let.getSequenceOp().getUsage());
             let = new LetExpression(1, new StringLiteral("a"));
             let.setAction(new SquareArrayConstructor(new VariableReference(let), new AxisExpression(DESCENDANT, El("x"))));
@@ -112,18 +110,20 @@ namespace Weldelia.Tests
             Assert.Equal("1 x,x,x 3", array.get(0).head().getStringValue() + " " + Names(Enumerable.Range(0, 3).Select(array.get(1).itemAt)) + " " + array.get(2).head().getStringValue());
         }
 
-        [Fact]
-        public void AtomizerGivesStreamedNodesTheirTypedValuesAndConverterConvertsEachItem()
+        private sealed class ToFloat : Converter
         {
+            public override ConversionResult convert(AtomicValue v) => new FloatValue(float.Parse(v.getStringValue(), System.Globalization.CultureInfo.InvariantCulture));
+        }
+
+        [Fact]
+        public void AtomizerGivesStreamedElementsTheirTypedValuesAndConverterConvertsEachItem()
+        {
+            const string prices = "<r><a>2.5</a><a>-<b>3</b></a><a>NaN</a></r>";
+            var data = new Atomizer(new AxisExpression(DESCENDANT, El("a")));
+            Assert.Equal("2.5:xs:untypedAtomic -3:xs:untypedAtomic NaN:xs:untypedAtomic", string.Join(" ", Stream(data, prices).Select(i => i.getStringValue() + ":" + ((BuiltInAtomicType)((AtomicValue)i).getItemType()).getDescription())));
             var sink = new Sink(ctx);
-            var wm = new WatchManager(ctx.getController().makePipelineConfiguration());
-            wm.addTrigger(new Trigger(new NodeTestPattern(new NodeKindTest(3)), new AtomizerAdjunct().getFeedMaker(0).makeItemFeed(wm, sink, ctx), ctx));
-            Sender.send(XmlSource("<r><a>1</a><b>two</b></r>"), wm, new ParseOptions());
-            Assert.Equal("1:xs:untypedAtomic two:xs:untypedAtomic", string.Join(" ", sink.items.Select(i => i.getStringValue() + ":" + ((BuiltInAtomicType)((AtomicValue)i).getItemType()).getDescription())));
-            var converter = StreamingAdjunct.makeStreamingAdjunct(ctx.getConfiguration(), new AtomicSequenceConverter(new ContextItemExpression(), Converter.FloatToInteger.INSTANCE));
-            var feed = converter.getFeedMaker(0).makeItemFeed(wm, sink = new Sink(ctx), ctx);
-            feed.append(new FloatValue(2.5f));
-            feed.append(new FloatValue(-3f));
+            var toInteger = new AtomicSequenceConverter(new AtomicSequenceConverter(data, new ToFloat()), Converter.FloatToInteger.INSTANCE);
+            Assert.Equal("FOCA0002", Assert.Throws<XPathException>(() => Stream(toInteger, prices, sink)).getErrorCodeLocalPart());
             Assert.Equal(new long[] { 2, -3 }, sink.items.Select(i => ((IntegerValue)i).longValue()));
         }
 
@@ -137,6 +137,7 @@ namespace Weldelia.Tests
             Assert.Equal("2345", Run(t => new TailExpression(t, 2)));
             Assert.Equal("345", Run(t => Subsequence(t, N(2.6))));
             Assert.Equal("23", Run(t => Subsequence(t, N(1.5), N(2))));
+            Assert.Equal("45", Run(t => Subsequence(t, N(4), N(double.PositiveInfinity))));
             Assert.Equal("4", Run(t => new SubscriptExpression(t, N(4))));
             Assert.Equal("", Run(t => new SubscriptExpression(t, N(1.5))));
         }
@@ -193,6 +194,32 @@ namespace Weldelia.Tests
             Assert.Empty(sink.items);
             Assert.Equal("XTSE3430", Assert.Throws<XPathException>(() => Stream(new TailExpression(new StringLiteral("a"), 2), Doc)).getErrorCodeLocalPart());
             Assert.Throws<java.lang.IllegalStateException>(() => new TraceExprAdjunct().makeItemFeed(null, sink, ctx).open(new Terminator()));
+        }
+
+        [Fact]
+        public void PredicateCallsLetBoundPositionsAxesAwayFromTheRootAndTwoConsumersGoTheirOwnWays()
+        {
+            var reasons = new java.util.ArrayList();
+            string Of(Expression exp)
+            {
+                var ps = StreamingAdjunct.makeStreamingAdjunct(ctx.getConfiguration(), exp).computeStreamability(new ContextItemStaticInfoEE(Posture.STRIDING), reasons);
+                return ps.getPosture() + "/" + ps.getSweep();
+            }
+            var call = new UserFunctionCall(new UserFunction(new[] { SequenceType.his, SequenceType.hhf }, SequenceType.makeSequenceType(El("x"), 16384)), new ContextItemExpression(), new StringLiteral("a"));
+            Assert.Equal("GROUNDED/CONSUMING", Of(new SubscriptExpression(new AxisExpression(DESCENDANT, El("x")), call)));
+            var two = new SquareArrayConstructor(new AxisExpression(DESCENDANT, El("x")), new AxisExpression(DESCENDANT, El("y")));
+            Assert.Equal("ROAMING/FREE_RANGING", Of(two));
+            Assert.Equal("Two operands of SquareArrayConstructor consume the streamed input (line -1)", reasons.get(0));
+            Assert.Throws<System.InvalidOperationException>(() => Stream(two, Doc));
+            LetExpression Skip(int slot, Expression bound)
+            {
+                var let = new LetExpression(slot, bound);
+                let.setAction(new SystemFunctionCall(XPath31FunctionSet.getInstance().makeFunction("subsequence", 2), new Expression[] { new AxisExpression(DESCENDANT, El("x")), new VariableReference(let) }));
+                return let;
+            }
+            Assert.Equal(2, Stream(Skip(1, new Literal(new Int64Value(2))), Doc).Count);
+            Assert.Equal("XPDY0002", Assert.Throws<XPathException>(() => Stream(Skip(2, new ContextItemExpression()), Doc)).getErrorCodeLocalPart());
+            Assert.Empty(Stream(new AxisExpression(PARENT, AnyNodeTest.getInstance()), Doc).Concat(Stream(new AxisExpression(FOLLOWING_SIBLING, AnyNodeTest.getInstance()), Doc)));
         }
     }
 }

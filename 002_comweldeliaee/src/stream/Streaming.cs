@@ -39,20 +39,25 @@ namespace com.weldelia.ee.stream
 
         // Each operand is analysed in the same context; a streamed node that is absorbed is consumed, one navigated from is
         // free-ranging, one inspected is not read. The expression is grounded unless it inspects a streamed node, whose
-        // posture it then has, and it consumes if any operand does.
-        public static PostureAndSweep generalStreamabilityRules(Expression exp, OperandArray operands, ContextItemStaticInfoEE contextInfo, java.util.List reasons)
+        // posture it then has, and it consumes if one operand does; two cannot both read the one pass over the input.
+        public static PostureAndSweep generalStreamabilityRules(Expression exp, OperandArray operands, ContextItemStaticInfoEE contextInfo, java.util.List reasons, Configuration config = null)
         {
             Posture posture = Posture.GROUNDED;
             Sweep sweep = Sweep.MOTIONLESS;
             for (int i = 0; i < operands.getNumberOfOperands(); i++)
             {
                 Operand op = operands.getOperand(i);
-                PostureAndSweep ps = StreamingAdjunct.makeStreamingAdjunct(null, op.getChildExpression()).computeStreamability(contextInfo, reasons);
+                PostureAndSweep ps = StreamingAdjunct.makeStreamingAdjunct(config, op.getChildExpression(), true).computeStreamability(contextInfo, reasons);
                 Sweep s = ps.getPosture() == Posture.GROUNDED ? ps.getSweep()
                     : ps.getPosture() == Posture.ROAMING || op.getUsage() == OperandUsage.NAVIGATION ? Sweep.FREE_RANGING
                     : (Sweep)System.Math.Max((int)ps.getSweep(), (int)(op.getUsage() == OperandUsage.INSPECTION ? Sweep.INSPECTION : Sweep.CONSUMING));
                 analysed.AddOrUpdate(op.getChildExpression(), new PostureAndSweep(ps.getPosture(), s));
                 if (s == Sweep.FREE_RANGING) return PostureAndSweep.ROAMING_AND_FREE_RANGING;
+                if (s == Sweep.CONSUMING && sweep == s)
+                {
+                    reasons?.add("Two operands of " + exp.getExpressionName() + " consume the streamed input (line " + exp.getLocation().getLineNumber() + ')');
+                    return PostureAndSweep.ROAMING_AND_FREE_RANGING;
+                }
                 if (s == Sweep.CONSUMING) sweep = s;
                 if (s == Sweep.INSPECTION && posture == Posture.GROUNDED) posture = ps.getPosture();
             }
@@ -73,8 +78,8 @@ namespace com.weldelia.ee.stream
         private List<PushAction> actions = new List<PushAction>();
         private Inversion(WatchMaker watch) { this.watch = watch; }
 
-        public static Inversion invertExpression(Expression exp, bool forGrouping) =>
-            new Inversion(StreamingAdjunct.makeStreamingAdjunct(null, exp).getWatchMaker(forGrouping) ?? throw new XPathException(exp.getExpressionName() + " cannot be streamed", "XTSE3430"));
+        public static Inversion invertExpression(Expression exp, bool forGrouping, Configuration config = null) =>
+            new Inversion(StreamingAdjunct.makeStreamingAdjunct(config, exp, true).getWatchMaker(forGrouping) ?? throw new XPathException(exp.getExpressionName() + " cannot be streamed", "XTSE3430"));
 
         public Inversion copy() => new Inversion(watch) { actions = new List<PushAction>(actions) };
         public void prepend(PushAction action) => actions.Insert(0, action);

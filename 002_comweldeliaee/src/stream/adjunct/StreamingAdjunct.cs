@@ -23,12 +23,16 @@ namespace com.weldelia.ee.stream.adjunct
         public virtual void setExpression(Expression expression) => this.expression = expression;
         public Configuration getConfiguration() => config;
 
-        public static StreamingAdjunct makeStreamingAdjunct(Configuration config, Expression exp)
+        // The engine's own analysis and inversion (byEngine) take LetExpressionAdjunct for a let of the context item; its
+        // fallback asks without, and gets LetExpressionAdjunctB.
+        public static StreamingAdjunct makeStreamingAdjunct(Configuration config, Expression exp, bool byEngine = false)
         {
             StreamingAdjunct adjunct = exp switch
             {
                 AxisExpression => new AxisExpressionAdjunct(),
+                LetExpression let when byEngine && let.getSequence() is ContextItemExpression => new LetExpressionAdjunct(),
                 LetExpression => new LetExpressionAdjunctB(),
+                Atomizer => new AtomizerAdjunct(),
                 UserFunctionCall => new AscentFunctionCallAdjunct(),
                 SquareArrayConstructor => new ArrayBlockAdjunct(),
                 AtomicSequenceConverter => new AtomicSequenceConverterAdjunct(),
@@ -47,10 +51,12 @@ namespace com.weldelia.ee.stream.adjunct
         // The context item has the posture of the context; other expressions follow the general rules.
         public virtual PostureAndSweep computeStreamability(ContextItemStaticInfoEE contextInfo, List reasons) => expression is ContextItemExpression
             ? new PostureAndSweep(contextInfo.getContextItemPosture(), Sweep.MOTIONLESS)
-            : Streamability.generalStreamabilityRules(expression, (expression as ExpressionWithOperands)?.getOperanda() ?? new OperandArray(expression, new Expression[0]), contextInfo, reasons);
+            : Streamability.generalStreamabilityRules(expression, (expression as ExpressionWithOperands)?.getOperanda() ?? new OperandArray(expression, new Expression[0]), contextInfo, reasons, config);
 
+        // An adjunct that makes feeds streams as its operand's watch followed by its own feed.
         public virtual WatchMaker getWatchMaker(bool forGrouping)
         {
+            if (this is FeedMaker) return new FlowMaker(this);
             Pattern pattern = StreamingPatternMaker.makeStreamingPattern(expression, config, null);
             return pattern == null ? null : new PatternWatchMaker(pattern);
         }
@@ -71,6 +77,22 @@ namespace com.weldelia.ee.stream.adjunct
             return -1;
         }
 
+        // The watch for the streamed operand of exp, whose items reach the output through this adjunct's feed.
+        public virtual Trigger makeTransmissionFlow(WatchManager watchManager, Expression exp, ItemFeed @out, XPathContext context)
+        {
+            int arg = findConsumingArg(exp, -1);
+            if (arg < 0) throw new net.sf.saxon.trans.XPathException(exp.getExpressionName() + " has no streamed operand", "XTSE3430");
+            Expression streamed = ((ExpressionWithOperands)exp).getOperand(arg).getChildExpression();
+            return Inversion.invertExpression(streamed, false, context.getConfiguration()).getWatch(watchManager, getFeedMaker(arg).makeItemFeed(watchManager, @out, context), context);
+        }
+
+        private sealed class FlowMaker : WatchMaker
+        {
+            private readonly StreamingAdjunct adjunct;
+            internal FlowMaker(StreamingAdjunct adjunct) { this.adjunct = adjunct; }
+            public Trigger makeWatch(WatchManager watchManager, ItemFeed next, XPathContext context) => adjunct.makeTransmissionFlow(watchManager, adjunct.getExpression(), next, context);
+        }
+
         private sealed class PatternWatchMaker : WatchMaker
         {
             private readonly Pattern pattern;
@@ -89,31 +111,13 @@ namespace com.weldelia.ee.stream.adjunct
     public abstract class TransmissionAdjunct : StreamingAdjunct
     {
         public abstract ItemFeed makeItemFeed(WatchManager watchManager, ItemFeed @out, XPathContext context);
-
-        public override WatchMaker getWatchMaker(bool forGrouping) => new FlowMaker(this);
-
-        // The watch for the streamed operand of exp, whose items reach the output through this adjunct's feed.
-        public virtual Trigger makeTransmissionFlow(WatchManager watchManager, Expression exp, ItemFeed @out, XPathContext context)
-        {
-            int arg = findConsumingArg(exp, -1);
-            if (arg < 0) throw new net.sf.saxon.trans.XPathException(exp.getExpressionName() + " has no streamed operand", "XTSE3430");
-            Expression streamed = ((ExpressionWithOperands)exp).getOperand(arg).getChildExpression();
-            return Inversion.invertExpression(streamed, false).getWatch(watchManager, getFeedMaker(arg).makeItemFeed(watchManager, @out, context), context);
-        }
-
-        private sealed class FlowMaker : WatchMaker
-        {
-            private readonly TransmissionAdjunct adjunct;
-            internal FlowMaker(TransmissionAdjunct adjunct) { this.adjunct = adjunct; }
-            public Trigger makeWatch(WatchManager watchManager, ItemFeed next, XPathContext context) => adjunct.makeTransmissionFlow(watchManager, adjunct.getExpression(), next, context);
-        }
     }
 
     // Passes on the items of its streamed operand that its filter selects by position.
     public abstract class FilteringAdjunct : TransmissionAdjunct, FeedMaker
     {
         public abstract FilteringFeed.Filter makeFilter(XPathContext context, ItemFeed @out);
-        public override ItemFeed makeItemFeed(WatchManager watchManager, ItemFeed @out, XPathContext context) => new FilteringFeed(@out, context, makeFilter(context, @out));
+        public override ItemFeed makeItemFeed(WatchManager watchManager, ItemFeed @out, XPathContext context) => new FilteringFeed(@out, context, () => makeFilter(context, @out));
     }
 
     // Applies an action to each item of its streamed operand.

@@ -59,10 +59,10 @@ namespace com.weldelia.ee.stream.adjunct {
       int lastPosition;
       if (targetFunction.getArity() == 3) {
         NumericValue lengthVal = (NumericValue)functionCall.getArg(2).evaluateItem(context);
-        int length = (int)lengthVal.round(0).longValue();
+        double length = lengthVal.round(0).getDoubleValue();
         // The last position is inclusive. For example, start 3 and length 2 give lastPosition 4,
         // so positions 3 and 4 are kept. Start and length are rounded before this sum is taken.
-        lastPosition = start + length - 1;
+        lastPosition = (int)(start + length - 1);
       } else {
         // With two arguments the selection runs to the end, so no position is ever past the upper
         // bound.

@@ -41,7 +41,8 @@ namespace com.weldelia.ee.stream.feed
             next?.close();
         }
 
-        // A selected element or document node is passed on as an item; no stage here reads its content.
+        // A selected element or document node is passed on as an item; a stage that reads its content returns the Receiver
+        // that the text below it goes to.
         public virtual Receiver startSelectedParentNode(FleetingParentNode node, Location location)
         {
             append(node);
@@ -72,9 +73,18 @@ namespace com.weldelia.ee.stream.feed
             int matches(Item item, int position);
         }
 
-        private readonly Filter filter;
+        private readonly System.Func<Filter> makeFilter;
+        private Filter filter;
         private int position;
-        public FilteringFeed(ItemFeed next, XPathContext context, Filter filter) : base(next, context) { this.filter = filter; }
+        public FilteringFeed(ItemFeed next, XPathContext context, Filter filter) : this(next, context, () => filter) { }
+        public FilteringFeed(ItemFeed next, XPathContext context, System.Func<Filter> makeFilter) : base(next, context) { this.makeFilter = makeFilter; }
+
+        // The filter is made once the feeds after it are open, and with them the variables it reads bound.
+        public override void open(Terminator terminator)
+        {
+            base.open(terminator);
+            filter = makeFilter();
+        }
 
         public override void append(Item item)
         {
@@ -93,13 +103,33 @@ namespace com.weldelia.ee.stream.feed
         }
     }
 
-    // Atomizes each item: a node gives its string value, untyped except for comments and processing instructions.
+    // Atomizes each item: a node gives its string value, untyped except for comments and processing instructions; a
+    // selected element or document gives the text below it, at its end.
     public class TypedValueFeed : ItemFeed
     {
+        private readonly System.Collections.Generic.Stack<TextCollector> selected = new System.Collections.Generic.Stack<TextCollector>();
         public TypedValueFeed(ItemFeed next, XPathContext context) : base(next, context) { }
 
         public override void append(Item item) =>
             base.append(item is NodeInfo node ? node.getNodeKind() is 7 or 8 ? new StringValue(node.getStringValueCS()) : new UntypedAtomicValue(node.getStringValueCS()) : item);
+
+        public override Receiver startSelectedParentNode(FleetingParentNode node, Location location)
+        {
+            selected.Push(new TextCollector());
+            return selected.Peek();
+        }
+
+        public override void endSelectedParentNode(Location location) => base.append(new UntypedAtomicValue(CharSequence.Cast(selected.Pop().text.ToString())));
+
+        private sealed class TextCollector : AbstractReceiver
+        {
+            internal readonly System.Text.StringBuilder text = new System.Text.StringBuilder();
+            public override void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties) { }
+            public override void endElement() { }
+            public override void characters(CharSequence chars, Location location, int properties) => text.Append(chars.toString());
+            public override void close() { }
+            public override bool usesTypeAnnotations() => false;
+        }
     }
 
     // Passes items on to a feed that is already open.

@@ -54,12 +54,13 @@ namespace com.weldelia.ee.stream.watch
         }
     }
 
-    // Sends the nodes that match its pattern to its feed; a selected element or document stays selected until its end.
+    // Sends the nodes that match its pattern to its feed; a selected element or document stays selected until its end, and
+    // the text below it goes to the Receiver its feed returned.
     public class Trigger
     {
         private readonly Pattern pattern;
         private readonly ItemFeed feed;
-        private readonly Stack<Location> selected = new Stack<Location>();
+        private readonly Stack<(Location, Receiver)> selected = new Stack<(Location, Receiver)>();
         public Trigger(Pattern pattern, ItemFeed feed, XPathContext context) { this.pattern = pattern; this.feed = feed; }
         internal void open() => feed.open(new Terminator());
         internal void close() => feed.close();
@@ -67,18 +68,19 @@ namespace com.weldelia.ee.stream.watch
         internal void select(Item item)
         {
             if (pattern.matches(item)) feed.append(item);
+            if (item is NodeInfo node && node.getNodeKind() == 3)
+                foreach (var (_, receiver) in selected) receiver?.characters(item.getStringValueCS(), Loc.NONE, 0);
         }
 
         internal void startNode(FleetingParentNode node, Location location)
         {
             bool hit = pattern.matches(node);
-            selected.Push(hit ? location : null);
-            if (hit) feed.startSelectedParentNode(node, location);
+            selected.Push(hit ? (location, feed.startSelectedParentNode(node, location)) : (null, null));
         }
 
         internal void endNode()
         {
-            if (selected.Pop() is Location location) feed.endSelectedParentNode(location);
+            if (selected.Pop().Item1 is Location location) feed.endSelectedParentNode(location);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace net.sf.saxon.expr
         public FocusIterator trackFocus(SequenceIterator iter) => currentIterator = (FocusIterator)controller.getFocusTrackerFactory(true).apply(iter);
         public int getLast() => currentIterator.getLength();
         public void setLocalVariable(int slot, Sequence value) => locals[slot] = value;
-        public Sequence evaluateLocalVariable(int slot) => locals.TryGetValue(slot, out Sequence value) ? value : null;
+        public Sequence evaluateLocalVariable(int slot) => locals.TryGetValue(slot, out Sequence value) ? value : throw new trans.XPathException("The variable in slot " + slot + " has no value", "XPDY0002");
         public int getImplicitTimezone() => (int)System.TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now).TotalMinutes;
     }
 
@@ -151,6 +151,11 @@ namespace net.sf.saxon.expr
         public instruct.UserFunction getFunction() => function;
     }
 
+    public class Atomizer : ExpressionWithOperands
+    {
+        public Atomizer(Expression sequence) : base(sequence) { }
+    }
+
     public class AtomicSequenceConverter : ExpressionWithOperands
     {
         private readonly type.Converter converter;
@@ -185,7 +190,10 @@ namespace net.sf.saxon.expr
     {
         public virtual Item evaluateItem(XPathContext context) => iterate(context).next();
 
-        public virtual SequenceIterator iterate(XPathContext context) => (Sequence)evaluateItem(context) is Sequence s ? s.iterate() : EmptySequence.getInstance().iterate();
+        // An expression that overrides neither way of evaluation has none here.
+        public virtual SequenceIterator iterate(XPathContext context) => GetType().GetMethod(nameof(evaluateItem)).DeclaringType == typeof(Expression)
+            ? throw new System.InvalidOperationException("The stand-in cannot evaluate " + getExpressionName() + " other than by streaming")
+            : (Sequence)evaluateItem(context) is Sequence s ? s.iterate() : EmptySequence.getInstance().iterate();
         public virtual bool isCallOn(java.lang.Class function) => false;
         internal Expression parentExpression;
         public Expression getParentExpression() => parentExpression;

@@ -189,7 +189,8 @@ namespace net.sf.saxon.pattern
         public override bool matches(om.Item item) => test.matches(item);
     }
 
-    // The nodes a forward axis step selects from the root of their tree (the context item of a streamed evaluation).
+    // The nodes a forward axis step selects from the root of their tree (the context item of a streamed evaluation): none
+    // for the axes that lead away from it.
     public sealed class AxisStepPattern : NodeTestPattern
     {
         private readonly int axis;
@@ -199,7 +200,14 @@ namespace net.sf.saxon.pattern
         {
             int depth = 0;
             for (om.NodeInfo p = (item as om.NodeInfo)?.getParent(); p != null; p = p.getParent()) depth++;
-            return base.matches(item) && (axis == om.AxisInfo.SELF ? depth == 0 : axis == om.AxisInfo.DESCENDANT_OR_SELF || depth > 0 && (axis == om.AxisInfo.DESCENDANT || depth == 1));
+            return base.matches(item) && axis switch
+            {
+                om.AxisInfo.SELF => depth == 0,
+                om.AxisInfo.CHILD => depth == 1,
+                om.AxisInfo.DESCENDANT => depth > 0,
+                om.AxisInfo.DESCENDANT_OR_SELF => true,
+                _ => false
+            };
         }
     }
 

@@ -152,7 +152,8 @@ namespace net.sf.saxon.type
         public sealed class FloatToInteger : Converter
         {
             public static readonly FloatToInteger INSTANCE = new FloatToInteger();
-            public override ConversionResult convert(AtomicValue input) => IntegerValue.make(new System.Numerics.BigInteger(((NumericValue)input).getFloatValue()));
+            public override ConversionResult convert(AtomicValue input) => float.IsFinite(((NumericValue)input).getFloatValue())
+                ? IntegerValue.make(new System.Numerics.BigInteger(((NumericValue)input).getFloatValue())) : throw new trans.XPathException("Cannot convert " + input.getStringValue() + " to an integer", "FOCA0002");
         }
     }
 
