@@ -211,6 +211,7 @@ namespace Weldelia.Tests
             Assert.Equal("ROAMING/FREE_RANGING", Of(two));
             Assert.Equal("Two operands of SquareArrayConstructor consume the streamed input (line -1)", reasons.get(0));
             Assert.Throws<System.InvalidOperationException>(() => Stream(two, Doc));
+            Assert.Equal("GROUNDED/CONSUMING", Of(new SwitchExpression(new StringLiteral("a"), new[] { (AtomicValue)Str("a") }, new[] { two.getOperand(0).getChildExpression() }, two.getOperand(1).getChildExpression())));
             LetExpression Skip(int slot, Expression bound)
             {
                 var let = new LetExpression(slot, bound);

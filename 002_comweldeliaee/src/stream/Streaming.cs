@@ -39,11 +39,13 @@ namespace com.weldelia.ee.stream
 
         // Each operand is analysed in the same context; a streamed node that is absorbed is consumed, one navigated from is
         // free-ranging, one inspected is not read. The expression is grounded unless it inspects a streamed node, whose
-        // posture it then has, and it consumes if one operand does; two cannot both read the one pass over the input.
+        // posture it then has, and it consumes if one operand does; two cannot both read the one pass over the input, but
+        // only one of a switch's actions runs.
         public static PostureAndSweep generalStreamabilityRules(Expression exp, OperandArray operands, ContextItemStaticInfoEE contextInfo, java.util.List reasons, Configuration config = null)
         {
             Posture posture = Posture.GROUNDED;
             Sweep sweep = Sweep.MOTIONLESS;
+            int consumer = -1;
             for (int i = 0; i < operands.getNumberOfOperands(); i++)
             {
                 Operand op = operands.getOperand(i);
@@ -53,12 +55,13 @@ namespace com.weldelia.ee.stream
                     : (Sweep)System.Math.Max((int)ps.getSweep(), (int)(op.getUsage() == OperandUsage.INSPECTION ? Sweep.INSPECTION : Sweep.CONSUMING));
                 analysed.AddOrUpdate(op.getChildExpression(), new PostureAndSweep(ps.getPosture(), s));
                 if (s == Sweep.FREE_RANGING) return PostureAndSweep.ROAMING_AND_FREE_RANGING;
-                if (s == Sweep.CONSUMING && sweep == s)
+                int group = exp is SwitchExpression && i > 0 ? 1 : i;
+                if (s == Sweep.CONSUMING && consumer >= 0 && consumer != group)
                 {
                     reasons?.add("Two operands of " + exp.getExpressionName() + " consume the streamed input (line " + exp.getLocation().getLineNumber() + ')');
                     return PostureAndSweep.ROAMING_AND_FREE_RANGING;
                 }
-                if (s == Sweep.CONSUMING) sweep = s;
+                if (s == Sweep.CONSUMING) { sweep = s; consumer = group; }
                 if (s == Sweep.INSPECTION && posture == Posture.GROUNDED) posture = ps.getPosture();
             }
             return new PostureAndSweep(posture, sweep);
