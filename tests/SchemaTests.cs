@@ -4,7 +4,7 @@ using System.Linq;
 using com.weldelia.config;
 using com.weldelia.ee.schema;
 using com.weldelia.ee.schema.sdoc;
-using com.weldelia.ee.stream.om;
+using com.weldelia.ee.stream.watch;
 using com.weldelia.ee.validate;
 using net.sf.saxon;
 using net.sf.saxon.@event;
@@ -27,6 +27,12 @@ public class SchemaTests : ErrorReporter
         + "<x:distinct value='true' xmlns:x='" + NamespaceConstant.SAXON + "'/></xs:restriction></xs:simpleType>";
     private static readonly NodeName Name = new FingerprintedQName("", "", "f");
     private const string B = "<xs:complexType name='B'><xs:sequence><xs:element name='a'/></xs:sequence><xs:anyAttribute namespace='##other'/></xs:complexType>";
+    private const string Keys = "<xs:simpleType name='E'><xs:restriction base='xs:integer'><xs:enumeration value='7'/><xs:enumeration value='8'/></xs:restriction></xs:simpleType>"
+        + "<xs:complexType name='B'><xs:attribute name='id' type='t:E'/></xs:complexType><xs:complexType name='I'><xs:complexContent><xs:extension base='t:B'><xs:sequence>"
+        + "<xs:element name='p' type='xs:decimal' minOccurs='0' maxOccurs='2'/></xs:sequence></xs:extension></xs:complexContent></xs:complexType><xs:element name='r'>"
+        + "<xs:complexType><xs:sequence><xs:element name='i' type='t:I' maxOccurs='unbounded'/><xs:element name='ref' type='t:E' minOccurs='0'/></xs:sequence></xs:complexType>"
+        + "<xs:key name='k'><xs:selector xpath='i'/><xs:field xpath='@id'/></xs:key><xs:unique name='u'><xs:selector xpath='.//i'/><xs:field xpath='p'/></xs:unique>"
+        + "<xs:keyref name='kr' refer='t:k'><xs:selector xpath='ref'/><xs:field xpath='.'/></xs:keyref></xs:element>";
     private readonly List<string> messages = new List<string>();
     private readonly EnterpriseConfiguration config = new EnterpriseConfiguration();
     private readonly string dir = Directory.CreateTempSubdirectory().FullName + "/";
@@ -60,10 +66,18 @@ public class SchemaTests : ErrorReporter
 
     private FieldChecker Field(AtomicSequence[] row, SchemaType type)
     {
-        var f = new FieldChecker(new SelectorWatch(), new Pattern(UType.hcp), row, 0);
+        var f = new FieldChecker(new SelectorWatch(null, null), new Pattern(UType.hcp), row, 0);
         f.setPipelineConfiguration(config.makePipelineConfiguration());
         f.startElement(Name, type, EmptyAttributeMap.getInstance(), NamespaceMap.emptyMap(), Loc.NONE, 0);
         return f;
+    }
+
+    private string Check(string items)
+    {
+        var watches = new WatchManager(config.makePipelineConfiguration());
+        foreach (IdentityConstraint c in Compile(Xsd("k.xsd", "urn:t", Keys)).getElement(new StructuredQName("", "urn:t", "r")).constraints)
+            watches.addTrigger(new SelectorWatch(c, config.makePipelineConfiguration()));
+        return Record.Exception(() => Sender.send(ConfigurationTests.XmlSource("<t:r xmlns:t='urn:t'>" + items + "</t:r>"), watches, new ParseOptions()))?.Message;
     }
 
     private SchemaException Fails(string body) => Assert.Throws<SchemaException>(() => Compiler().readSchema(config.makePipelineConfiguration(), null, Xsd("f.xsd", "urn:t", body), null));
@@ -97,6 +111,9 @@ public class SchemaTests : ErrorReporter
         var builder = new Controller(config).makeBuilder();
         Sender.send(ConfigurationTests.XmlSource("<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'/>"), builder, new ParseOptions());
         Assert.Equal("XTSE0215", Assert.Throws<SchemaException>(() => Compiler().readInlineSchema(builder.getCurrentRoot(), "urn:x", null)).getErrorCodeLocalPart());
+        Fails("<xs:element name='r'><xs:keyref name='n' refer='t:none'><xs:selector xpath='a//b'/><xs:field xpath='@c'/></xs:keyref></xs:element>");
+        Assert.Equal(new[] { "The XPath a//b of the keyref Q{urn:t}n is outside the subset allowed in identity constraints",
+            "The keyref Q{urn:t}n refers to Q{urn:t}none, which is not a key or unique constraint" }, messages.TakeLast(2));
     }
 
     [Fact]
@@ -129,6 +146,7 @@ public class SchemaTests : ErrorReporter
         Assert.Equal(3, set.getTypedValue(CharSequence.Cast("1 2 3"), null, null).getLength());
         Assert.Throws<ValidationException>(() => set.getTypedValue(CharSequence.Cast("1 2 1"), null, null));
         Assert.Equal("distinct true false", Ask(set.facets[0], "class", "value", "fixed"));
+        Assert.Equal(2, set.getTypedValue(CharSequence.Cast("9007199254740992 9007199254740993"), null, null).getLength());
     }
 
     [Fact]
@@ -144,16 +162,19 @@ public class SchemaTests : ErrorReporter
     }
 
     [Fact]
-    public void FieldCheckerAddsTypedFieldValuesToTheRow()
+    public void SelectorWatchChecksAKeyOnAStreamedDocument()
     {
-        var code = (UserAtomicType)Compile("<xs:simpleType name='E'><xs:restriction base='xs:integer'><xs:enumeration value='7'/></xs:restriction></xs:simpleType>", "E");
-        var row = new AtomicSequence[1];
-        FieldChecker price = Field(row, Compile(Facets, "P"));
-        price.characters(CharSequence.Cast("12.50"), Loc.NONE, 0);
-        price.endElement();
-        Assert.Equal(Dec(12.5m), row[0]);
-        price.notifySelectedAttribute(new FleetingNode(2, Name, code, "7", null), Loc.NONE);
-        Assert.Same(((EnumerationFacetSet)Get(code, typeof(EnumerationFacetSet))).getSharedInstance(new Int64Value(7)), row[0]);
+        Assert.Null(Check("<i id='7'><p>1.5</p></i><i id='8'><p>2</p></i><ref>7</ref>"));
+        Assert.Equal("Two nodes selected by the key Q{urn:t}k have the values (7) (cvc-identity-constraint.4.2.2)", Check("<i id='7'/><i id='07'/>"));
+    }
+
+    [Fact]
+    public void SelectorWatchReportsEachConstraintError()
+    {
+        Assert.Equal("The field p of the unique Q{urn:t}u selects more than one value (cvc-identity-constraint.3)", Check("<i id='7'><p>1</p><p>2</p></i>"));
+        Assert.EndsWith("have the values (1.5) (cvc-identity-constraint.4.1)", Check("<i id='7'><p>1.5</p></i><i id='8'><p>1.50</p></i>"));
+        Assert.EndsWith("no value for one of its fields (cvc-identity-constraint.4.2.1)", Check("<i id='x7'/>"));
+        Assert.Equal("No row of the key Q{urn:t}k has the values (8) of the keyref Q{urn:t}kr (cvc-identity-constraint.4.3)", Check("<i id='7'/><ref>8</ref>"));
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using com.weldelia.config;
 using com.weldelia.ee.schema.fsa;
 using com.weldelia.ee.schema.sdoc;
@@ -79,23 +80,35 @@ public class PreparedSchema
         m.globalParams.AddRange(a.globalParams.Concat(b.globalParams));
         return m;
     }
-    public bool validate(SchemaCompiler compiler) => components.Values.Cast<UserSchemaComponent>().Aggregate(true, (ok, c) => c.validate(compiler) & ok);
+    // Validates the components, then type-checks the identity constraints their element declarations queued.
+    public bool validate(SchemaCompiler compiler)
+    {
+        int errors = compiler.getErrorCount();
+        bool valid = components.Values.OfType<UserSchemaComponent>().Aggregate(true, (ok, c) => c.validate(compiler) & ok);
+        compiler.typeCheckIdentityConstraints();
+        return valid && compiler.getErrorCount() == errors;
+    }
 }
 
 public class SingleNamespaceSchema : PreparedSchema { }
 
-// An element or attribute declaration, or a reference to a global element declaration.
+// An element or attribute declaration, or a reference to a global element declaration (the target); an element's identity constraints
+// are queued for type checking against its type.
 public class Declaration : SchemaStructure, UserSchemaComponent
 {
     internal StructuredQName refName, typeName;
     internal SchemaType type;
+    internal Declaration target;
+    internal readonly List<IdentityConstraint> constraints = new List<IdentityConstraint>();
+    internal bool declares(NodeInfo node) => ConstraintPath.named(refName ?? name, node);
     public bool validate(SchemaCompiler compiler)
     {
         if (refName != null)
-            return compiler.getPreparedSchema().getElement(refName) != null || !compiler.reportMissingComponent("element", refName)
+            return (target = compiler.getPreparedSchema().getElement(refName)) != null || !compiler.reportMissingComponent("element", refName)
                 || fail(compiler, "The element " + refName.getEQName() + " is not declared");
-        if (typeName != null) return (type = resolve(typeName, compiler, null)) != null;
-        return !(type is UserSchemaComponent t) || t.validate(compiler);
+        bool ok = typeName != null ? (type = resolve(typeName, compiler, null)) != null : !(type is UserSchemaComponent t) || t.validate(compiler);
+        foreach (IdentityConstraint c in constraints) compiler.addPendingTypeCheck(new IdentityConstraintReference { target = c }, type);
+        return ok;
     }
 }
 
@@ -204,6 +217,10 @@ public class UserComplexType : SchemaStructure, ComplexType, UserSchemaComponent
     public bool isSimpleContent() => content.simpleTypeDefinition != null;
     public SchemaType getSimpleContentType() => content.simpleTypeDefinition;
     public FiniteStateMachine getFiniteStateMachine() => machine;
+    // The declared type of a child element or an attribute of an element of this type, where this type declares it.
+    internal SchemaType typeOf(NodeInfo node) => node.getNodeKind() == 2 ? attributes.Find(a => a.declares(node))?.type : declared(particle, node)?.type;
+    private static Declaration declared(Particle p, NodeInfo node) => p?.term is ModelGroup g ? g.particles().Select(q => declared(q, node)).FirstOrDefault(d => d != null)
+        : p?.term is Declaration d && d.declares(node) ? d.target ?? d : null;
     public void makeAutomaton(SchemaCompiler compiler)
     {
         particle.markVulnerableSubParticles();
@@ -221,6 +238,7 @@ public class UserComplexType : SchemaStructure, ComplexType, UserSchemaComponent
             if (simple && (content.simpleTypeDefinition = c.content.simpleTypeDefinition) == null) ok = fail(compiler, "The base of a type with simple content must have simple content");
             if (derivation == "extension")
             {
+                attributes.InsertRange(0, c.attributes);
                 particle = particle == null ? c.particle : c.particle == null ? particle : new ModelGroupParticle(new ModelGroup { contentModel = { items = { c.particle, particle } } });
                 Wildcard w = attributeWildcard?.getWildcard(), v = c.attributeWildcard?.getWildcard();
                 if (v != null) attributeWildcard = w == null ? c.attributeWildcard : new AttributeWildcard(w.union(v, compiler.getLanguageVersion())) { systemId = systemId };
@@ -241,9 +259,72 @@ public class UserComplexType : SchemaStructure, ComplexType, UserSchemaComponent
     });
 }
 
-public abstract class IdentityConstraint
+// An xs:unique, xs:key or xs:keyref of an element declaration (the owner); type checking gives it the type of the owner's elements.
+public abstract class IdentityConstraint : SchemaStructure
 {
-    public abstract void typeCheck(SchemaCompiler compiler, SchemaType contextItemType);
+    internal Declaration owner;
+    internal SchemaType type;
+    internal ConstraintPath selector;
+    internal readonly List<ConstraintPath> fields = new List<ConstraintPath>();
+    public override string getDescription() => GetType().Name.ToLowerInvariant() + " " + base.getDescription();
+    public virtual void typeCheck(SchemaCompiler compiler, SchemaType contextItemType)
+    {
+        type = contextItemType;
+        foreach (ConstraintPath p in fields.Prepend(selector))
+            if (!p.parse(p != selector)) compiler.error("The XPath " + p.text + " of the " + getDescription() + " is outside the subset allowed in identity constraints", this);
+    }
+}
+
+public class Unique : IdentityConstraint { }
+
+public class Key : Unique { }
+
+public class KeyRef : IdentityConstraint
+{
+    internal StructuredQName refer;
+    internal Unique target;
+    public override void typeCheck(SchemaCompiler compiler, SchemaType contextItemType)
+    {
+        base.typeCheck(compiler, contextItemType);
+        if ((target = compiler.getPreparedSchema().components.GetValueOrDefault("identity constraint " + refer?.getEQName()) as Unique) == null)
+            compiler.error("The " + getDescription() + " refers to " + refer?.getEQName() + ", which is not a key or unique constraint", this);
+    }
+}
+
+// A selector or field of an identity constraint in the XPath subset: alternatives ("|") of child steps ("." for the context node),
+// perhaps after ".//"; a field's may end with an attribute step.
+public class ConstraintPath
+{
+    internal readonly string text;
+    private readonly NamespaceMap namespaces;
+    private readonly List<(bool deep, List<StructuredQName> steps, StructuredQName attribute)> alternatives = new List<(bool, List<StructuredQName>, StructuredQName)>();
+    public ConstraintPath(string text, NamespaceMap namespaces) { this.text = text; this.namespaces = namespaces; }
+    internal static bool named(StructuredQName q, NodeInfo node) => q?.getLocalPart() == node.getLocalPart() && q.getURI() == node.getURI();
+    internal bool parse(bool field)
+    {
+        foreach (string alternative in text.Split('|'))
+        {
+            string a = alternative.Trim();
+            bool deep = a.StartsWith(".//");
+            var steps = new List<StructuredQName>();
+            StructuredQName attribute = null;
+            foreach (string step in (deep ? a.Substring(3) : a).Split('/').Select(s => s.Trim()).Where(s => s != "."))
+            {
+                Match m = Regex.Match(step, @"^(@?)(?:(\w[\w.-]*):)?(\w[\w.-]*)$");
+                string uri = m.Success ? namespaces.getURIForPrefix(m.Groups[2].Value, false) : null;
+                if (uri == null || attribute != null || m.Groups[1].Length > 0 && !field) return false;
+                var q = new StructuredQName(m.Groups[2].Value, uri, m.Groups[3].Value);
+                if (m.Groups[1].Length > 0) attribute = q;
+                else steps.Add(q);
+            }
+            alternatives.Add((deep, steps, attribute));
+        }
+        return true;
+    }
+    internal bool selectsElements() => alternatives.Any(a => a.attribute == null);
+    // Whether the path selects the last of the open nodes (or an attribute of it) from the node before index from.
+    internal bool selects(List<NodeInfo> open, int from, NodeInfo attribute = null) => alternatives.Any(a => (attribute == null ? a.attribute == null : named(a.attribute, attribute))
+        && (a.deep ? open.Count - from >= a.steps.Count : open.Count - from == a.steps.Count) && a.steps.Select((q, i) => named(q, open[open.Count - a.steps.Count + i])).All(b => b));
 }
 
 public class IdentityConstraintReference

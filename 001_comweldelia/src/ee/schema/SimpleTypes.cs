@@ -85,7 +85,7 @@ public class EnumerationFacetSet : Facet
     public override string getName() => "enumeration";
     public override string getValue() => string.Join(" ", values);
     public override bool testAtomicValue(AtomicValue value) => typedValues.Contains(value);
-    public AtomicValue getSharedInstance(AtomicValue value) => typedValues.Find(value.Equals) ?? value;
+    public AtomicValue getSharedInstance(AtomicValue value) => typedValues.Find(v => v.Equals(value)) ?? value;
     public override void checkFacetRestriction(UserSimpleType type, SimpleType @base, SchemaCompiler compiler)
     {
         foreach (string v in values)

@@ -84,7 +84,7 @@ namespace net.sf.saxon.type
     // Kinds of item; ELEMENT (hcp) is the one the callers ask about.
     public sealed class UType
     {
-        public static readonly UType hcp = new UType(2);
+        public static readonly UType hcp = new UType(2), ATTRIBUTE = new UType(4);
         private readonly int kinds;
         private UType(int kinds) { this.kinds = kinds; }
         public bool overlaps(UType other) => (kinds & other.kinds) != 0;

@@ -94,7 +94,11 @@ namespace net.sf.saxon.value
         public override object getSchemaComparable() => getDoubleValue();
     }
 
-    public abstract class DecimalValue : NumericValue { }
+    // Decimals, integers among them, compare exactly.
+    public abstract class DecimalValue : NumericValue
+    {
+        public override object getSchemaComparable() => getDecimalValue().v;
+    }
 
     public abstract class IntegerValue : DecimalValue
     {

@@ -108,8 +108,17 @@ public class XSDSchema
         d.typeName = qname(node, "type");
         if (first(node, "complexType") is NodeInfo ct) d.type = readComplexType(ct);
         else if (first(node, "simpleType") is NodeInfo st) d.type = readSimpleType(st);
+        foreach (NodeInfo c in elements(node).Where(c => name(c) is "unique" or "key" or "keyref"))
+        {
+            IdentityConstraint k = name(c) == "keyref" ? new KeyRef { refer = qname(c, "refer") } : name(c) == "key" ? new Key() : new Unique();
+            (at(k, c).name, k.owner, k.selector) = (declaredName(c, true), d, path(first(c, "selector")));
+            k.fields.AddRange(elements(c).Where(f => name(f) == "field").Select(path));
+            add("identity constraint", k, c);
+            d.constraints.Add(k);
+        }
         return d;
     }
+    private static ConstraintPath path(NodeInfo node) => new ConstraintPath(node?.getAttributeValue("", "xpath") ?? "", node?.getAllNamespaces());
     private UserComplexType readComplexType(NodeInfo node)
     {
         var t = at(new UserComplexType(), node);
