@@ -29,10 +29,12 @@ public class SchemaTests : ErrorReporter
     private const string B = "<xs:complexType name='B'><xs:sequence><xs:element name='a'/></xs:sequence><xs:anyAttribute namespace='##other'/></xs:complexType>";
     private const string Keys = "<xs:simpleType name='E'><xs:restriction base='xs:integer'><xs:enumeration value='7'/><xs:enumeration value='8'/></xs:restriction></xs:simpleType>"
         + "<xs:complexType name='B'><xs:attribute name='id' type='t:E'/></xs:complexType><xs:complexType name='I'><xs:complexContent><xs:extension base='t:B'><xs:sequence>"
-        + "<xs:element name='p' type='xs:decimal' minOccurs='0' maxOccurs='2'/></xs:sequence></xs:extension></xs:complexContent></xs:complexType><xs:element name='r'>"
+        + "<xs:element name='p' type='xs:decimal' minOccurs='0' maxOccurs='2'/><xs:element name='q' type='xs:decimal' form='qualified' minOccurs='0'/></xs:sequence>"
+        + "</xs:extension></xs:complexContent></xs:complexType><xs:element name='r'>"
         + "<xs:complexType><xs:sequence><xs:element name='i' type='t:I' maxOccurs='unbounded'/><xs:element name='ref' type='t:E' minOccurs='0'/></xs:sequence></xs:complexType>"
         + "<xs:key name='k'><xs:selector xpath='i'/><xs:field xpath='@id'/></xs:key><xs:unique name='u'><xs:selector xpath='.//i'/><xs:field xpath='p'/></xs:unique>"
-        + "<xs:keyref name='kr' refer='t:k'><xs:selector xpath='ref'/><xs:field xpath='.'/></xs:keyref></xs:element>";
+        + "<xs:keyref name='kr' refer='t:k'><xs:selector xpath='ref'/><xs:field xpath='.'/></xs:keyref><xs:keyref name='ur' refer='t:u'><xs:selector xpath='.//child::t:*'/>"
+        + "<xs:field xpath='.'/></xs:keyref><xs:unique name='w'><xs:selector xpath='.//*'/><xs:field xpath='attribute::*'/><xs:field xpath='*'/></xs:unique></xs:element>";
     private readonly List<string> messages = new List<string>();
     private readonly EnterpriseConfiguration config = new EnterpriseConfiguration();
     private readonly string dir = Directory.CreateTempSubdirectory().FullName + "/";
@@ -89,11 +91,14 @@ public class SchemaTests : ErrorReporter
         Xsd("base.xsd", "urn:t", "<xs:complexType name='O'><xs:sequence><xs:element name='x'/></xs:sequence></xs:complexType>");
         string main = Xsd("main.xsd", "urn:t", "<xs:include schemaLocation='common.xsd'/><xs:override schemaLocation='base.xsd'><xs:complexType name='O'>"
             + "<xs:choice><xs:element name='y'/><xs:element name='z'/></xs:choice></xs:complexType></xs:override><xs:complexType name='T'><xs:choice maxOccurs='2'>"
-            + "<xs:element name='a' type='t:Code'/><xs:element name='b'/></xs:choice><xs:anyAttribute namespace='##other'/></xs:complexType>");
+            + "<xs:element name='a' type='t:Code'/><xs:element name='b'/></xs:choice><xs:anyAttribute namespace='##other'/></xs:complexType><xs:complexType name='A'>"
+            + "<xs:attribute name='a'/><xs:attribute name='b'/><xs:attribute name='c'/></xs:complexType><xs:complexType name='R'><xs:complexContent><xs:restriction base='t:A'>"
+            + "<xs:attribute name='b' type='xs:integer'/><xs:attribute name='c' use='prohibited'/></xs:restriction></xs:complexContent></xs:complexType>");
         Assert.Equal("urn:t", Compiler().readSchema(config.makePipelineConfiguration(), null, main, "urn:t"));
         PreparedSchema schema = Compile(main);
         Assert.IsType<UserAtomicType>(schema.getType(new StructuredQName("", "urn:t", "Code")));
         Assert.Equal("choice", ((ModelGroupParticle)((UserComplexType)schema.getType(new StructuredQName("", "urn:t", "O"))).particle).group.getCompositorName());
+        Assert.Equal(new[] { "a", "b" }, ((UserComplexType)schema.getType(new StructuredQName("", "urn:t", "R"))).attributes.Select(a => a.name.getLocalPart()));
         Assert.Empty(messages);
     }
 
@@ -147,6 +152,8 @@ public class SchemaTests : ErrorReporter
         Assert.Throws<ValidationException>(() => set.getTypedValue(CharSequence.Cast("1 2 1"), null, null));
         Assert.Equal("distinct true false", Ask(set.facets[0], "class", "value", "fixed"));
         Assert.Equal(2, set.getTypedValue(CharSequence.Cast("9007199254740992 9007199254740993"), null, null).getLength());
+        IntegerValue big = Int64Value.makeIntegerValue(long.MaxValue).times(Int64Value.makeIntegerValue(long.MaxValue));
+        Assert.True(set.facets[0].testListValue(new AtomicArray(new AtomicValue[] { big, big.plus(Int64Value.makeIntegerValue(1)) })));
     }
 
     [Fact]
@@ -166,6 +173,7 @@ public class SchemaTests : ErrorReporter
     {
         Assert.Null(Check("<i id='7'><p>1.5</p></i><i id='8'><p>2</p></i><ref>7</ref>"));
         Assert.Equal("Two nodes selected by the key Q{urn:t}k have the values (7) (cvc-identity-constraint.4.2.2)", Check("<i id='7'/><i id='07'/>"));
+        Assert.Null(Check("<i id='7'><t:q>5</t:q></i><i id='8'><p>5</p></i>"));
     }
 
     [Fact]
@@ -175,6 +183,7 @@ public class SchemaTests : ErrorReporter
         Assert.EndsWith("have the values (1.5) (cvc-identity-constraint.4.1)", Check("<i id='7'><p>1.5</p></i><i id='8'><p>1.50</p></i>"));
         Assert.EndsWith("no value for one of its fields (cvc-identity-constraint.4.2.1)", Check("<i id='x7'/>"));
         Assert.Equal("No row of the key Q{urn:t}k has the values (8) of the keyref Q{urn:t}kr (cvc-identity-constraint.4.3)", Check("<i id='7'/><ref>8</ref>"));
+        Assert.Equal("The field * of the unique Q{urn:t}w selects more than one value (cvc-identity-constraint.3)", Check("<i id='7'><p>1</p><t:q>1</t:q></i>"));
     }
 
     [Fact]

@@ -68,7 +68,7 @@ public class PreparedSchema
     internal readonly Dictionary<string, SchemaStructure> components = new Dictionary<string, SchemaStructure>();
     private readonly List<GlobalParam> globalParams = new List<GlobalParam>();
     internal SchemaType getType(StructuredQName name) => components.GetValueOrDefault("type " + name.getEQName()) as SchemaType;
-    internal Declaration getElement(StructuredQName name) => components.GetValueOrDefault("element " + name.getEQName()) as Declaration;
+    public Declaration getElement(StructuredQName name) => components.GetValueOrDefault("element " + name.getEQName()) as Declaration;
     public void addGlobalParam(GlobalParam param) => globalParams.Add(param);
     // The components of both schemas; a component read twice from the same document is kept once.
     public static PreparedSchema merge(PreparedSchema a, PreparedSchema b)
@@ -99,7 +99,7 @@ public class Declaration : SchemaStructure, UserSchemaComponent
     internal StructuredQName refName, typeName;
     internal SchemaType type;
     internal Declaration target;
-    internal readonly List<IdentityConstraint> constraints = new List<IdentityConstraint>();
+    public readonly List<IdentityConstraint> constraints = new List<IdentityConstraint>();
     internal bool declares(NodeInfo node) => ConstraintPath.named(refName ?? name, node);
     public bool validate(SchemaCompiler compiler)
     {
@@ -211,7 +211,7 @@ public class UserComplexType : SchemaStructure, ComplexType, UserSchemaComponent
     internal bool simple;
     internal readonly ContentType content = new ContentType();
     internal Particle particle { get => content.particle; set => content.particle = value; }
-    internal readonly List<Declaration> attributes = new List<Declaration>();
+    internal readonly List<Declaration> attributes = new List<Declaration>(), prohibited = new List<Declaration>();
     internal AttributeWildcard attributeWildcard;
     private FiniteStateMachine machine;
     public bool isSimpleContent() => content.simpleTypeDefinition != null;
@@ -236,6 +236,7 @@ public class UserComplexType : SchemaStructure, ComplexType, UserSchemaComponent
         {
             ok &= c.validate(compiler);
             if (simple && (content.simpleTypeDefinition = c.content.simpleTypeDefinition) == null) ok = fail(compiler, "The base of a type with simple content must have simple content");
+            if (derivation == "restriction") attributes.InsertRange(0, c.attributes.Where(a => !attributes.Concat(prohibited).Any(d => Equals(d.refName ?? d.name, a.refName ?? a.name))));
             if (derivation == "extension")
             {
                 attributes.InsertRange(0, c.attributes);
@@ -292,14 +293,15 @@ public class KeyRef : IdentityConstraint
 }
 
 // A selector or field of an identity constraint in the XPath subset: alternatives ("|") of child steps ("." for the context node),
-// perhaps after ".//"; a field's may end with an attribute step.
+// perhaps after ".//"; a field's may end with an attribute step. A step's name may be "*" (any name) or "prefix:*" (any name in that namespace).
 public class ConstraintPath
 {
     internal readonly string text;
     private readonly NamespaceMap namespaces;
     private readonly List<(bool deep, List<StructuredQName> steps, StructuredQName attribute)> alternatives = new List<(bool, List<StructuredQName>, StructuredQName)>();
     public ConstraintPath(string text, NamespaceMap namespaces) { this.text = text; this.namespaces = namespaces; }
-    internal static bool named(StructuredQName q, NodeInfo node) => q?.getLocalPart() == node.getLocalPart() && q.getURI() == node.getURI();
+    internal static bool named(StructuredQName q, NodeInfo node) => q != null && (q.getLocalPart() == "*" ? q.getPrefix() == "" || q.getURI() == node.getURI()
+        : q.getLocalPart() == node.getLocalPart() && q.getURI() == node.getURI());
     internal bool parse(bool field)
     {
         foreach (string alternative in text.Split('|'))
@@ -310,7 +312,7 @@ public class ConstraintPath
             StructuredQName attribute = null;
             foreach (string step in (deep ? a.Substring(3) : a).Split('/').Select(s => s.Trim()).Where(s => s != "."))
             {
-                Match m = Regex.Match(step, @"^(@?)(?:(\w[\w.-]*):)?(\w[\w.-]*)$");
+                Match m = Regex.Match(step, @"^(?:child::|(@|attribute::))?(?:(\w[\w.-]*):)?(\w[\w.-]*|\*)$");
                 string uri = m.Success ? namespaces.getURIForPrefix(m.Groups[2].Value, false) : null;
                 if (uri == null || attribute != null || m.Groups[1].Length > 0 && !field) return false;
                 var q = new StructuredQName(m.Groups[2].Value, uri, m.Groups[3].Value);

@@ -107,7 +107,7 @@ public class SelectorWatch : Trigger
         foreach (Row r in rows.Where(r => r.depth == depth))
         {
             r.scope.rows.Add(r.cells);
-            done.Add(r.cells);
+            if (r.cells.All(c => c != null)) done.Add(r.cells);
         }
         rows.RemoveAll(r => r.depth == depth);
         if (scopes.LastOrDefault()?.depth == depth)

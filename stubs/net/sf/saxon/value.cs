@@ -106,6 +106,7 @@ namespace net.sf.saxon.value
         internal virtual BigInteger big() => longValue();
         public override ItemType getItemType() => BuiltInAtomicType.INTEGER;
         public override BigDecimal getDecimalValue() => new BigDecimal((decimal)big());
+        public override object getSchemaComparable() => BigInteger.Abs(big()) <= (BigInteger)decimal.MaxValue ? base.getSchemaComparable() : big();
         public IntegerValue plus(IntegerValue o) => make(big() + o.big());
         public IntegerValue minus(IntegerValue o) => make(big() - o.big());
         public IntegerValue times(IntegerValue o) => make(big() * o.big());

@@ -132,7 +132,7 @@ public class XSDSchema
             switch (name(c))
             {
                 case "sequence": case "choice": case "all": t.particle = readParticle(c); break;
-                case "attribute": t.attributes.Add(readDeclaration(c, false)); break;
+                case "attribute": (c.getAttributeValue("", "use") == "prohibited" ? t.prohibited : t.attributes).Add(readDeclaration(c, false)); break;
                 case "anyAttribute":
                     t.attributeWildcard = at(new AttributeWildcard(compiler.getConfiguration()), c);
                     readWildcard(c, t.attributeWildcard.getWildcard());
