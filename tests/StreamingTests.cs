@@ -73,9 +73,9 @@ namespace Weldelia.Tests
             Assert.Single(Stream(new AxisExpression(DESCENDANT, El("x")), Doc, null, false, true));
         }
 
-        private string AscentCall(SequenceType result, Posture posture, Expression arg, java.util.List reasons = null)
+        private string AscentCall(SequenceType result, Posture posture, Expression arg, java.util.List reasons = null, Expression first = null)
         {
-            var call = new UserFunctionCall(new UserFunction(new[] { SequenceType.his, SequenceType.hhf }, result), new ContextItemExpression(), arg);
+            var call = new UserFunctionCall(new UserFunction(new[] { SequenceType.his, SequenceType.hhf }, result), first ?? new ContextItemExpression(), arg);
             var ps = StreamingAdjunct.makeStreamingAdjunct(ctx.getConfiguration(), call).computeStreamability(new ContextItemStaticInfoEE(posture), reasons);
             return ps.getPosture() + "/" + ps.getSweep();
         }
@@ -86,6 +86,7 @@ namespace Weldelia.Tests
             Assert.Equal("CLIMBING/MOTIONLESS", AscentCall(SequenceType.hhf, Posture.STRIDING, new StringLiteral("a")));
             Assert.Equal("GROUNDED/MOTIONLESS", AscentCall(SequenceType.makeSequenceType(El("x"), 16384), Posture.STRIDING, new StringLiteral("a")));
             Assert.Equal("GROUNDED/MOTIONLESS", AscentCall(SequenceType.hhf, Posture.GROUNDED, new StringLiteral("a")));
+            Assert.Equal("CLIMBING/MOTIONLESS", AscentCall(SequenceType.hhf, Posture.STRIDING, new StringLiteral("k"), null, new UserFunctionCall(new UserFunction(new[] { SequenceType.his, SequenceType.hhf }, SequenceType.hhf), new ContextItemExpression(), new StringLiteral("k"))));
         }
 
         [Fact]
@@ -118,13 +119,11 @@ namespace Weldelia.Tests
         [Fact]
         public void AtomizerGivesStreamedElementsTheirTypedValuesAndConverterConvertsEachItem()
         {
-            const string prices = "<r><a>2.5</a><a>-<b>3</b></a><a>NaN</a></r>";
-            var data = new Atomizer(new AxisExpression(DESCENDANT, El("a")));
-            Assert.Equal("2.5:xs:untypedAtomic -3:xs:untypedAtomic NaN:xs:untypedAtomic", string.Join(" ", Stream(data, prices).Select(i => i.getStringValue() + ":" + ((BuiltInAtomicType)((AtomicValue)i).getItemType()).getDescription())));
-            var sink = new Sink(ctx);
+            var data = new Atomizer(new AxisExpression(CHILD, El("a")));
+            Assert.Equal("-3.5:xs:untypedAtomic", string.Join(" ", Stream(data, "<a>-<b>3</b>.5</a>").Select(i => i.getStringValue() + ":" + ((BuiltInAtomicType)((AtomicValue)i).getItemType()).getDescription())));
             var toInteger = new AtomicSequenceConverter(new AtomicSequenceConverter(data, new ToFloat()), Converter.FloatToInteger.INSTANCE);
-            Assert.Equal("FOCA0002", Assert.Throws<XPathException>(() => Stream(toInteger, prices, sink)).getErrorCodeLocalPart());
-            Assert.Equal(new long[] { 2, -3 }, sink.items.Select(i => ((IntegerValue)i).longValue()));
+            Assert.Equal(-3, ((IntegerValue)Assert.Single(Stream(toInteger, "<a>-<b>3</b>.5</a>"))).longValue());
+            Assert.Equal("FOCA0002", Assert.Throws<XPathException>(() => Stream(toInteger, "<a>NaN</a>")).getErrorCodeLocalPart());
         }
 
         [Fact]
@@ -140,6 +139,7 @@ namespace Weldelia.Tests
             Assert.Equal("45", Run(t => Subsequence(t, N(4), N(double.PositiveInfinity))));
             Assert.Equal("4", Run(t => new SubscriptExpression(t, N(4))));
             Assert.Equal("", Run(t => new SubscriptExpression(t, N(1.5))));
+            Assert.Equal("2", Assert.Single(Stream(new Atomizer(new SubscriptExpression(new AxisExpression(DESCENDANT, El("v")), N(2))), "<m><v>1<v>2</v>3</v><v>4</v></m>")).getStringValue());
         }
 
         [Fact]
@@ -149,6 +149,8 @@ namespace Weldelia.Tests
                 new Expression[] { new StringLiteral("A"), new AxisExpression(DESCENDANT, El("x")) }, new StringLiteral("none")), Doc, null, flow);
             Assert.Equal("x,x,x", Names(Run(new StringLiteral("b"), true)));
             Assert.Equal("A none none", string.Join(" ", new[] { Run(new StringLiteral("a")), Run(new StringLiteral("z")), Run(new Literal(EmptySequence.getInstance())) }.Select(r => Assert.Single(r).getStringValue())));
+            Assert.Equal("1 23", string.Join(" ", Stream(new Atomizer(new SwitchExpression(new StringLiteral("p"), new[] { (AtomicValue)Str("p") }, new Expression[] { new AxisExpression(DESCENDANT, El("i")) },
+                new StringLiteral("none"))), "<r><i>1</i><i>2<b>3</b></i></r>").Select(i => i.getStringValue())));
         }
 
         private sealed class TracedStep : AxisExpression, Traceable
@@ -193,6 +195,10 @@ namespace Weldelia.Tests
             Assert.Equal("XPDY0002", Assert.Throws<XPathException>(() => Stream(let, Doc, sink)).getErrorCodeLocalPart());
             Assert.Empty(sink.items);
             Assert.Equal("XTSE3430", Assert.Throws<XPathException>(() => Stream(new TailExpression(new StringLiteral("a"), 2), Doc)).getErrorCodeLocalPart());
+            var crawling = new Atomizer(new AxisExpression(DESCENDANT, El("x")));
+            StreamingAdjunct.makeStreamingAdjunct(ctx.getConfiguration(), crawling).computeStreamability(new ContextItemStaticInfoEE(Posture.STRIDING), reasons);
+            Assert.Equal("Cannot atomize an operand whose posture is CRAWLING (line -1)", reasons.get(1));
+            Assert.Equal("XTSE3430", Assert.Throws<XPathException>(() => Stream(crawling, Doc)).getErrorCodeLocalPart());
             Assert.Throws<java.lang.IllegalStateException>(() => new TraceExprAdjunct().makeItemFeed(null, sink, ctx).open(new Terminator()));
         }
 

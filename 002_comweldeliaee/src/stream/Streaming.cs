@@ -37,10 +37,10 @@ namespace com.weldelia.ee.stream
 
         public static bool isChildlessNodeKind(NodeTest test) => test is NodeKindTest k && k.getNodeKind() != 1 && k.getNodeKind() != 9;
 
-        // Each operand is analysed in the same context; a streamed node that is absorbed is consumed, one navigated from is
-        // free-ranging, one inspected is not read. The expression is grounded unless it inspects a streamed node, whose
-        // posture it then has, and it consumes if one operand does; two cannot both read the one pass over the input, but
-        // only one of a switch's actions runs.
+        // Each operand is analysed in the same context; a streamed node that is absorbed is consumed, one navigated from or
+        // atomized while crawling or climbing is free-ranging, one inspected is not read. The expression is grounded unless
+        // it inspects a streamed node, whose posture it then has, and it consumes if one operand does; two cannot both read
+        // the one pass over the input, but only one of a switch's actions runs.
         public static PostureAndSweep generalStreamabilityRules(Expression exp, OperandArray operands, ContextItemStaticInfoEE contextInfo, java.util.List reasons, Configuration config = null)
         {
             Posture posture = Posture.GROUNDED;
@@ -53,6 +53,11 @@ namespace com.weldelia.ee.stream
                 Sweep s = ps.getPosture() == Posture.GROUNDED ? ps.getSweep()
                     : ps.getPosture() == Posture.ROAMING || op.getUsage() == OperandUsage.NAVIGATION ? Sweep.FREE_RANGING
                     : (Sweep)System.Math.Max((int)ps.getSweep(), (int)(op.getUsage() == OperandUsage.INSPECTION ? Sweep.INSPECTION : Sweep.CONSUMING));
+                if (exp is Atomizer && ps.getPosture() is Posture.CRAWLING or Posture.CLIMBING)
+                {
+                    reasons?.add("Cannot atomize an operand whose posture is " + ps.getPosture() + " (line " + exp.getLocation().getLineNumber() + ')');
+                    s = Sweep.FREE_RANGING;
+                }
                 analysed.AddOrUpdate(op.getChildExpression(), new PostureAndSweep(ps.getPosture(), s));
                 if (s == Sweep.FREE_RANGING) return PostureAndSweep.ROAMING_AND_FREE_RANGING;
                 int group = exp is SwitchExpression && i > 0 ? 1 : i;

@@ -36,7 +36,7 @@ namespace com.weldelia.ee.stream.adjunct
             }
 
             // Evaluate the streamability of the function call against the rules obtaining when it is a standard function call
-            PostureAndSweep psmPostureAndSweep = Streamability.generalStreamabilityRules(ufc, operanda, contextInfo, reasons);
+            PostureAndSweep psmPostureAndSweep = Streamability.generalStreamabilityRules(ufc, operanda, contextInfo, reasons, getConfiguration());
 
             // The function call itself must be motionless
             if (psmPostureAndSweep.getSweep() != Sweep.MOTIONLESS)

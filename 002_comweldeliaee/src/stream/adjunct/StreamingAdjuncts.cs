@@ -164,7 +164,7 @@ namespace com.weldelia.ee.stream.adjunct {
         // makeValueWatch depends on that having happened first.
         Inversion actionInversion = (Inversion)this.actionInversions.get(actionOperand);
         if (actionInversion == null) {
-          actionInversion = Inversion.invertExpression(action, useFlag);
+          actionInversion = Inversion.invertExpression(action, useFlag, this.getConfiguration());
           this.actionInversions.put(actionOperand, actionInversion);
         }
         return actionInversion.getWatch(watchManager, quieter, context);

@@ -76,6 +76,7 @@ namespace com.weldelia.ee.stream.feed
         private readonly System.Func<Filter> makeFilter;
         private Filter filter;
         private int position;
+        private readonly System.Collections.Generic.Stack<bool> kept = new System.Collections.Generic.Stack<bool>();
         public FilteringFeed(ItemFeed next, XPathContext context, Filter filter) : this(next, context, () => filter) { }
         public FilteringFeed(ItemFeed next, XPathContext context, System.Func<Filter> makeFilter) : base(next, context) { this.makeFilter = makeFilter; }
 
@@ -89,6 +90,17 @@ namespace com.weldelia.ee.stream.feed
         public override void append(Item item)
         {
             if (filter.matches(item, ++position) == 1) base.append(item);
+        }
+
+        public override Receiver startSelectedParentNode(FleetingParentNode node, Location location)
+        {
+            kept.Push(filter.matches(node, ++position) == 1);
+            return kept.Peek() ? getResult().startSelectedParentNode(node, location) : null;
+        }
+
+        public override void endSelectedParentNode(Location location)
+        {
+            if (kept.Pop()) getResult().endSelectedParentNode(location);
         }
     }
 
@@ -132,10 +144,12 @@ namespace com.weldelia.ee.stream.feed
         }
     }
 
-    // Passes items on to a feed that is already open.
+    // Passes items and selected nodes on to a feed that is already open.
     public class NoOpenFeed : ItemFeed
     {
         public NoOpenFeed(ItemFeed next, XPathContext context) : base(next, context) { }
         public override void open(Terminator terminator) { }
+        public override Receiver startSelectedParentNode(FleetingParentNode node, Location location) => getResult().startSelectedParentNode(node, location);
+        public override void endSelectedParentNode(Location location) => getResult().endSelectedParentNode(location);
     }
 }

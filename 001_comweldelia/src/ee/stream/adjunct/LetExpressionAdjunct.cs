@@ -56,7 +56,7 @@ namespace com.weldelia.ee.stream.adjunct
 			// downgraded there and the base analysis confirmed it.
 			if (Streamability.getSweep(sequence) == Sweep.INSPECTION)
 			{
-      Inversion inversion = Inversion.invertExpression(sequence, (grouping != 0));
+      Inversion inversion = Inversion.invertExpression(sequence, (grouping != 0), getConfiguration());
       // The push action is prepended to a copy, so the inversion that invertExpression returned is
       // never modified.
       Inversion copy = inversion.copy();

@@ -31,7 +31,7 @@ namespace com.weldelia.ee.stream.adjunct
 			Expression action = ((LetExpression) getExpression()).getAction();
 			// The action is inverted rather than the sequence. Evaluation of the binding happens
 			// in LetEvaluatingFeed.open, not through the inversion.
-			Inversion inversion = Inversion.invertExpression(action, (grouping != 0));
+			Inversion inversion = Inversion.invertExpression(action, (grouping != 0), getConfiguration());
 			Inversion copy = inversion.copy();
 			Inversion.PushAction pushAction = new Inversion.PushAction();
 			// The prepended push action routes the streamed input through this adjunct's own
