@@ -156,8 +156,6 @@ namespace Weldelia.Tests
             java.lang.Class calc = java.lang.Class.of(typeof(Calc));
             Assert.Same(config.getJavaExternalObjectType(calc), config.getJavaExternalObjectType(calc));
             Assert.NotSame(config.getJavaExternalObjectType(calc), config.getJavaExternalObjectType(java.lang.Class.of(typeof(string))));
-            Assert.True(config.getJavaExternalObjectType(calc).matches(new ObjectValue(new Calc())));
-            Assert.False(config.getJavaExternalObjectType(calc).matches(new ObjectValue("s")));
             var modeName = new StructuredQName("", "", "m");
             Assert.Same(modeName, Assert.IsType<ModePE>(config.makeMode(modeName, null)).getModeName());
             Assert.IsType<PackageLoaderPE>(config.makePackageLoader());

@@ -112,6 +112,9 @@ namespace Weldelia.Tests
             var upper = new CallableFunction(1, new Upper(), AnyFunctionType.getInstance());
             Assert.Equal("ABC-DEF", Call("replace-with", Str("abc-def"), Str("[a-z]+"), upper).head().getStringValue());
             Assert.Equal("AB cd", Call("replace-with", Str("ab cd"), Str("^[a-z] +"), upper, Str("x")).head().getStringValue());
+            Assert.Equal("end\n", Call("replace-with", Str("end\n"), Str("d$"), upper).head().getStringValue());
+            Assert.Equal("1 _A.B-C 2X", Call("replace-with", Str("1 _a.b-c 2x"), Str("\\i\\c*"), upper).head().getStringValue());
+            Assert.Equal("A#B", Call("replace-with", Str("a#b"), Str("a #b"), upper, Str("x")).head().getStringValue());
             Assert.Equal("FORX0003", Assert.Throws<XPathException>(() => Call("replace-with", Str("abc"), Str("x*"), upper)).getErrorCodeLocalPart());
             Assert.IsType<java.lang.AssertionError>(Assert.ThrowsAny<System.Exception>(() => Call("replace-with", Str("a bad b"), Str("[a-z]+"), upper)));
         }

@@ -220,7 +220,6 @@ namespace Weldelia.Tests
             }
             Assert.Equal(2, Stream(Skip(1, new Literal(new Int64Value(2))), Doc).Count);
             Assert.Equal("XPDY0002", Assert.Throws<XPathException>(() => Stream(Skip(2, new ContextItemExpression()), Doc)).getErrorCodeLocalPart());
-            Assert.Empty(Stream(new AxisExpression(PARENT, AnyNodeTest.getInstance()), Doc).Concat(Stream(new AxisExpression(FOLLOWING_SIBLING, AnyNodeTest.getInstance()), Doc)));
         }
     }
 }

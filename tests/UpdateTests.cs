@@ -114,6 +114,11 @@ namespace Weldelia.Tests
             NodeInfo a = Child(doc, 0);
             Assert.Equal("<a x=2>new 3</a>", Run(doc, new ReplaceValueExpression(L(a), L(new SequenceExtent(Child(Doc("<v><i>new</i><i>3</i></v>"), 0).iterateAxis(AxisInfo.CHILD)))),
                 new ReplaceValueExpression(L(Axis(a, AxisInfo.ATTRIBUTE)[0]), L(Str("2")))));
+            doc = Doc("<d><l>L</l><r>R</r></d>");
+            var original = new ReplaceValueExpression(L(Child(Child(doc, 0), 0)), L(Str("L2")));
+            Expression copy = original.copy(new RebindingMap());
+            ((Operand)copy.operands().iterator().next()).setChildExpression(L(Child(Child(doc, 0), 1)));
+            Assert.Equal("<d><l>L2</l><r>L2</r></d>", Run(doc, original, copy));
         }
 
         [Fact]
@@ -151,8 +156,8 @@ namespace Weldelia.Tests
             var put = (PutFn)config.getXQueryUpdateFunctionSet().makeFunction("put", 2);
             Expression Put(Sequence node, string uri) => put.makeFunctionCall(L(node), L(Str(uri)));
             string Error(Expression e) => Code(() => e.evaluatePendingUpdates(context, new PendingUpdateListImpl()));
-            Assert.Equal("FOUP0001", Error(Put(x, "file:///tmp/o.xml")));
-            Assert.Equal("XPTY0004", Error(Put(EmptySequence.getInstance(), "file:///tmp/o.xml")));
+            Assert.Equal("FOUP0001", Error(Put(x, "http://example.com/o.xml")));
+            Assert.Equal("XPTY0004", Error(Put(EmptySequence.getInstance(), "http://example.com/o.xml")));
             Assert.Equal("FOUP0002", Error(Put(doc, "http://[bad")));
             Assert.Equal("FOUP0002", Error(Put(doc, "relative.xml")));
             string Conflict(Expression e) => Code(() => Run(doc, e, e));
@@ -160,7 +165,7 @@ namespace Weldelia.Tests
             Assert.Equal("XUDY0016", Conflict(Replace(Child(a, 0), EmptySequence.getInstance())));
             Assert.Equal("XUDY0016", Conflict(Replace(x, EmptySequence.getInstance())));
             Assert.Equal("XUDY0017", Conflict(new ReplaceValueExpression(L(x), L(Str("2")))));
-            Assert.Equal("XUDY0031", Conflict(Put(doc, "file:///tmp/o.xml")));
+            Assert.Equal("XUDY0031", Conflict(Put(doc, "http://example.com/o.xml")));
             Assert.Equal("<a x=1>t</a>", Show(doc));
         }
     }

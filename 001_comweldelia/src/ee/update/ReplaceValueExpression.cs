@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using net.sf.saxon.expr;
+using net.sf.saxon.expr.parser;
 using net.sf.saxon.om;
 using net.sf.saxon.trans;
 
@@ -17,6 +18,13 @@ namespace com.weldelia.ee.update
         }
 
         public override java.lang.Iterable operands() => operandList(targetOp, valueOp);
+
+        public override Expression copy(RebindingMap rebindings)
+        {
+            var copy = new ReplaceValueExpression(targetOp.getChildExpression().copy(rebindings), valueOp.getChildExpression().copy(rebindings));
+            ExpressionTool.copyLocationInfo(this, copy);
+            return copy;
+        }
 
         public override void evaluatePendingUpdates(XPathContext context, PendingUpdateList pul)
         {
@@ -36,5 +44,7 @@ namespace com.weldelia.ee.update
             action.setOriginator(this);
             ((PendingUpdateListImpl)pul).add(action);
         }
+
+        public override string getExpressionName() => "replaceValue";
     }
 }

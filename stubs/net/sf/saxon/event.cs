@@ -211,7 +211,7 @@ namespace net.sf.saxon.@event
         public static bool contains(int options, int option) => (options & option) == option;
     }
 
-    // Takes items appended to a tree under construction: nodes are copied as events, atomic values become text.
+    // Takes items appended to a tree under construction: a document node gives its children, other nodes are copied as events, atomic values become text.
     public class TreeReceiver : ProxyReceiver
     {
         public TreeReceiver(Receiver next) : base(next) { }

@@ -313,12 +313,20 @@ namespace net.sf.saxon.ma.arrays
 
 namespace net.sf.saxon.regex
 {
+    using System.Linq;
     using System.Text.RegularExpressions;
 
     // An XPath regular expression over .NET Regex; flags s, m, i, x and q.
     public sealed class RegularExpression
     {
         private readonly Regex regex;
+
+        // XML name-start and name characters as (first, last) pairs, surrogates standing for the characters above U+FFFF.
+        private const string NameStart = "::AZ__az\u00C0\u00D6\u00D8\u00F6\u00F8\u02FF\u0370\u037D\u037F\u1FFF\u200C\u200D\u2070\u218F\u2C00\u2FEF\u3001\uDB7F\uDC00\uDFFF\uF900\uFDCF\uFDF0\uFFFD",
+            NameChar = "-.0:AZ__az\u00B7\u00B7\u00C0\u00D6\u00D8\u00F6\u00F8\u037D\u037F\u1FFF\u200C\u200D\u203F\u2040\u2070\u218F\u2C00\u2FEF\u3001\uDB7F\uDC00\uDFFF\uF900\uFDCF\uFDF0\uFFFD";
+        private static readonly string[] names = { Ranges(NameStart), Ranges(NameChar), Ranges(Complement(NameStart)), Ranges(Complement(NameChar)) };
+        private static string Complement(string pairs) => "\0" + string.Concat(pairs.Select((c, i) => (char)(i % 2 == 0 ? c - 1 : c + 1))) + "\uFFFF";
+        private static string Ranges(string pairs) => string.Concat(Enumerable.Range(0, pairs.Length / 2).Select(i => $"\\u{(int)pairs[2 * i]:X4}-\\u{(int)pairs[2 * i + 1]:X4}"));
 
         public RegularExpression(string pattern, string flags)
         {
@@ -327,11 +335,28 @@ namespace net.sf.saxon.regex
                 options |= f switch
                 {
                     's' => RegexOptions.Singleline, 'm' => RegexOptions.Multiline, 'i' => RegexOptions.IgnoreCase,
-                    'x' => RegexOptions.IgnorePatternWhitespace, 'q' => RegexOptions.None,
+                    'x' or 'q' => RegexOptions.None,
                     _ => throw new XPathException("Invalid regular expression flag " + f, "FORX0001")
                 };
-            try { regex = new Regex(flags.Contains('q') ? Regex.Escape(pattern) : pattern, options); }
+            try { regex = new Regex(flags.Contains('q') ? Regex.Escape(pattern) : Translate(pattern, flags.Contains('m'), flags.Contains('x')), options); }
             catch (System.ArgumentException e) { throw new XPathException(e.Message, "FORX0002"); }
+        }
+
+        // Reads the pattern as XPath does: $ only at the very end without m, \i \c \I \C as XML name classes, whitespace outside classes dropped under x.
+        private static string Translate(string pattern, bool m, bool x)
+        {
+            var sb = new System.Text.StringBuilder();
+            int depth = 0;
+            for (int i = 0; i < pattern.Length; i++)
+            {
+                char c = pattern[i];
+                int k = c == '\\' && i + 1 < pattern.Length ? "icIC".IndexOf(pattern[++i]) : -2;
+                if (k >= 0) sb.Append(depth > 0 ? names[k] : "[" + names[k] + "]");
+                else if (k == -1) sb.Append(c).Append(pattern[i]);
+                else if (!(x && depth == 0 && " \t\n\r".Contains(c))) sb.Append(c == '$' && !m && depth == 0 ? "\\z" : c.ToString());
+                depth += k != -2 ? 0 : c == '[' ? 1 : c == ']' ? -1 : 0;
+            }
+            return sb.ToString();
         }
 
         public bool matches(string input) => regex.IsMatch(input);

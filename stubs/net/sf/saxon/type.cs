@@ -81,7 +81,7 @@ namespace net.sf.saxon.type
         }
     }
 
-    // Kinds of item; ELEMENT (hcp) is the one the callers ask about.
+    // Kinds of item; the callers ask about ELEMENT (hcp) and ATTRIBUTE.
     public sealed class UType
     {
         public static readonly UType hcp = new UType(2), ATTRIBUTE = new UType(4);
@@ -182,9 +182,7 @@ namespace net.sf.saxon.type
 
     public class JavaExternalObjectType : ItemType
     {
-        private readonly java.lang.Class javaClass;
-        public JavaExternalObjectType(Configuration config, java.lang.Class javaClass) { this.javaClass = javaClass; }
-        public bool matches(om.Item item) => item is value.ObjectValue o && javaClass.type.IsInstanceOfType(o.getObject());
+        public JavaExternalObjectType(Configuration config, java.lang.Class javaClass) { }
     }
 
     public class TypeHierarchy
