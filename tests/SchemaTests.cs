@@ -130,6 +130,10 @@ public class SchemaTests : ErrorReporter
         PipelineConfiguration pipe = config.makePipelineConfiguration();
         Compiler().readMultipleSchemas(pipe, null, locations, null);
         Assert.Empty(messages);
+        locations.add(Xsd("c.xsd", "urn:c", "<xs:complexType name='C'><xs:sequence><xs:element name='a' minOccurs='3' maxOccurs='2'/></xs:sequence></xs:complexType>"));
+        Assert.Equal("The schema is invalid", Assert.Throws<SchemaException>(() => Compiler().readMultipleSchemas(pipe, null, locations, null)).Message);
+        Assert.Equal("minOccurs must not be greater than maxOccurs", Assert.Single(messages));
+        messages.Clear();
         var missing = new java.util.ArrayList();
         missing.add("none.xsd");
         pipe.setErrorReporter(this);

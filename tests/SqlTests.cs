@@ -111,9 +111,12 @@ namespace Weldelia.Tests
             var sb = new java.lang.StringBuilder();
             var ps = new java.util.ArrayList();
             Assert.True(SQLPreparedQueryFn.makeWhereClause(new OrExpression(new AndExpression(year, new ValueComparison(Col("title"), 50, title)), not), sb, ps));
-            Assert.Equal("year>2000 AND title= ?  OR  NOT (year>2000)", sb.toString());
+            Assert.Equal("(year>2000 AND title= ?  OR  NOT (year>2000))", sb.toString());
             Assert.Equal(1, ps.size());
             Assert.Same(title, ps.get(0));
+            sb = new java.lang.StringBuilder();
+            Assert.True(SQLPreparedQueryFn.makeWhereClause(new AndExpression(new OrExpression(year, not), year), sb, ps));
+            Assert.Equal("(year>2000 OR  NOT (year>2000)) AND year>2000", sb.toString());
         }
     }
 }

@@ -83,10 +83,11 @@ namespace Weldelia.Tests
         [Fact]
         public void AscentCallInspectingTheContextIsClimbingOrGroundedByItsResultType()
         {
-            Assert.Equal("CLIMBING/MOTIONLESS", AscentCall(SequenceType.hhf, Posture.STRIDING, new StringLiteral("a")));
-            Assert.Equal("GROUNDED/MOTIONLESS", AscentCall(SequenceType.makeSequenceType(El("x"), 16384), Posture.STRIDING, new StringLiteral("a")));
-            Assert.Equal("GROUNDED/MOTIONLESS", AscentCall(SequenceType.hhf, Posture.GROUNDED, new StringLiteral("a")));
-            Assert.Equal("CLIMBING/MOTIONLESS", AscentCall(SequenceType.hhf, Posture.STRIDING, new StringLiteral("k"), null, new UserFunctionCall(new UserFunction(new[] { SequenceType.his, SequenceType.hhf }, SequenceType.hhf), new ContextItemExpression(), new StringLiteral("k"))));
+            SequenceType x = SequenceType.makeSequenceType(El("x"), 16384);
+            Assert.Equal("GROUNDED/MOTIONLESS", AscentCall(SequenceType.hhf, Posture.STRIDING, new StringLiteral("a")));
+            Assert.Equal("CLIMBING/MOTIONLESS", AscentCall(x, Posture.STRIDING, new StringLiteral("a")));
+            Assert.Equal("GROUNDED/MOTIONLESS", AscentCall(x, Posture.GROUNDED, new StringLiteral("a")));
+            Assert.Equal("CLIMBING/MOTIONLESS", AscentCall(x, Posture.STRIDING, new StringLiteral("k"), null, new UserFunctionCall(new UserFunction(new[] { SequenceType.his, SequenceType.hhf }, x), new ContextItemExpression(), new StringLiteral("k"))));
         }
 
         [Fact]
@@ -109,6 +110,18 @@ namespace Weldelia.Tests
             var array = (SimpleArrayItem)Assert.Single(Stream(new SquareArrayConstructor(new Literal(new Int64Value(1)), new AxisExpression(DESCENDANT, El("x")), new Literal(new Int64Value(3))), Doc));
             Assert.Equal(3, array.arrayLength());
             Assert.Equal("1 x,x,x 3", array.get(0).head().getStringValue() + " " + Names(Enumerable.Range(0, 3).Select(array.get(1).itemAt)) + " " + array.get(2).head().getStringValue());
+            var adjunct = (ArrayBlockAdjunct)StreamingAdjunct.makeStreamingAdjunct(ctx.getConfiguration(), new SquareArrayConstructor(new AxisExpression(DESCENDANT, El("x"))));
+            adjunct.computeStreamability(new ContextItemStaticInfoEE(Posture.STRIDING), null);
+            var sink = new Sink(ctx);
+            ItemFeed feed = adjunct.makeItemFeed(null, sink, ctx);
+            foreach (string item in new[] { "a", "b" })
+            {
+                feed.open(null);
+                feed.append((Item)Str(item));
+                feed.close();
+            }
+            Assert.Equal("b", ((SimpleArrayItem)sink.items[1]).get(0).head().getStringValue());
+            Assert.Equal(1, ((SimpleArrayItem)sink.items[1]).get(0).getLength());
         }
 
         private sealed class ToFloat : Converter
@@ -137,6 +150,7 @@ namespace Weldelia.Tests
             Assert.Equal("345", Run(t => Subsequence(t, N(2.6))));
             Assert.Equal("23", Run(t => Subsequence(t, N(1.5), N(2))));
             Assert.Equal("45", Run(t => Subsequence(t, N(4), N(double.PositiveInfinity))));
+            Assert.Equal("", Run(t => Subsequence(t, N(4294967297))));
             Assert.Equal("4", Run(t => new SubscriptExpression(t, N(4))));
             Assert.Equal("", Run(t => new SubscriptExpression(t, N(1.5))));
             Assert.Equal("2", Assert.Single(Stream(new Atomizer(new SubscriptExpression(new AxisExpression(DESCENDANT, El("v")), N(2))), "<m><v>1<v>2</v>3</v><v>4</v></m>")).getStringValue());
@@ -211,7 +225,7 @@ namespace Weldelia.Tests
                 var ps = StreamingAdjunct.makeStreamingAdjunct(ctx.getConfiguration(), exp).computeStreamability(new ContextItemStaticInfoEE(Posture.STRIDING), reasons);
                 return ps.getPosture() + "/" + ps.getSweep();
             }
-            var call = new UserFunctionCall(new UserFunction(new[] { SequenceType.his, SequenceType.hhf }, SequenceType.makeSequenceType(El("x"), 16384)), new ContextItemExpression(), new StringLiteral("a"));
+            var call = new UserFunctionCall(new UserFunction(new[] { SequenceType.his, SequenceType.hhf }, SequenceType.hhf), new ContextItemExpression(), new StringLiteral("a"));
             Assert.Equal("GROUNDED/CONSUMING", Of(new SubscriptExpression(new AxisExpression(DESCENDANT, El("x")), call)));
             var two = new SquareArrayConstructor(new AxisExpression(DESCENDANT, El("x")), new AxisExpression(DESCENDANT, El("y")));
             Assert.Equal("ROAMING/FREE_RANGING", Of(two));

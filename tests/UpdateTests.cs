@@ -59,6 +59,9 @@ namespace Weldelia.Tests
             Assert.Equal("<p:b q:y=1><?target data?></p:b>", Run(doc, rename, Rename(Axis(a, AxisInfo.ATTRIBUTE)[0], new QNameValue("q", "urn:q", "y")), Rename(Child(a, 0), Str("target"))));
             Assert.Equal("urn:other", a.getURI());
             Assert.Equal("urn:other", a.getAllNamespaces().getURIForPrefix("p", false));
+            a = Child(doc = Doc("<a><c/></a>"), 0);
+            Run(doc, new RenameExpression(L(a), L(Str("p:b")), ns, "", false));
+            Assert.Null(Child(a, 0).getAllNamespaces().getURIForPrefix("p", false));
         }
 
         [Fact]

@@ -35,9 +35,9 @@ namespace com.weldelia.functions.sql
 			// Only the first item of the query argument is used as the SQL text.
 			java.sql.Connection connection = (java.sql.Connection)SQLFunctionSet.expectConnection(arguments[0], context);
 			string name = arguments[1].head().getStringValue();
+			java.sql.PreparedStatement statement = null;
 			try
 			{
-				java.sql.PreparedStatement statement;
 				try
 				{
 					// The statement is prepared once here. The returned function reuses it on
@@ -65,6 +65,7 @@ namespace com.weldelia.functions.sql
 			}
 			catch (java.sql.SQLException e)
 			{
+				statement?.close();
 				throw new net.sf.saxon.trans.XPathException(new java.lang.StringBuilder().append("sql:prepared-query() failed: ").append(e.getMessage()).toString(), "SXSQ0004", context);
 			}
 		}
@@ -97,12 +98,15 @@ namespace com.weldelia.functions.sql
 			}
 			else if (predicate is OrExpression)
 			{
+				// Parenthesized, because SQL binds AND more tightly than OR.
+				sb.append("(");
 				result = makeWhereClause(((OrExpression)predicate).getLhsExpression(), sb, @params);
 				if (result)
 				{
 					sb.append(" OR ");
 					result = makeWhereClause(((OrExpression)predicate).getRhsExpression(), sb, @params);
 				}
+				sb.append(")");
 			}
 			else if (predicate.isCallOn(ikvm.@internal.ClassLiteral<net.sf.saxon.functions.NotFn>.Value))
 			{

@@ -18,7 +18,13 @@ namespace com.weldelia.functions.sql {
             try {
                 object metadata = getMetaData(connection);
                 object resultSet = getTables(metadata, null, null, table, null);
-                if (!next(resultSet)) {
+                bool found;
+                try {
+                    found = next(resultSet);
+                } finally {
+                    close(resultSet);
+                }
+                if (!found) {
                     throw new net.sf.saxon.trans.XPathException(new java.lang.StringBuilder().append("sql:table() failed: table ").append(table).append(" does not exist").toString(), "SXSQ0004", context);
                 }
                 return new com.weldelia.functions.sql.SQLTable(connection, table, context);
@@ -71,6 +77,15 @@ namespace com.weldelia.functions.sql {
                 nextHandle = IKVM.Runtime.ByteCodeHelper.DynamicBinderMemberLookup<IKVM.Runtime.MH<object, bool>>(9, "java.sql.ResultSet", "next", "()Z", SQLTableFn.callerId());
             }
             return nextHandle.Invoke(obj);
+        }
+        
+        internal static IKVM.Runtime.MHV<object> closeHandle;
+        
+        internal static void close(object obj) {
+            if (closeHandle == null) {
+                closeHandle = IKVM.Runtime.ByteCodeHelper.DynamicBinderMemberLookup<IKVM.Runtime.MHV<object>>(9, "java.sql.ResultSet", "close", "()V", SQLTableFn.callerId());
+            }
+            closeHandle.Invoke(obj);
         }
         
         internal static java.lang.Class sqlExceptionClassLiteral;

@@ -32,6 +32,7 @@ namespace java.sql
         bool next();
         object getObject(int column);
         ResultSetMetaData getMetaData();
+        void close();
     }
 
     public interface ResultSetMetaData
@@ -129,6 +130,7 @@ namespace java.sql
         public bool next() => ++row < rows.Count;
         public object getObject(int column) => rows[row][column - 1] is System.DBNull ? null : rows[row][column - 1];
         public ResultSetMetaData getMetaData() => this;
+        public void close() => rows.Clear();
         public int getColumnCount() => names.Length;
         public string getColumnLabel(int column) => names[column - 1];
     }

@@ -95,8 +95,14 @@ public class MultithreadedForEach : ForEach
 		}
 		MultithreadedContextMappingIterator mapper = new MultithreadedContextMappingIterator(getAction(), newContext, numberOfThreads);
 		// Results arrive in input order, so output matches what a sequential loop would append.
-		mapper.forEachOrFail(new AppendToOutput(output));
-		mapper.close();
+		try
+		{
+			mapper.forEachOrFail(new AppendToOutput(output));
+		}
+		finally
+		{
+			mapper.close();
+		}
 		// Always returns null, so no tail call is passed on to the caller.
 		return null;
 	}

@@ -282,13 +282,12 @@ namespace com.weldelia.ee.bytecode
 			ga.dup2();
 			ga.invokeInstanceMethod(ClassLiteral<AtomicValue>.Value, "getItemType", new java.lang.Class[0]);
 			ga.invokeInstanceMethod(ClassLiteral<ItemType>.Value, "getPrimitiveType", new java.lang.Class[0]);
-			// Now a1 a0 t0 a1. After this call: a1 a0 t0 t1. The argument order to getCalculator
-			// is t0, operator code, t1, flag.
+			// The swap gives a1 a0 t0 a1, and the calls below give a1 a0 t0 t1. The argument order
+			// to getCalculator is t0, t1, operator code, flag.
 			ga.swap();
 			ga.invokeInstanceMethod(ClassLiteral<AtomicValue>.Value, "getItemType", new java.lang.Class[0]);
 			ga.invokeInstanceMethod(ClassLiteral<ItemType>.Value, "getPrimitiveType", new java.lang.Class[0]);
 			ga.push(majorCode);
-			ga.swap();
 			ga.push(true);
 			ga.invokeStaticMethod(ClassLiteral<Calculator>.Value, "getCalculator", new java.lang.Class[]{java.lang.Integer.TYPE, java.lang.Integer.TYPE, java.lang.Integer.TYPE, java.lang.Boolean.TYPE});
 			// dupX2 copies the calculator under both operands, giving calc a1 a0 calc. The top

@@ -142,7 +142,7 @@ namespace com.weldelia.ee.schema
 				}
 				else if (java.lang.String.instancehelper_equals("value", property))
 				{
-					net.sf.saxon.type.BuiltInAtomicType type = (facet is TotalDigitsFacet) ? net.sf.saxon.type.BuiltInAtomicType.NON_NEGATIVE_INTEGER : net.sf.saxon.type.BuiltInAtomicType.INTEGER;
+					net.sf.saxon.type.BuiltInAtomicType type = (facet is TotalDigitsFacet) ? net.sf.saxon.type.BuiltInAtomicType.POSITIVE_INTEGER : net.sf.saxon.type.BuiltInAtomicType.NON_NEGATIVE_INTEGER;
 					return new net.sf.saxon.value.Int64Value((long)facet.requiredValue, type, false);
 				}
 				else if (java.lang.String.instancehelper_equals("fixed", property))

@@ -242,7 +242,7 @@ namespace com.weldelia.ee.schema
 			// because callees reach it through getPreparedSchema. It is cleared afterwards, so
 			// that method returns null between compilations.
 			this.preparedSchema = preparedSchema;
-			preparedSchema.validate(this);
+			compile();
 			makeAllAutomata();
 			checkAllAutomata();
 			// If validation or an automaton check throws, this reset is skipped and the field

@@ -71,7 +71,7 @@ namespace com.weldelia.ee.update
 			// The root is recorded before the tree is changed, so later processing can revisit
 			// every document this action touched.
 			affectedRootSet.add((MutableNodeInfo)node.getRoot());
-			((MutableNodeInfo)node).rename(newName, true);
+			((MutableNodeInfo)node).rename(newName, inherit);
 			int nodeKind = node.getNodeKind();
 			// Only elements (kind 1) and attributes (kind 2) carry type annotations; a processing
 			// instruction keeps nothing to clear.

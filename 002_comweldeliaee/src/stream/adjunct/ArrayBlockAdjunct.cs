@@ -75,6 +75,7 @@ namespace com.weldelia.ee.stream.adjunct
                 base.open(terminator);
                 SquareArrayConstructor ct = (SquareArrayConstructor)getExpression();
                 members = new ArrayList();
+                consumingMember = new ArrayList();
                 // Operands 0 to consumingArg-1 are evaluated before any streamed item arrives, so
                 // they keep their position ahead of the streamed member. With consumingArg = 2,
                 // operands 0 and 1 are evaluated here.

@@ -57,9 +57,9 @@ namespace com.weldelia.ee.stream.adjunct
             }
 
             TypeHierarchy th = getConfiguration().getTypeHierarchy();
-            // If the declared result type is not a node type, the result is reported as climbing.
-            // It is grounded only when the result type is subsumed by node().
-            if (th.relationship(uf.getResultType().getPrimaryType(), net.sf.saxon.pattern.AnyNodeTest.getInstance()) != Affinity.SUBSUMED_BY)
+            // If the declared result type is subsumed by node(), the result is reported as climbing.
+            // Any other result, such as atomic values, is grounded.
+            if (th.relationship(uf.getResultType().getPrimaryType(), net.sf.saxon.pattern.AnyNodeTest.getInstance()) == Affinity.SUBSUMED_BY)
             {
                 return new PostureAndSweep(Posture.CLIMBING, Sweep.MOTIONLESS);
             }

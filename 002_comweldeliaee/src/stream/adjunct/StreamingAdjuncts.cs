@@ -55,7 +55,7 @@ namespace com.weldelia.ee.stream.adjunct {
       SystemFunctionCall functionCall = (SystemFunctionCall)this.getExpression();
       SystemFunction targetFunction = functionCall.getTargetFunction();
       NumericValue startVal = (NumericValue)functionCall.getArg(1).evaluateItem(context);
-      int start = (int)startVal.round(0).longValue();
+      int start = (int)startVal.round(0).getDoubleValue();
       int lastPosition;
       if (targetFunction.getArity() == 3) {
         NumericValue lengthVal = (NumericValue)functionCall.getArg(2).evaluateItem(context);

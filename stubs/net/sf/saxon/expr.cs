@@ -355,7 +355,7 @@ namespace net.sf.saxon.expr
 
         private static int rankOf(int t) => t == B.DOUBLE.getPrimitiveType() ? 3 : t == B.FLOAT.getPrimitiveType() ? 2 : t == B.DECIMAL.getPrimitiveType() || t == B.INTEGER.getPrimitiveType() ? 1 : 0;
 
-        public static Calculator getCalculator(int type0, int op, int type1, bool mustResolve) =>
+        public static Calculator getCalculator(int type0, int type1, int op, bool mustResolve) =>
             rankOf(type0) == 0 || rankOf(type1) == 0 ? null : new Calculator(op, System.Math.Max(rankOf(type0), rankOf(type1)));
 
         public static NumericValue decimalDivide(NumericValue a, NumericValue b)

@@ -89,10 +89,15 @@ namespace net.sf.saxon.tree.linked
             }
         }
 
+        // With inherit, the descendants that leave the new name's prefix unbound take its binding too.
         public void rename(NodeName newName, bool inherit)
         {
             name = newName;
-            (kind == 2 ? parent : this)?.bind(newName, kind == 1);
+            NodeImpl element = kind == 2 ? parent : this;
+            element?.bind(newName, kind == 1);
+            if (inherit && element != null && newName.getPrefix().Length > 0)
+                foreach (NodeImpl d in element.descendantsOrSelf().Where(d => d.kind == 1 && d.namespaces.getURIForPrefix(newName.getPrefix(), true) == null))
+                    d.namespaces = d.namespaces.put(newName.getPrefix(), newName.getURI());
         }
 
         // Adds to the in-scope namespaces the binding that a new element name, or prefixed attribute name, uses.

@@ -19,7 +19,8 @@ namespace net.sf.saxon.type
         private static readonly Dictionary<string, BuiltInAtomicType> byName = new Dictionary<string, BuiltInAtomicType>();
         public static readonly BuiltInAtomicType DECIMAL = new BuiltInAtomicType(515, "decimal"), INTEGER = new BuiltInAtomicType(533, "integer"),
             FLOAT = new BuiltInAtomicType(516, "float"), DOUBLE = new BuiltInAtomicType(517, "double"), STRING = new BuiltInAtomicType(513, "string"),
-            BOOLEAN = new BuiltInAtomicType(514, "boolean"), NON_NEGATIVE_INTEGER = new BuiltInAtomicType(533, "nonNegativeInteger", 534);
+            BOOLEAN = new BuiltInAtomicType(514, "boolean"), NON_NEGATIVE_INTEGER = new BuiltInAtomicType(533, "nonNegativeInteger", 534),
+            POSITIVE_INTEGER = new BuiltInAtomicType(533, "positiveInteger", 535);
         // gtl: xs:string; gub: xs:untypedAtomic, the type of untyped attributes; gtz: xs:QName; ANY_ATOMIC takes every atomic value.
         public static readonly BuiltInAtomicType gtl = STRING, gub = new BuiltInAtomicType(631, "untypedAtomic"), gtz = new BuiltInAtomicType(530, "QName"),
             ANY_ATOMIC = new BuiltInAtomicType(632, "anyAtomicType");
@@ -70,7 +71,8 @@ namespace net.sf.saxon.type
                     515 => new BigDecimalValue(new java.math.BigDecimal(decimal.Parse(s, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, c))),
                     516 => new FloatValue(float.Parse(s.Replace("INF", "Infinity"), NumberStyles.Float, c)),
                     517 => new DoubleValue(double.Parse(s.Replace("INF", "Infinity"), NumberStyles.Float, c)),
-                    533 or 534 => long.Parse(s, NumberStyles.AllowLeadingSign, c) is long n && (n >= 0 || target == BuiltInAtomicType.INTEGER) ? new Int64Value(n) : throw new System.FormatException(),
+                    533 or 534 or 535 => long.Parse(s, NumberStyles.AllowLeadingSign, c) is long n && (n >= (target == BuiltInAtomicType.POSITIVE_INTEGER ? 1 : 0) || target == BuiltInAtomicType.INTEGER)
+                        ? new Int64Value(n) : throw new System.FormatException(),
                     _ => new UntypedAtomicValue(input)
                 };
             }
