@@ -23,7 +23,7 @@ namespace com.weldelia.config
         }
 
         // Makes sure the class is initialised before its first binding.
-        public static void bml()
+        public static void ensureInitialized()
         {
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(JavaExtensionLibrary).TypeHandle);
         }

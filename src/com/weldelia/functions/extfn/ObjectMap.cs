@@ -75,7 +75,7 @@ namespace com.weldelia.functions.extfn
 					}
 				}
 			}
-			global::com.weldelia.config.JavaExtensionLibrary.bml();
+			global::com.weldelia.config.JavaExtensionLibrary.ensureInitialized();
 			global::com.weldelia.config.JavaExtensionLibrary lib = new global::com.weldelia.config.JavaExtensionLibrary((global::com.weldelia.config.ProfessionalConfiguration)config);
 			global::net.sf.saxon.sxpath.IndependentContext context = new global::net.sf.saxon.sxpath.IndependentContext(config);
 			global::java.util.Iterator iterator = filteredMethodMap.entrySet().iterator();
