@@ -69,7 +69,7 @@ namespace com.weldelia.config
     public override TypeHierarchy getTypeHierarchy()
     {
       if (this.typeHierarchy == null)
-        this.typeHierarchy = new TypeHierarchy((Configuration) this);
+        this.typeHierarchy = new TypeHierarchy(this);
       return this.typeHierarchy;
     }
 
@@ -77,7 +77,7 @@ namespace com.weldelia.config
     {
       if (this.extensionBinders == null)
         this.extensionBinders = new HashMap(4);
-      this.extensionBinders.put((object) scheme, (object) binder);
+      this.extensionBinders.put(scheme, binder);
     }
 
     public virtual void declareBuiltInExtensionElementNamespaces()
@@ -89,22 +89,21 @@ namespace com.weldelia.config
       }
       catch (XPathException e)
       {
-        string message = e.getMessage();
-        throw new java.lang.IllegalStateException(message);
+        throw new java.lang.IllegalStateException(e.getMessage());
       }
     }
 
     public virtual void declareBuiltInExtensionFunctions()
     {
-      this.setExtensionBinder("java", (FunctionLibrary) new JavaExtensionLibrary(this));
-      this.setExtensionBinder("clitype", (FunctionLibrary) new DotNetExtensionLibrary(this));
+      this.setExtensionBinder("java", new JavaExtensionLibrary(this));
+      this.setExtensionBinder("clitype", new DotNetExtensionLibrary(this));
     }
 
     public virtual FunctionLibrary getExtensionBinder(string scheme)
     {
       if (this.extensionBinders == null)
-        return (FunctionLibrary) null;
-      return (FunctionLibrary) this.extensionBinders.get((object) scheme);
+        return null;
+      return (FunctionLibrary) this.extensionBinders.get(scheme);
     }
 
     public virtual void supplyLicenseKey(BufferedReader reader)
@@ -120,8 +119,8 @@ namespace com.weldelia.config
       if (feature == Feature.STRICT_JAVA_URI_FORMAT)
       {
         this.internalSetBooleanProperty(Feature.STRICT_JAVA_URI_FORMAT, value);
-        bool flag = Configuration.requireBoolean(feature.name, value);
-        ((JavaExtensionLibrary) this.getExtensionBinder("java")).setStrictJavaUriFormat(flag);
+        bool strict = Configuration.requireBoolean(feature.name, value);
+        ((JavaExtensionLibrary) this.getExtensionBinder("java")).setStrictJavaUriFormat(strict);
       }
       else if (feature == Feature.LICENSE_FILE_LOCATION)
       {
@@ -238,16 +237,16 @@ namespace com.weldelia.config
     {
       this.vendorFunctionSet = this.makeVendorFunctionSet();
       FunctionLibraryList libraryList = new FunctionLibraryList();
-      libraryList.addFunctionLibrary((FunctionLibrary) this.vendorFunctionSet);
-      libraryList.addFunctionLibrary((FunctionLibrary) MathFunctionSet.getInstance());
-      libraryList.addFunctionLibrary((FunctionLibrary) MapFunctionSet.getInstance());
-      libraryList.addFunctionLibrary((FunctionLibrary) ArrayFunctionSet.getInstance());
-      libraryList.addFunctionLibrary((FunctionLibrary) ExsltCommonFunctionSet.getInstance());
+      libraryList.addFunctionLibrary(this.vendorFunctionSet);
+      libraryList.addFunctionLibrary(MathFunctionSet.getInstance());
+      libraryList.addFunctionLibrary(MapFunctionSet.getInstance());
+      libraryList.addFunctionLibrary(ArrayFunctionSet.getInstance());
+      libraryList.addFunctionLibrary(ExsltCommonFunctionSet.getInstance());
       if (this.getBooleanProperty(Feature.ALLOW_EXTERNAL_FUNCTIONS))
       {
-        libraryList.addFunctionLibrary((FunctionLibrary) com.weldelia.functions.extfn.EXPathFileFunctionSet.getInstance());
-        OnDemandFunctionSet onDemandFunctionSet = new OnDemandFunctionSet((Configuration) this, "http://saxon.sf.net/sql", "com.weldelia.functions.sql.SQLFunctionSet");
-        libraryList.addFunctionLibrary((FunctionLibrary) onDemandFunctionSet);
+        libraryList.addFunctionLibrary(com.weldelia.functions.extfn.EXPathFileFunctionSet.getInstance());
+        OnDemandFunctionSet onDemandFunctionSet = new OnDemandFunctionSet(this, "http://saxon.sf.net/sql", "com.weldelia.functions.sql.SQLFunctionSet");
+        libraryList.addFunctionLibrary(onDemandFunctionSet);
       }
       return libraryList;
     }
@@ -270,26 +269,26 @@ namespace com.weldelia.config
         this.xsltExtensionElementNamespaceMap = new HashMap(4);
       try
       {
-        ExtensionElementFactory obj = (ExtensionElementFactory) this.getInstance(className, null);
-        this.xsltExtensionElementNamespaceMap.put((object) @namespace, (object) obj);
+        ExtensionElementFactory factory = (ExtensionElementFactory) this.getInstance(className, null);
+        this.xsltExtensionElementNamespaceMap.put(@namespace, factory);
       }
       catch (System.InvalidCastException)
       {
-        string message1 = "Class " + className + " is not an ExtensionElementFactory";
-        throw new XPathException(message1);
+        string message = "Class " + className + " is not an ExtensionElementFactory";
+        throw new XPathException(message);
       }
     }
 
     public virtual com.weldelia.xsltextn.ExtensionElementFactory getExtensionElementFactory(string @namespace)
     {
       if (this.xsltExtensionElementNamespaceMap == null)
-        return (com.weldelia.xsltextn.ExtensionElementFactory) null;
-      return (com.weldelia.xsltextn.ExtensionElementFactory) this.xsltExtensionElementNamespaceMap.get((object) @namespace);
+        return null;
+      return (com.weldelia.xsltextn.ExtensionElementFactory) this.xsltExtensionElementNamespaceMap.get(@namespace);
     }
 
     public virtual com.weldelia.trans.PackageLoaderPE makePackageLoader()
     {
-      return new com.weldelia.trans.PackageLoaderPE((Configuration) this);
+      return new com.weldelia.trans.PackageLoaderPE(this);
     }
 
     public ProfessionalConfiguration()
@@ -320,7 +319,7 @@ namespace com.weldelia.config
 
     protected internal override ConfigurationReader makeConfigurationReader()
     {
-      return (ConfigurationReader) new com.weldelia.config.pe.ConfigurationReaderPE();
+      return new com.weldelia.config.pe.ConfigurationReaderPE();
     }
 
     public static Configuration makeProfessionalConfiguration(java.lang.ClassLoader classLoader, string className)
@@ -539,11 +538,11 @@ namespace com.weldelia.config
       try
       {
         if (this.staticContextForSystemFunctions == null)
-          this.staticContextForSystemFunctions = new IndependentContext((Configuration) this);
+          this.staticContextForSystemFunctions = new IndependentContext(this);
         FunctionLibraryList libraryList = new FunctionLibraryList();
-        libraryList.addFunctionLibrary((FunctionLibrary) XPath31FunctionSet.getInstance());
+        libraryList.addFunctionLibrary(XPath31FunctionSet.getInstance());
         libraryList.addFunctionLibrary(this.getBuiltInExtensionLibraryList());
-        libraryList.addFunctionLibrary((FunctionLibrary) new ConstructorFunctionLibrary((Configuration) this));
+        libraryList.addFunctionLibrary(new ConstructorFunctionLibrary(this));
         libraryList.addFunctionLibrary(this.getIntegratedFunctionLibrary());
         libraryList.addFunctionLibrary(this.getExtensionBinder("java"));
         SymbolicName.F functionName = new SymbolicName.F(name, arity);
@@ -551,7 +550,7 @@ namespace com.weldelia.config
       }
       catch (XPathException)
       {
-        return (Function) null;
+        return null;
       }
     }
 
@@ -566,28 +565,28 @@ namespace com.weldelia.config
     [MethodImpl(MethodImplOptions.Synchronized)]
     public override JavaExternalObjectType getJavaExternalObjectType(java.lang.Class theClass)
     {
-      JavaExternalObjectType objectType = (JavaExternalObjectType) this.externalObjectTypeCache.get((object) theClass);
+      JavaExternalObjectType objectType = (JavaExternalObjectType) this.externalObjectTypeCache.get(theClass);
       if (objectType == null)
       {
-        objectType = new JavaExternalObjectType((Configuration) this, theClass);
-        this.externalObjectTypeCache.put((object) theClass, (object) objectType);
+        objectType = new JavaExternalObjectType(this, theClass);
+        this.externalObjectTypeCache.put(theClass, objectType);
       }
       return objectType;
     }
 
     public override java.util.Map makeMethodMap(java.lang.Class javaClass, string required)
     {
-      return com.weldelia.functions.extfn.ObjectMap.makeMethodMap((Configuration) this, javaClass, required);
+      return com.weldelia.functions.extfn.ObjectMap.makeMethodMap(this, javaClass, required);
     }
 
     public override MapItem externalObjectAsMap(ObjectValue value, string required)
     {
-      return com.weldelia.functions.extfn.ObjectMap.toMap((Configuration) this, value, required);
+      return com.weldelia.functions.extfn.ObjectMap.toMap(this, value, required);
     }
 
     public override Expression makeObjectLookupExpression(Expression lhs, Expression rhs)
     {
-      return (Expression) new com.weldelia.expr.ObjectLookupExpression(lhs, rhs);
+      return new com.weldelia.expr.ObjectLookupExpression(lhs, rhs);
     }
 
     public override Source resolveSource(Source source, Configuration config)
@@ -605,7 +604,7 @@ namespace com.weldelia.config
 
     public override SimpleMode makeMode(StructuredQName modeName, CompilerInfo compilerInfo)
     {
-      return (SimpleMode) new com.weldelia.trans.ModePE(modeName);
+      return new com.weldelia.trans.ModePE(modeName);
     }
 
     internal class ProfessionalStaticQueryContextFactory : StaticQueryContextFactory
@@ -619,8 +618,7 @@ namespace com.weldelia.config
 
       public override StaticQueryContext newStaticQueryContext(Configuration configuration, bool updating)
       {
-        int num = updating ? 1 : 0;
-        return (StaticQueryContext) new com.weldelia.expr.StaticQueryContextPE(this.config, num != 0);
+        return new com.weldelia.expr.StaticQueryContextPE(this.config, updating);
       }
     }
 
