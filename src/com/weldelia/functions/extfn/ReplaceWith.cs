@@ -60,11 +60,11 @@ namespace com.weldelia.functions.extfn
 					new global::net.sf.saxon.value.StringValue(str)
 				}).head().getStringValueCS();
 			}
-			catch (global::net.sf.saxon.trans.XPathException staticError)
+			catch (global::net.sf.saxon.trans.XPathException error)
 			{
 				// An error raised in the callback comes out as an unchecked AssertionError, not as
 				// an XPathException.
-				throw new global::java.lang.AssertionError((object)staticError);
+				throw new global::java.lang.AssertionError(error);
 			}
 		}
 
@@ -109,21 +109,21 @@ namespace com.weldelia.functions.extfn
 				this.context = context;
 			}
 
-			public object apply(object param0)
+			public object apply(object matched)
 			{
-				return ReplaceWith.getReplacement(this.replacementGetter, this.context, global::java.lang.CharSequence.Cast(param0)).ToObject();
+				return ReplaceWith.getReplacement(this.replacementGetter, this.context, global::java.lang.CharSequence.Cast(matched)).ToObject();
 			}
 
 			[SpecialName]
-			public global::java.util.function.Function compose(global::java.util.function.Function param0)
+			public global::java.util.function.Function compose(global::java.util.function.Function before)
 			{
-				return global::java.util.function.Function.__DefaultMethods.compose(this, param0);
+				return global::java.util.function.Function.__DefaultMethods.compose(this, before);
 			}
 
 			[SpecialName]
-			public global::java.util.function.Function andThen(global::java.util.function.Function param0)
+			public global::java.util.function.Function andThen(global::java.util.function.Function after)
 			{
-				return global::java.util.function.Function.__DefaultMethods.andThen(this, param0);
+				return global::java.util.function.Function.__DefaultMethods.andThen(this, after);
 			}
 		}
 	}
