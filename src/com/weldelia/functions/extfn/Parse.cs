@@ -65,18 +65,18 @@ namespace com.weldelia.functions.extfn
 			}
 			else
 			{
-				map = (global::java.util.Map)this.getDetails().defaults.processSuppliedOptions((global::net.sf.saxon.ma.map.MapItem)arguments[1].head(), context);
+				map = this.getDetails().defaults.processSuppliedOptions((global::net.sf.saxon.ma.map.MapItem)arguments[1].head(), context);
 				options = global::net.sf.saxon.functions.Doc_2.setParseOptions(this.getRetainedStaticContext(), map, context);
 			}
 			global::net.sf.saxon.om.Sequence sequence = (global::net.sf.saxon.om.Sequence)map.get("base-uri");
 			// An absent or empty "base-uri" falls back to the static base URI.
 			if (sequence == null || sequence.head() == null)
 			{
-				((global::javax.xml.transform.Source)saxSource).setSystemId(this.getStaticBaseUriString());
+				saxSource.setSystemId(this.getStaticBaseUriString());
 			}
 			else
 			{
-				((global::javax.xml.transform.Source)saxSource).setSystemId(sequence.head().getStringValue());
+				saxSource.setSystemId(sequence.head().getStringValue());
 			}
 			global::net.sf.saxon.@event.Builder builder = controller.makeBuilder();
 			if (builder is global::net.sf.saxon.tree.tiny.TinyBuilder)

@@ -29,14 +29,12 @@ namespace com.weldelia.functions.extfn
 			object instance = config.getInstance("org.ccil.cowan.tagsoup.Parser", null);
 			if (!(instance is global::org.xml.sax.XMLReader))
 			{
-				string text = "Loaded org.ccil.cowan.tagsoup.Parser, but it is not an XMLReader";
-				global::net.sf.saxon.trans.XPathException ex = new global::net.sf.saxon.trans.XPathException(text);
-				throw ex;
+				throw new global::net.sf.saxon.trans.XPathException("Loaded org.ccil.cowan.tagsoup.Parser, but it is not an XMLReader");
 			}
 			// The repairing filter sits between TagSoup and the builder, so the builder receives
 			// the SAX events through it.
 			global::net.sf.saxon.@event.RepairingContentHandler filter = new global::net.sf.saxon.@event.RepairingContentHandler();
-			((global::org.xml.sax.XMLFilter)filter).setParent((global::org.xml.sax.XMLReader)instance);
+			filter.setParent((global::org.xml.sax.XMLReader)instance);
 			options.setXMLReader(filter);
 			options.setDTDValidationMode(4);
 			options.setSchemaValidationMode(4);

@@ -37,7 +37,7 @@ namespace com.weldelia.functions.extfn
 				// "container", "index" and "key".
 				if (ped.getContainer() != null)
 				{
-					map.initialPut("container", (global::net.sf.saxon.om.Item)ped.getContainer());
+					map.initialPut("container", ped.getContainer());
 				}
 				// -1 means no index; the stored index is zero-based and is shown one-based, so 0
 				// becomes 1.
