@@ -112,14 +112,14 @@ namespace com.weldelia.functions.extfn
 			global::java.util.Iterator iterator = methodMap.keySet().iterator();
 			while (iterator.hasNext())
 			{
-				string text = (string)iterator.next();
-				global::net.sf.saxon.om.Function function = (global::net.sf.saxon.om.Function)methodMap.get(text);
+				string name = (string)iterator.next();
+				global::net.sf.saxon.om.Function function = (global::net.sf.saxon.om.Function)methodMap.get(name);
 				// The first argument is bound to the wrapped object and the rest stay open, so a
 				// method with arity n shows up in the map as a function of n-1 arguments.
-				global::net.sf.saxon.om.Sequence[] array = new global::net.sf.saxon.om.Sequence[function.getArity()];
-				array[0] = value;
-				global::net.sf.saxon.functions.hof.CurriedFunction item = new global::net.sf.saxon.functions.hof.CurriedFunction(function, array);
-				dictionaryMap.initialPut(text, item);
+				global::net.sf.saxon.om.Sequence[] boundArgs = new global::net.sf.saxon.om.Sequence[function.getArity()];
+				boundArgs[0] = value;
+				global::net.sf.saxon.functions.hof.CurriedFunction curried = new global::net.sf.saxon.functions.hof.CurriedFunction(function, boundArgs);
+				dictionaryMap.initialPut(name, curried);
 			}
 			// "this" is a zero-arity function that gives back the original ObjectValue, not a copy
 			// of it.
@@ -156,7 +156,7 @@ namespace com.weldelia.functions.extfn
 			{
 				// A static error is rethrown as an AssertionError, so callers see an unchecked
 				// error instead of an XPathException.
-				throw new global::java.lang.AssertionError((object)staticError);
+				throw new global::java.lang.AssertionError(staticError);
 			}
 		}
 
@@ -210,7 +210,7 @@ namespace com.weldelia.functions.extfn
 			global::net.sf.saxon.value.SequenceType[] argTypes = functionType.getArgumentTypes();
 			// Drops the first argument type, which is the bound object, so the type shown is the
 			// one seen by callers of the curried entry.
-			global::net.sf.saxon.value.SequenceType[] argsWithoutPack = (global::net.sf.saxon.value.SequenceType[])global::java.util.Arrays.copyOfRange((object[])argTypes, 1, argTypes.Length);
+			global::net.sf.saxon.value.SequenceType[] argsWithoutPack = (global::net.sf.saxon.value.SequenceType[])global::java.util.Arrays.copyOfRange(argTypes, 1, argTypes.Length);
 			global::net.sf.saxon.type.SpecificFunctionType type = new global::net.sf.saxon.type.SpecificFunctionType(argsWithoutPack, resultType);
 			return global::net.sf.saxon.value.SequenceType.makeSequenceType(type, 16384);
 		}
