@@ -45,14 +45,13 @@ namespace com.weldelia.ee.update
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public RenameExpression(Expression target, Expression name, NamespaceResolver nsContext, string defaultNamespace, bool inherit)
 		{
-			int num = inherit ? 1 : 0;
 			nameOp = new Operand(this, name, OperandRole.dqq);
 			targetOp = new Operand(this, target, OperandRole.dqk);
 			this.nsContext = nsContext;
 			// A null default namespace is stored as the empty string, so later code can test
 			// Length without a null check.
 			this.defaultNamespace = ((defaultNamespace != null) ? defaultNamespace : "");
-			this.inherit = (num != 0);
+			this.inherit = inherit;
 		}
 
 		[LineNumberTable(45)]
@@ -152,7 +151,7 @@ namespace com.weldelia.ee.update
 			// The name expression is rejected only when its static type is unrelated to all three
 			// of these types; a type that merely overlaps one of them is left for the run-time
 			// check.
-			if ((object)typeHierarchy.relationship(itemType, BuiltInAtomicType.gtl) == (object)Affinity.gsm && (object)typeHierarchy.relationship(itemType, BuiltInAtomicType.gub) == (object)Affinity.gsm && (object)typeHierarchy.relationship(itemType, BuiltInAtomicType.gtz) == (object)Affinity.gsm)
+			if (typeHierarchy.relationship(itemType, BuiltInAtomicType.gtl) == Affinity.gsm && typeHierarchy.relationship(itemType, BuiltInAtomicType.gub) == Affinity.gsm && typeHierarchy.relationship(itemType, BuiltInAtomicType.gtz) == Affinity.gsm)
 			{
 				XPathException ex = new XPathException("The new name must be a string, QName, or untypedAtomic");
 				ex.setErrorCode("XPTY0004");
@@ -217,9 +216,9 @@ namespace com.weldelia.ee.update
 			// Only elements (1), attributes (2) and processing instructions (7) can be renamed.
 			if (nodeKind != 1 && nodeKind != 2 && nodeKind != 7)
 			{
-				XPathException ex2 = new XPathException("Node to be renamed is not an element, attribute, or processing-instruction", "XUTY0012");
-				ex2.setLocation(getLocation());
-				throw ex2;
+				XPathException ex = new XPathException("Node to be renamed is not an element, attribute, or processing-instruction", "XUTY0012");
+				ex.setLocation(getLocation());
+				throw ex;
 			}
 			AtomicValue atomicValue = (AtomicValue)getNameExp().evaluateItem(context);
 			string prefix;
@@ -229,15 +228,15 @@ namespace com.weldelia.ee.update
 			{
 				try
 				{
-					string[] parts = NameChecker.getQNameParts(((Item)atomicValue).getStringValueCS());
+					string[] parts = NameChecker.getQNameParts(atomicValue.getStringValueCS());
 					prefix = parts[0];
 					localName = parts[1];
 				}
 				catch (QNameException e)
 				{
-					XPathException ex3 = new XPathException(new StringBuilder().append("Invalid node name. ").append(e.getMessage()).toString(), "XQDY0074", getLocation());
-					ex3.setXPathContext(context);
-					throw ex3;
+					XPathException ex = new XPathException(new StringBuilder().append("Invalid node name. ").append(e.getMessage()).toString(), "XQDY0074", getLocation());
+					ex.setXPathContext(context);
+					throw ex;
 				}
 				if (prefix.Length == 0)
 				{
@@ -250,9 +249,9 @@ namespace com.weldelia.ee.update
 					uri = nsContext.getURIForPrefix(prefix, true);
 					if (uri == null)
 					{
-						XPathException ex4 = new XPathException(new StringBuilder().append("Undeclared prefix in new node name: ").append(prefix).toString(), "XQDY0074", getLocation());
-						ex4.setXPathContext(context);
-						throw ex4;
+						XPathException ex = new XPathException(new StringBuilder().append("Undeclared prefix in new node name: ").append(prefix).toString(), "XQDY0074", getLocation());
+						ex.setXPathContext(context);
+						throw ex;
 					}
 				}
 			}
@@ -264,12 +263,12 @@ namespace com.weldelia.ee.update
 			}
 			else
 			{
-				XPathException ex5 = new XPathException("Computed element name has incorrect type");
-				ex5.setErrorCode("XPTY0004");
-				ex5.setIsTypeError(true);
-				ex5.setXPathContext(context);
-				ex5.setLocation(getLocation());
-				throw ex5;
+				XPathException ex = new XPathException("Computed element name has incorrect type");
+				ex.setErrorCode("XPTY0004");
+				ex.setIsTypeError(true);
+				ex.setXPathContext(context);
+				ex.setLocation(getLocation());
+				throw ex;
 			}
 			// A name without a namespace cannot keep a prefix, so a QName value with a prefix but
 			// an empty URI ends up unprefixed.
@@ -283,16 +282,16 @@ namespace com.weldelia.ee.update
 			{
 				prefix = "x-xmlns";
 			}
-			XPathException ex6;
+			XPathException namespaceError;
 			// Processing instruction names can carry neither a prefix nor a namespace URI.
 			if (nodeKind == 7 && (prefix.Length > 0 || uri.Length > 0))
 			{
-				ex6 = new XPathException("Processing instruction cannot be in a namespace");
-				ex6.setErrorCode("XUDY0025");
-				ex6.setIsTypeError(true);
-				ex6.setXPathContext(context);
-				ex6.setLocation(getLocation());
-				throw ex6;
+				namespaceError = new XPathException("Processing instruction cannot be in a namespace");
+				namespaceError.setErrorCode("XUDY0025");
+				namespaceError.setIsTypeError(true);
+				namespaceError.setXPathContext(context);
+				namespaceError.setLocation(getLocation());
+				throw namespaceError;
 			}
 			FingerprintedQName fingerprintedQName = new FingerprintedQName(prefix, uri, localName);
 			NodeInfo namespaceNode = nodeInfo;
@@ -312,29 +311,29 @@ namespace com.weldelia.ee.update
 			if (namespaceNode != null && (nodeKind == 1 || prefix.Length != 0))
 			{
 				NamespaceMap allNamespaces = namespaceNode.getAllNamespaces();
-				string existingUri = ((NamespaceResolver)allNamespaces).getURIForPrefix(prefix, true);
+				string existingUri = allNamespaces.getURIForPrefix(prefix, true);
 				if (existingUri != null && existingUri.Length != 0 && !existingUri.Equals(uri))
 				{
-					ex6 = new XPathException("New name conflicts with existing namespace binding");
-					ex6.setErrorCode("XUDY0023");
-					ex6.setIsTypeError(true);
-					ex6.setXPathContext(context);
-					ex6.setLocation(getLocation());
-					throw ex6;
+					namespaceError = new XPathException("New name conflicts with existing namespace binding");
+					namespaceError.setErrorCode("XUDY0023");
+					namespaceError.setIsTypeError(true);
+					namespaceError.setXPathContext(context);
+					namespaceError.setLocation(getLocation());
+					throw namespaceError;
 				}
 			}
 			try
 			{
-				RenameAction renameAction = new RenameAction(nodeInfo, (NodeName)fingerprintedQName, inherit);
+				RenameAction renameAction = new RenameAction(nodeInfo, fingerprintedQName, inherit);
 				renameAction.setOriginator(this);
 				((PendingUpdateListImpl)pul).add(renameAction);
 			}
-			catch (XPathException e2)
+			catch (XPathException ex)
 			{
 				// Errors raised while building the action, such as in name normalization, get this
 				// expression's location and context only where they have none yet.
-				e2.maybeSetLocation(getLocation());
-				e2.maybeSetContext(context);
+				ex.maybeSetLocation(getLocation());
+				ex.maybeSetContext(context);
 				throw;
 			}
 		}
