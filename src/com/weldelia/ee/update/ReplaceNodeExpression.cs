@@ -204,14 +204,13 @@ namespace com.weldelia.ee.update
 					{
 						break;
 					}
-					bool flag = item is NodeInfo && ((NodeInfo)item).getNodeKind() == 2;
-					if (!flag)
+					if (!(item is NodeInfo && ((NodeInfo)item).getNodeKind() == 2))
 					{
 						XPathException ex = new XPathException("The replacement nodes for an attribute must all be attributes", "XUTY0011");
 						ex.setLocation(getLocation());
 						throw ex;
 					}
-					NodeInfo nodeInfo2 = (NodeInfo)item;
+					NodeInfo attribute = (NodeInfo)item;
 					int properties = 0;
 					SimpleType type;
 					// In construction mode 4, or when the parent is untyped, the new attributes
@@ -223,20 +222,20 @@ namespace com.weldelia.ee.update
 					}
 					else
 					{
-						type = (SimpleType)nodeInfo2.getSchemaType();
+						type = (SimpleType)attribute.getSchemaType();
 						// An attribute named xml:id counts as an ID even if the node itself does
 						// not report one.
-						if (nodeInfo2.isId() || (nodeInfo2.getLocalPart() == "id" && nodeInfo2.getURI() == "http://www.w3.org/XML/1998/namespace"))
+						if (attribute.isId() || (attribute.getLocalPart() == "id" && attribute.getURI() == "http://www.w3.org/XML/1998/namespace"))
 						{
 							properties |= 2048;
 						}
-						if (nodeInfo2.isIdref())
+						if (attribute.isIdref())
 						{
 							properties |= 4096;
 						}
 					}
-					NodeName nameOfNode = NameOfNode.makeName(nodeInfo2);
-					string stringValue = nodeInfo2.getStringValue();
+					NodeName nameOfNode = NameOfNode.makeName(attribute);
+					string stringValue = attribute.getStringValue();
 					// Each put returns a new map, so the result has to be assigned back.
 					attributes = attributes.put(new AttributeInfo(nameOfNode, type, stringValue, Loc.NONE, properties));
 				}
@@ -311,10 +310,10 @@ namespace com.weldelia.ee.update
 					treeReceiver.endDocument();
 					treeReceiver.close();
 					NodeInfo currentRoot = builder.getCurrentRoot();
-					// Axis 3 takes the children of the temporary root; these become the
+					// The child axis takes the children of the temporary root; these become the
 					// replacement nodes in document order.
-					AxisIterator axisIterator = currentRoot.iterateAxis(3);
-					SequenceExtent sequenceExtent = new SequenceExtent((SequenceIterator)axisIterator);
+					AxisIterator axisIterator = currentRoot.iterateAxis(AxisInfo.CHILD);
+					SequenceExtent sequenceExtent = new SequenceExtent(axisIterator);
 					int length = sequenceExtent.getLength();
 					NodeInfo[] array = new NodeInfo[length];
 					for (int i = 0; i < length; i++)
