@@ -70,7 +70,7 @@ namespace com.weldelia.ee.update
 
 		public override int getApplyPhase()
 		{
-			return 6;
+			return PHASE;
 		}
 	}
 }

@@ -46,12 +46,11 @@ namespace com.weldelia.ee.update
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal RenameAction(NodeInfo node, NodeName newName, bool inherit)
 		{
-			int num = inherit ? 1 : 0;
 			this.node = node;
 			// The name is normalized here, at construction, so apply() and getNewName() both see
 			// the fixed form.
 			this.newName = fixNodeName(newName);
-			this.inherit = (num != 0);
+			this.inherit = inherit;
 		}
 
 		[Signature("(Lnet/sf/saxon/expr/XPathContext;Ljava/util/Set<Lnet/sf/saxon/om/MutableNodeInfo;>;)V")]
@@ -88,7 +87,7 @@ namespace com.weldelia.ee.update
 
 		public override int getApplyPhase()
 		{
-			return 0;
+			return PHASE;
 		}
 	}
 }

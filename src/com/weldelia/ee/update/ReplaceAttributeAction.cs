@@ -53,11 +53,10 @@ namespace com.weldelia.ee.update
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal ReplaceAttributeAction(NodeInfo element, NodeInfo oldAttribute, AttributeMap newAttributes, bool inherit)
 		{
-			int num = inherit ? 1 : 0;
 			this.element = element;
 			this.oldAttribute = oldAttribute;
 			this.newAttributes = newAttributes;
-			this.inherit = (num != 0);
+			this.inherit = inherit;
 		}
 
 		[Throws(new string[] { "net.sf.saxon.trans.XPathException" })]
@@ -112,8 +111,7 @@ namespace com.weldelia.ee.update
 				{
 					throw new XPathException("Attempting to add an attribute that already exists");
 				}
-				MutableNodeInfo mutableNodeInfo = (MutableNodeInfo)element;
-				mutableNodeInfo.addAttribute(nodeName, type, CharSequence.Cast(value), properties, inherit);
+				((MutableNodeInfo)element).addAttribute(nodeName, type, CharSequence.Cast(value), properties, inherit);
 			}
 			((MutableNodeInfo)element).removeTypeAnnotation();
 		}

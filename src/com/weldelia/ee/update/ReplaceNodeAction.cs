@@ -33,10 +33,9 @@ namespace com.weldelia.ee.update
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal ReplaceNodeAction(NodeInfo[] content, MutableNodeInfo targetNode, bool inherit)
 		{
-			int num = inherit ? 1 : 0;
 			this.content = content;
 			this.targetNode = targetNode;
-			this.inherit = (num != 0);
+			this.inherit = inherit;
 		}
 
 		public virtual bool isInheritNamespaces()
@@ -60,8 +59,8 @@ namespace com.weldelia.ee.update
 		public override void apply(XPathContext context, Set affectedRootSet)
 		{
 			// Root and parent are read before replace(), which detaches the target from the tree.
-			NodeInfo root = ((NodeInfo)targetNode).getRoot();
-			MutableNodeInfo mutableNodeInfo = (MutableNodeInfo)((NodeInfo)targetNode).getParent();
+			NodeInfo root = targetNode.getRoot();
+			MutableNodeInfo mutableNodeInfo = (MutableNodeInfo)targetNode.getParent();
 			// If an earlier action deleted the parent or the target, the replacement is skipped
 			// silently, and the root is not recorded as affected.
 			if (!mutableNodeInfo.isDeleted() && !targetNode.isDeleted())
