@@ -4,7 +4,7 @@ namespace com.weldelia.ee.validate
 	{
 		static FieldChecker()
 		{
-			assertionsDisabled = (ikvm.@internal.ClassLiteral<com.weldelia.ee.validate.FieldChecker>.Value.desiredAssertionStatus() ? 0 : 1) != 0;
+			assertionsDisabled = !ikvm.@internal.ClassLiteral<com.weldelia.ee.validate.FieldChecker>.Value.desiredAssertionStatus();
 		}
 
 		private com.weldelia.ee.validate.SelectorWatch parentWatch;
@@ -59,7 +59,7 @@ namespace com.weldelia.ee.validate
 				{
 					net.sf.saxon.type.ValidationFailure ve = new net.sf.saxon.type.ValidationFailure("An element participating as a field in a constraint cannot have child elements");
 					ve.setConstraintReference(1, "cvc-identity-constraint", "3");
-					throw ((net.sf.saxon.type.ValidationException) ve.makeException());
+					throw ve.makeException();
 				}
 				elementType = typeCode;
 				elementName = nameCode;
@@ -188,7 +188,7 @@ namespace com.weldelia.ee.validate
 						{
 							net.sf.saxon.type.ValidationFailure ve = new net.sf.saxon.type.ValidationFailure("The value of a field participating in an identity constraint must have a simple type, or a complex type with simple content. Element " + elementName.getDisplayName() + " has type " + st.getDescription());
 							ve.setConstraintReference(1, "cvc-identity-constraint", "3");
-							throw ((net.sf.saxon.type.ValidationException) ve.makeException());
+							throw ve.makeException();
 						}
 					}
 					if (!assertionsDisabled && @base == null)
