@@ -134,44 +134,43 @@ namespace com.weldelia.ee.schema
 				{
 					break;
 				}
-				UserComplexType[] array = (UserComplexType[])iterator.next();
-				UserComplexType userComplexType = array[1];
-				UserComplexType userComplexType2 = array[0];
+				UserComplexType[] pair = (UserComplexType[])iterator.next();
+				UserComplexType derivedType = pair[1];
+				UserComplexType baseType = pair[0];
 				// Each scheduled pair holds the base type at index 0 and the derived type at index
 				// 1, in the order scheduleAutomatonCheck stores them. The base machine is passed
 				// first, as the one that must subsume the derived machine.
-				string text = FiniteStateMachine.subsumesMachine(userComplexType2.getFiniteStateMachine(), userComplexType.getFiniteStateMachine(), this);
+				string text = FiniteStateMachine.subsumesMachine(baseType.getFiniteStateMachine(), derivedType.getFiniteStateMachine(), this);
 				if (text != null)
 				{
 					// A message from subsumesMachine that starts with "?" means the check could
 					// not decide; that marker is stripped and the wording says the restriction is
 					// undetermined rather than invalid.
-					string text2 = text.StartsWith("?", StringComparison.Ordinal) ? new StringBuilder().append("Saxon is unable to determine whether or not the content model of the complex type ").append(userComplexType.getDescription()).append(" is a valid restriction of the content model of the type ").append(userComplexType2.getDescription()).append(". ").append(text.Substring(1)).toString() : new StringBuilder().append("The content model of the complex type ").append(userComplexType.getDescription()).append(" is not a valid restriction of the content model of the type ").append(userComplexType2.getDescription()).append(". ").append(text)
+					string message = text.StartsWith("?", StringComparison.Ordinal) ? new StringBuilder().append("Saxon is unable to determine whether or not the content model of the complex type ").append(derivedType.getDescription()).append(" is a valid restriction of the content model of the type ").append(baseType.getDescription()).append(". ").append(text.Substring(1)).toString() : new StringBuilder().append("The content model of the complex type ").append(derivedType.getDescription()).append(" is not a valid restriction of the content model of the type ").append(baseType.getDescription()).append(". ").append(text)
 						.toString();
 					// The first failing pair is reported through error() and then thrown, so later
 					// pairs are not checked.
-					error(text2, userComplexType);
-					string text3 = text2;
-					throw new SchemaException(text3);
+					error(message, derivedType);
+					throw new SchemaException(message);
 				}
 			}
 		}
 
 		public virtual void readMultipleSchemas(PipelineConfiguration pipe, string baseURI, Collection schemaLocations, string expected)
 		{
-			string[] array = new string[schemaLocations.size()];
-			int num = 0;
+			string[] locations = new string[schemaLocations.size()];
+			int count = 0;
 			Iterator iterator = schemaLocations.iterator();
 			while (iterator.hasNext())
 			{
-				string reference = array[num++] = (string)iterator.next();
+				locations[count++] = (string)iterator.next();
 			}
-			Source[] sources = SchemaReader.getSources(baseURI, array, pipe, expected);
+			Source[] sources = SchemaReader.getSources(baseURI, locations, pipe, expected);
 			if (sources.Length == 0)
 			{
 				return;
 			}
-			int num2 = 0;
+			bool documentRead = false;
 			SchemaException ex = null;
 			PreparedSchema preparedSchema = null;
 			for (int i = 0; i < sources.Length; i++)
@@ -187,7 +186,7 @@ namespace com.weldelia.ee.schema
 					}
 					// This is set once at least one document has been read. If every source fails
 					// with an I/O error, "No valid schema was found" is raised instead.
-					num2 = 1;
+					documentRead = true;
 					SingleNamespaceSchema schema = schemaDocument.getXSDSchema().getSchema();
 					if (preparedSchema == null)
 					{
@@ -202,7 +201,7 @@ namespace com.weldelia.ee.schema
 					string targetNamespace = schemaDocument.getTargetNamespace();
 					if (expected != null && !expected.Equals(targetNamespace))
 					{
-						string text = new StringBuilder().append("Schema at ").append(array[i]).append(" has target namespace \"")
+						string text = new StringBuilder().append("Schema at ").append(locations[i]).append(" has target namespace \"")
 							.append(targetNamespace)
 							.append("\" but requested namespace was \"")
 							.append(expected)
@@ -211,21 +210,21 @@ namespace com.weldelia.ee.schema
 						throw new SchemaException(text);
 					}
 				}
-				catch (SchemaException ex4)
+				catch (SchemaException e)
 				{
 					// A failure caused by an IOException, such as an unreadable location, is
 					// reported only as a warning so that the remaining sources are still tried.
 					// Any other failure is remembered and thrown after the loop. If several fail,
 					// only the last one is thrown.
-					if (ex4.getException() is IOException)
+					if (e.getException() is IOException)
 					{
-						XmlProcessingException ex5 = new XmlProcessingException(ex4);
-						ex5.setWarning(true);
-						pipe.getErrorReporter().report(ex5);
+						XmlProcessingException incident = new XmlProcessingException(e);
+						incident.setWarning(true);
+						pipe.getErrorReporter().report(incident);
 					}
 					else
 					{
-						ex = ex4;
+						ex = e;
 					}
 				}
 			}
@@ -233,7 +232,7 @@ namespace com.weldelia.ee.schema
 			{
 				throw ex;
 			}
-			if (num2 == 0)
+			if (!documentRead)
 			{
 				string text = "No valid schema was found";
 				throw new SchemaException(text);
@@ -254,10 +253,10 @@ namespace com.weldelia.ee.schema
 		{
 			// The chosen reporter replaces the compiler's own reporter for all later calls, not
 			// only for this read.
-			ErrorReporter obj = (errorReporter == null) ? getErrorReporter() : errorReporter;
-			setErrorReporter(obj);
+			ErrorReporter reporter = (errorReporter == null) ? getErrorReporter() : errorReporter;
+			setErrorReporter(reporter);
 			PipelineConfiguration pipelineConfiguration = config.makePipelineConfiguration();
-			pipelineConfiguration.setErrorReporter(obj);
+			pipelineConfiguration.setErrorReporter(reporter);
 			// The pipeline is marked as XSLT because this entry point reads an inline schema,
 			// which is the case XTSE0215 belongs to.
 			pipelineConfiguration.setHostLanguage(HostLanguage.XSLT);
@@ -334,15 +333,14 @@ namespace com.weldelia.ee.schema
 
 		public virtual void warning(string message, Location locator)
 		{
-			Location locator2 = locator;
 			// Warnings raised inside the override stylesheet would otherwise point at the
 			// stylesheet itself. They are relabelled as coming from the document that override
 			// processing produced, with no line or column (-1).
-			if (locator2.getSystemId() != null && locator2.getSystemId().EndsWith("override.xsl", StringComparison.Ordinal))
+			if (locator.getSystemId() != null && locator.getSystemId().EndsWith("override.xsl", StringComparison.Ordinal))
 			{
-				locator2 = new net.sf.saxon.expr.parser.Loc("schema_document_resulting_from_override_processing", -1, -1);
+				locator = new net.sf.saxon.expr.parser.Loc("schema_document_resulting_from_override_processing", -1, -1);
 			}
-			XmlProcessingIncident xmlProcessingIncident = new XmlProcessingIncident(message, "SXWN9000", locator2).asWarning();
+			XmlProcessingIncident xmlProcessingIncident = new XmlProcessingIncident(message, "SXWN9000", locator).asWarning();
 			getErrorReporter().report(xmlProcessingIncident);
 		}
 
@@ -397,8 +395,7 @@ namespace com.weldelia.ee.schema
 			}
 			catch (XPathException e)
 			{
-				XPathException ex2 = e;
-				throw new SchemaException(ex2);
+				throw new SchemaException(e);
 			}
 		}
 
@@ -458,8 +455,7 @@ namespace com.weldelia.ee.schema
 
 		public virtual void compile()
 		{
-			bool num = preparedSchema.validate(this);
-			if (!num)
+			if (!preparedSchema.validate(this))
 			{
 				string text = "The schema is invalid";
 				throw new SchemaException(text);
