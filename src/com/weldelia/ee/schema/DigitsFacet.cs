@@ -32,7 +32,7 @@ namespace com.weldelia.ee.schema
 				throw new net.sf.saxon.type.SchemaException("The " + getName() + " facet is not available on the non-atomic type " + type.getDescription());
 			}
 
-			switch (((net.sf.saxon.type.AtomicType)(object)@base).getPrimitiveType())
+			switch (((net.sf.saxon.type.AtomicType)@base).getPrimitiveType())
 			{
 				case 515: case 533: 
 					// no action OK
@@ -89,7 +89,7 @@ namespace com.weldelia.ee.schema
 		}
 
 		[Throws(new System.String[]{"net.sf.saxon.type.SchemaException"})]
-        public abstract void setValue(string str);
+        public abstract void setValue(string value);
 		
 		[LineNumberTable(41)]
 		public override string getValue()
