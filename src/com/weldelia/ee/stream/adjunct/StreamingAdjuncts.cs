@@ -124,15 +124,12 @@ namespace com.weldelia.ee.stream.adjunct {
     public SwitchAdjunct() : base() {}
 
     public override WatchMaker getWatchMaker(bool forGrouping) {
-      // The flag is turned into an int and back, so ValueWatchMaker receives the same value as
-      // forGrouping.
-      int useFlag = forGrouping ? 1 : 0;
       SwitchExpression expr = (SwitchExpression)this.getExpression();
-      return new com.weldelia.ee.stream.adjunct.SwitchAdjunct.ValueWatchMaker(this, expr, useFlag != 0);
+      return new com.weldelia.ee.stream.adjunct.SwitchAdjunct.ValueWatchMaker(this, expr, forGrouping);
     }
 
 
-    private Trigger makeValueWatch(SwitchExpression expr, bool useFlag, WatchManager watchManager, ItemFeed outputter, XPathContext context) {
+    private Trigger makeValueWatch(SwitchExpression expr, bool forGrouping, WatchManager watchManager, ItemFeed outputter, XPathContext context) {
       // The outputter is opened here with its own Terminator. Everything the action writes then
       // goes through the quieter wrapper around it.
       outputter.open(new Terminator());
@@ -164,7 +161,7 @@ namespace com.weldelia.ee.stream.adjunct {
         // makeValueWatch depends on that having happened first.
         Inversion actionInversion = (Inversion)this.actionInversions.get(actionOperand);
         if (actionInversion == null) {
-          actionInversion = Inversion.invertExpression(action, useFlag, this.getConfiguration());
+          actionInversion = Inversion.invertExpression(action, forGrouping, this.getConfiguration());
           this.actionInversions.put(actionOperand, actionInversion);
         }
         return actionInversion.getWatch(watchManager, quieter, context);
@@ -203,16 +200,16 @@ namespace com.weldelia.ee.stream.adjunct {
 
       private readonly SwitchExpression expression;
 
-      private readonly bool useFlag;
+      private readonly bool forGrouping;
 
-      internal ValueWatchMaker(SwitchAdjunct adjunct, SwitchExpression expression, bool useFlag) : base() {
+      internal ValueWatchMaker(SwitchAdjunct adjunct, SwitchExpression expression, bool forGrouping) : base() {
         this.adjunct = adjunct;
         this.expression = expression;
-        this.useFlag = useFlag;
+        this.forGrouping = forGrouping;
       }
 
       public Trigger makeWatch(WatchManager watchManager, ItemFeed outputter, XPathContext context) {
-          return this.adjunct.makeValueWatch(this.expression, this.useFlag, watchManager, outputter, context);
+          return this.adjunct.makeValueWatch(this.expression, this.forGrouping, watchManager, outputter, context);
       }
 
     }
@@ -248,8 +245,7 @@ namespace com.weldelia.ee.stream.adjunct {
       else {
         // A missing watch maker is reported under error code XTSE3430 rather than falling back to
         // non-streamed evaluation.
-        XPathException error = new XPathException("Choose expression too complex for streaming", "XTSE3430");
-        throw error;
+        throw new XPathException("Choose expression too complex for streaming", "XTSE3430");
       }
     }
 
