@@ -49,14 +49,13 @@ namespace com.weldelia.ee.stream.adjunct
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override WatchMaker getWatchMaker(bool forGrouping)
 		{
-			int grouping = (forGrouping ? 1 : 0);
 			Expression sequence = ((LetExpression) getExpression()).getSequence();
 			Expression action = ((LetExpression) getExpression()).getAction();
 			// This sweep is set by computeStreamability. It is inspection only when the usage was
 			// downgraded there and the base analysis confirmed it.
 			if (Streamability.getSweep(sequence) == Sweep.INSPECTION)
 			{
-      Inversion inversion = Inversion.invertExpression(sequence, (grouping != 0), getConfiguration());
+      Inversion inversion = Inversion.invertExpression(sequence, forGrouping, getConfiguration());
       // The push action is prepended to a copy, so the inversion that invertExpression returned is
       // never modified.
       Inversion copy = inversion.copy();
@@ -72,7 +71,7 @@ namespace com.weldelia.ee.stream.adjunct
 			// Fallback for any sweep other than inspection. The adjunct built here for the whole
 			// let supplies the watch maker, and the grouping flag passes through unchanged.
 			StreamingAdjunct adjunct = StreamingAdjunct.makeStreamingAdjunct(getConfiguration(), getExpression());
-			return adjunct.getWatchMaker(grouping != 0);
+			return adjunct.getWatchMaker(forGrouping);
 		}
 
 		/// <summary>
@@ -224,9 +223,9 @@ namespace com.weldelia.ee.stream.adjunct
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				[Throws(new string[]{"net.sf.saxon.trans.XPathException"})]
 				[LineNumberTable(new byte[]{24, 112})]
-				public override void @namespace(string namespaceBinding, string namespaceURI, int properties)
+				public override void @namespace(string prefix, string uri, int properties)
 				{
-					writer.@namespace(namespaceBinding, namespaceURI, properties);
+					writer.@namespace(prefix, uri, properties);
 				}
 
 				[LineNumberTable(new byte[]

@@ -27,11 +27,10 @@ namespace com.weldelia.ee.stream.adjunct
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override WatchMaker getWatchMaker(bool forGrouping)
 		{
-			int grouping = (forGrouping ? 1 : 0);
 			Expression action = ((LetExpression) getExpression()).getAction();
 			// The action is inverted rather than the sequence. Evaluation of the binding happens
 			// in LetEvaluatingFeed.open, not through the inversion.
-			Inversion inversion = Inversion.invertExpression(action, (grouping != 0), getConfiguration());
+			Inversion inversion = Inversion.invertExpression(action, forGrouping, getConfiguration());
 			Inversion copy = inversion.copy();
 			Inversion.PushAction pushAction = new Inversion.PushAction();
 			// The prepended push action routes the streamed input through this adjunct's own
@@ -167,11 +166,11 @@ namespace com.weldelia.ee.stream.adjunct
 				144
 			})]
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public override Receiver startSelectedParentNode(FleetingParentNode fp, Location loc)
+			public override Receiver startSelectedParentNode(FleetingParentNode node, Location loc)
 			{
 				// Returns null after a failure, so the caller receives no receiver for the node's
 				// content.
-				return !hasFailed() ? getResult().startSelectedParentNode(fp, loc) : null;
+				return !hasFailed() ? getResult().startSelectedParentNode(node, loc) : null;
 			}
 
 			[LineNumberTable(new byte[]{28, 104, 142})]
