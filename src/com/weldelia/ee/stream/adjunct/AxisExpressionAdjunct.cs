@@ -28,8 +28,7 @@ namespace com.weldelia.ee.stream.adjunct
                 {
                     // The step is rewritten as ./step so that it can be converted to a pattern.
                     // The step is copied so the original expression is not reparented.
-                    SlashExpression s = new SlashExpression(new ContextItemExpression(), exp.copy(new RebindingMap()));
-                    return s.toPattern(config);
+                    return new SlashExpression(new ContextItemExpression(), exp.copy(new RebindingMap())).toPattern(config);
                 }
                 catch (XPathException)
                 {
@@ -200,10 +199,10 @@ namespace com.weldelia.ee.stream.adjunct
 
         private sealed class GroupingFilter : FilteringFeed.Filter
         {
-            public int matches(Item item, int status)
+            public int matches(Item item, int position)
             {
-                // A status of 1 is returned unchanged, and every other status is mapped to 2.
-                return status != 1 ? 2 : 1;
+                // Only the item at position 1 is selected (1), and every later position is past the end (2).
+                return position != 1 ? 2 : 1;
             }
         }
     }
