@@ -81,10 +81,10 @@ namespace com.weldelia.ee.stream.adjunct
                 // operands 0 and 1 are evaluated here.
                 for (int i = 0; i < consumingArg; i++)
                 {
-                    List temp = new ArrayList();
+                    List items = new ArrayList();
                     Expression nonConsumerMember = ct.getOperanda().getOperand(i).getChildExpression();
-                    nonConsumerMember.iterate(getContext()).forEachOrFail(new ItemCollector(temp));
-                    members.add(SequenceExtent.makeSequenceExtent(temp));
+                    nonConsumerMember.iterate(getContext()).forEachOrFail(new ItemCollector(items));
+                    members.add(SequenceExtent.makeSequenceExtent(items));
                 }
             }
 
@@ -107,15 +107,14 @@ namespace com.weldelia.ee.stream.adjunct
                 // evaluate from this point the rest
                 for (int i = consumingArg + 1; i < ct.getOperanda().getNumberOfOperands(); i++)
                 {
-                    List temp = new ArrayList();
+                    List items = new ArrayList();
                     Expression nonConsumerMember = ct.getOperand(i).getChildExpression();
-                    nonConsumerMember.iterate(getContext()).forEachOrFail(new ItemCollector(temp));
-                    members.add(SequenceExtent.makeSequenceExtent(temp));
+                    nonConsumerMember.iterate(getContext()).forEachOrFail(new ItemCollector(items));
+                    members.add(SequenceExtent.makeSequenceExtent(items));
                 }
                 // The array is built only once every member has been collected, and close() emits
                 // exactly one array item.
-                SimpleArrayItem sai = new SimpleArrayItem(members);
-                o.append(sai);
+                o.append(new SimpleArrayItem(members));
                 o.close();
             }
 
