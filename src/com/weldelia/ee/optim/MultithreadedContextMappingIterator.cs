@@ -45,7 +45,7 @@ public sealed class MultithreadedContextMappingIterator : SequenceIterator
 		PipelineConfiguration pipe = context.getController().makePipelineConfiguration();
 		pipe.setXPathContext(context);
 		java.util.concurrent.Future task = null;
-		int nap = 0;
+		int retries = 0;
 		while (true)
 		{
 			try
@@ -59,15 +59,13 @@ public sealed class MultithreadedContextMappingIterator : SequenceIterator
 					// After shutdown the item is dropped silently and no future is queued for it.
 					return;
 				}
-				int num = nap;
-				nap++;
 				// Retries a rejected submit up to ten times, sleeping 2, 4, 8 ... up to 1024 ms,
 				// then closes and rethrows.
-				if (num < 10)
+				if (retries++ < 10)
 				{
 					try
 					{
-						java.lang.Thread.sleep(1L << nap);
+						java.lang.Thread.sleep(1L << retries);
 						continue;
 					}
 					catch (java.lang.InterruptedException)
@@ -79,12 +77,12 @@ public sealed class MultithreadedContextMappingIterator : SequenceIterator
 			}
 			break;
 		}
-		resultQueue.add((object)task);
+		resultQueue.add(task);
 	}
 
 	public void close()
 	{
-		((SequenceIterator)@base).close();
+		@base.close();
 		service.shutdown();
 	}
 
@@ -125,7 +123,7 @@ public sealed class MultithreadedContextMappingIterator : SequenceIterator
 				{
 					break;
 				}
-				Item item = ((SequenceIterator)@base).next();
+				Item item = @base.next();
 				if (item == null)
 				{
 					return;
@@ -189,16 +187,16 @@ public sealed class MultithreadedContextMappingIterator : SequenceIterator
 			// window constant until the input runs out.
 			if (@base.current() != null)
 			{
-				Item next = ((SequenceIterator)@base).next();
+				Item next = @base.next();
 				if (next != null)
 				{
 					mapOneItem(context);
 				}
 			}
-			Item item2 = stepIterator.next();
-			if (item2 != null)
+			Item result = stepIterator.next();
+			if (result != null)
 			{
-				return item2;
+				return result;
 			}
 			stepIterator = null;
 		}
