@@ -14,13 +14,13 @@ public class MultithreadedItemMappingIterator : ItemMappingIterator {
 		resultQueue = new java.util.concurrent.LinkedBlockingQueue();
 		int availableProcessors = getMaxThreads();
 		service = factory.makeExecutorService(availableProcessors);
-		int availableProcessors2 = 0;
-		// Pre-submits up to i-1 items: with 4 processors, i is 12 and 11 items are queued before
+		int count = 0;
+		// Pre-submits up to limit-1 items: with 4 processors, limit is 12 and 11 items are queued before
 		// the first call to next.
-		int i = availableProcessors * 3;
+		int limit = availableProcessors * 3;
 		while (true) {
-			availableProcessors2++;
-			if (availableProcessors2 >= i) {
+			count++;
+			if (count >= limit) {
 				return;
 			}
 			Item next = @base.next();
@@ -98,9 +98,7 @@ public class MultithreadedItemMappingIterator : ItemMappingIterator {
 			}
 		}
 
-		Item result = null;
-
-		return result;
+		return null;
 	}
 
 	public override void close() {
