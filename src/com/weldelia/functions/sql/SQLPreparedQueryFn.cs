@@ -34,7 +34,7 @@ namespace com.weldelia.functions.sql
 		{
 			// Only the first item of the query argument is used as the SQL text.
 			java.sql.Connection connection = (java.sql.Connection)SQLFunctionSet.expectConnection(arguments[0], context);
-			string name = arguments[1].head().getStringValue();
+			string query = arguments[1].head().getStringValue();
 			java.sql.PreparedStatement statement = null;
 			try
 			{
@@ -42,14 +42,14 @@ namespace com.weldelia.functions.sql
 				{
 					// The statement is prepared once here. The returned function reuses it on
 					// every call and rebinds the parameters each time.
-					statement = connection.prepareStatement(name);
+					statement = connection.prepareStatement(query);
 				}
 				catch (java.sql.SQLException e)
 				{
 					// A prepare failure names the query text. Later metadata failures report only
 					// the driver message, under the same code.
 					throw new net.sf.saxon.trans.XPathException(new java.lang.StringBuilder().append("sql:prepared-query() failed: ").append(e.getMessage()).append(" Failed to prepare query {")
-						.append(name)
+						.append(query)
 						.append('}')
 						.toString(), "SXSQ0004", context);
 				}
@@ -61,7 +61,7 @@ namespace com.weldelia.functions.sql
 				SequenceType[] argumentTypes = new SequenceType[arity];
 				SQLFunctionSet.supplyParameters(metaData, argumentTypes);
 				net.sf.saxon.type.SpecificFunctionType type = new net.sf.saxon.type.SpecificFunctionType(argumentTypes, net.sf.saxon.ma.map.MapType.ANY_MAP_TYPE);
-				return new net.sf.saxon.functions.CallableFunction(arity, callable, (net.sf.saxon.type.FunctionItemType)type);
+				return new net.sf.saxon.functions.CallableFunction(arity, callable, type);
 			}
 			catch (java.sql.SQLException e)
 			{
@@ -75,9 +75,9 @@ namespace com.weldelia.functions.sql
 		{
 		}
 
-		Sequence Callable.call(XPathContext xpc, Sequence[] sarr)
+		Sequence Callable.call(XPathContext context, Sequence[] arguments)
 		{
-			return call(xpc, sarr);
+			return call(context, arguments);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -200,13 +200,13 @@ namespace com.weldelia.functions.sql
 				this.statement = statement;
 			}
 
-			public Sequence call(XPathContext context, Sequence[] sarr)
+			public Sequence call(XPathContext context, Sequence[] arguments)
 			{
-				for (int i = 0; i < sarr.Length; i++)
+				for (int i = 0; i < arguments.Length; i++)
 				{
 					// JDBC parameter indexes start at 1, so argument i binds to placeholder i + 1
 					// and arguments must come in placeholder order.
-					SQLFunctionSet.setSqlStatementParam(statement, i + 1, sarr[i], context);
+					SQLFunctionSet.setSqlStatementParam(statement, i + 1, arguments[i], context);
 				}
 				try
 				{
