@@ -55,8 +55,7 @@ namespace com.weldelia.functions.sql {
                         throw;
                     }
                     string msg = new java.lang.StringBuilder().append("sql:query failed: ").append(getMessage(sqlException)).append(" Failed to prepare query {").append(sql).append('}').toString();
-                    string errorCode = "SXSQ0004";
-                    throw new net.sf.saxon.trans.XPathException(msg, errorCode, context);
+                    throw new net.sf.saxon.trans.XPathException(msg, "SXSQ0004", context);
                 }
                 object resultSet = executeQuery(stmt);
                 java.util.List resultViews = SQLFunctionSet.sqlQueryResult(resultSet);
