@@ -270,7 +270,7 @@ namespace com.weldelia.ee.bytecode
 		//////////////////////////////////////////
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		[IKVM.Attributes.LineNumberTable(new byte[]{161, 240, 135, 134, 134, 118, 150, 134, 118, 150, 103, 135, 159, 23, 134, 108, 108, 159, 19, 135, 134, 134, 159, 17})]
-		private static void anyAnyArithmetic(CompilerService compiler, Generator ga, int majorCode, string name, javax.xml.transform.SourceLocator locator)
+		private static void anyAnyArithmetic(CompilerService compiler, Generator ga, int operatorCode, string name, javax.xml.transform.SourceLocator locator)
 		{
 			// Generic path used when operand types are known only at run time. A Calculator is
 			// looked up from both primitive types and then asked to compute.
@@ -287,7 +287,7 @@ namespace com.weldelia.ee.bytecode
 			ga.swap();
 			ga.invokeInstanceMethod(ClassLiteral<AtomicValue>.Value, "getItemType", new java.lang.Class[0]);
 			ga.invokeInstanceMethod(ClassLiteral<ItemType>.Value, "getPrimitiveType", new java.lang.Class[0]);
-			ga.push(majorCode);
+			ga.push(operatorCode);
 			ga.push(true);
 			ga.invokeStaticMethod(ClassLiteral<Calculator>.Value, "getCalculator", new java.lang.Class[]{java.lang.Integer.TYPE, java.lang.Integer.TYPE, java.lang.Integer.TYPE, java.lang.Boolean.TYPE});
 			// dupX2 copies the calculator under both operands, giving calc a1 a0 calc. The top
@@ -961,10 +961,10 @@ namespace com.weldelia.ee.bytecode
 		internal Expression oper1 = null;
 
 		/// <summary>
-		/// Emits code that pops two operands, first below second, and pushes one result. sl is the
+		/// Emits code that pops two operands, first below second, and pushes one result. locator is the
 		/// source location used for the dynamic errors raised.
 		/// </summary>
-		public abstract void compute(Generator g, javax.xml.transform.SourceLocator sl);
+		public abstract void compute(Generator g, javax.xml.transform.SourceLocator locator);
 
 		/// <summary>
 		/// Must be set before compute. The generators read the current method and raise errors
