@@ -262,8 +262,7 @@ namespace com.weldelia.config
     {
       if (NamespaceConstant.isReserved(@namespace))
       {
-        string message = "Namespace " + @namespace + " is reserved: it cannot be used for extension instructions";
-        throw new XPathException(message);
+        throw new XPathException("Namespace " + @namespace + " is reserved: it cannot be used for extension instructions");
       }
       if (this.xsltExtensionElementNamespaceMap == null)
         this.xsltExtensionElementNamespaceMap = new HashMap(4);
@@ -274,8 +273,7 @@ namespace com.weldelia.config
       }
       catch (System.InvalidCastException)
       {
-        string message = "Class " + className + " is not an ExtensionElementFactory";
-        throw new XPathException(message);
+        throw new XPathException("Class " + className + " is not an ExtensionElementFactory");
       }
     }
 

@@ -181,8 +181,7 @@ namespace com.weldelia.ee.schema
 					SchemaDocument schemaDocument = SchemaReader.read(source, this, pipe, null);
 					if (schemaDocument.isCompiledSchemaDocument())
 					{
-						string text = "Only source schema documents (not SCM compiled schemas) are accepted here";
-						throw new SchemaException(text);
+						throw new SchemaException("Only source schema documents (not SCM compiled schemas) are accepted here");
 					}
 					// This is set once at least one document has been read. If every source fails
 					// with an I/O error, "No valid schema was found" is raised instead.
@@ -234,8 +233,7 @@ namespace com.weldelia.ee.schema
 			}
 			if (!documentRead)
 			{
-				string text = "No valid schema was found";
-				throw new SchemaException(text);
+				throw new SchemaException("No valid schema was found");
 			}
 			// The field holds the schema only while it is validated and its automata are built,
 			// because callees reach it through getPreparedSchema. It is cleared afterwards, so
@@ -268,8 +266,7 @@ namespace com.weldelia.ee.schema
 		{
 			if (doc.isCompiledSchemaDocument())
 			{
-				string text = "Only source schema documents (not SCM compiled schemas) are accepted here";
-				throw new SchemaException(text);
+				throw new SchemaException("Only source schema documents (not SCM compiled schemas) are accepted here");
 			}
 			SingleNamespaceSchema schema = doc.getXSDSchema().getSchema();
 			preparedSchema = schema;
@@ -457,8 +454,7 @@ namespace com.weldelia.ee.schema
 		{
 			if (!preparedSchema.validate(this))
 			{
-				string text = "The schema is invalid";
-				throw new SchemaException(text);
+				throw new SchemaException("The schema is invalid");
 			}
 		}
 
@@ -478,8 +474,7 @@ namespace com.weldelia.ee.schema
 			// is rejected, even though the message mentions only max<min.
 			if (minimum < 1 || minimum >= maximum)
 			{
-				string text = "Invalid occurrence limits: min<1 or max<min";
-				throw new IllegalArgumentException(text);
+				throw new IllegalArgumentException("Invalid occurrence limits: min<1 or max<min");
 			}
 			occurrenceLimits = new int[2] { minimum, maximum };
 		}

@@ -81,20 +81,20 @@ namespace com.weldelia.ee.validate
 			{
 				return;
 			}
-			net.sf.saxon.om.AtomicSequence value_Renamed;
+			net.sf.saxon.om.AtomicSequence value;
 			try
 			{
 				if (ss.isNamespaceSensitive())
 				{
 					try
 					{
-						value_Renamed = ss.getTypedValue(java.lang.CharSequence.Cast(stringValue), namespaceResolver, rules);
+						value = ss.getTypedValue(java.lang.CharSequence.Cast(stringValue), namespaceResolver, rules);
 					}
 					catch (net.sf.saxon.type.ValidationException)
 					{
 						// A namespace-sensitive value that cannot be resolved is dropped rather
 						// than reported; a null value leaves the row cell untouched.
-						value_Renamed = null;
+						value = null;
 					}
 				}
 				else if (ss.isAtomicType())
@@ -104,11 +104,11 @@ namespace com.weldelia.ee.validate
 					net.sf.saxon.type.ConversionResult val = converter.convertString(java.lang.CharSequence.Cast(stringValue));
 					if (val is net.sf.saxon.type.ValidationFailure)
 					{
-						value_Renamed = null;
+						value = null;
 					}
 					else
 					{
-						value_Renamed = val.asAtomic();
+						value = val.asAtomic();
 					}
 					/*
 					if there is an enumeration facet, ensure that the atomic value returned
@@ -119,7 +119,7 @@ namespace com.weldelia.ee.validate
 						com.weldelia.ee.schema.EnumerationFacetSet facets = (com.weldelia.ee.schema.EnumerationFacetSet) ((com.weldelia.ee.schema.UserAtomicType) ss).getFacet(ikvm.@internal.ClassLiteral<com.weldelia.ee.schema.EnumerationFacetSet>.Value);
 						if (facets != null)
 						{
-							value_Renamed = facets.getSharedInstance((net.sf.saxon.value.AtomicValue) value_Renamed);
+							value = facets.getSharedInstance((net.sf.saxon.value.AtomicValue) value);
 						}
 					}
 				}
@@ -127,11 +127,11 @@ namespace com.weldelia.ee.validate
 				{
 					try
 					{
-						value_Renamed = ss.getTypedValue(java.lang.CharSequence.Cast(stringValue), namespaceResolver, rules);
+						value = ss.getTypedValue(java.lang.CharSequence.Cast(stringValue), namespaceResolver, rules);
 					}
 					catch (net.sf.saxon.type.ValidationException)
 					{
-						value_Renamed = null;
+						value = null;
 					}
 				}
 			}
@@ -141,9 +141,9 @@ namespace com.weldelia.ee.validate
 				// exceptions so callers handle a single exception type.
 				throw new net.sf.saxon.type.ValidationException(e);
 			}
-			if (value_Renamed != null)
+			if (value != null)
 			{
-				parentWatch.addFieldValue(currentRow, column, value_Renamed, false, locationId);
+				parentWatch.addFieldValue(currentRow, column, value, false, locationId);
 			}
 		}
 
@@ -166,12 +166,12 @@ namespace com.weldelia.ee.validate
 			if (active && matchElements && depth == 1)
 			{
 				net.sf.saxon.type.SchemaType st = elementType;
-				net.sf.saxon.om.AtomicSequence value_Renamed;
+				net.sf.saxon.om.AtomicSequence value;
 				// With no type annotation or an anySimpleType annotation, the text is kept
 				// untyped, so comparisons follow untyped-atomic rules.
 				if (st == null || st is net.sf.saxon.type.AnySimpleType)
 				{
-					value_Renamed = new net.sf.saxon.value.UntypedAtomicValue(java.lang.CharSequence.Cast(buffer.toString()));
+					value = new net.sf.saxon.value.UntypedAtomicValue(java.lang.CharSequence.Cast(buffer.toString()));
 				}
 				else
 				{
@@ -200,17 +200,17 @@ namespace com.weldelia.ee.validate
 					// string value and skips the conversion paths below.
 					if (@base.getFingerprint() == 513)
 					{
-						value_Renamed = net.sf.saxon.value.StringValue.makeStringValue(java.lang.CharSequence.Cast(buffer.toString()));
+						value = net.sf.saxon.value.StringValue.makeStringValue(java.lang.CharSequence.Cast(buffer.toString()));
 					}
 					else if (content.isNamespaceSensitive())
 					{
 						try
 						{
-							value_Renamed = content.getTypedValue(java.lang.CharSequence.Cast(buffer), namespaceResolver, getConfiguration().getConversionRules());
+							value = content.getTypedValue(java.lang.CharSequence.Cast(buffer), namespaceResolver, getConfiguration().getConversionRules());
 						}
 						catch (net.sf.saxon.type.ValidationException)
 						{
-							value_Renamed = null;
+							value = null;
 						}
 					}
 					else if (@base.isAtomicType())
@@ -220,18 +220,18 @@ namespace com.weldelia.ee.validate
 						net.sf.saxon.type.ConversionResult val = converter.convertString(java.lang.CharSequence.Cast(buffer));
 						if (val is net.sf.saxon.type.ValidationFailure)
 						{
-							value_Renamed = null;
+							value = null;
 						}
 						else
 						{
-							value_Renamed = (net.sf.saxon.value.AtomicValue) val;
+							value = (net.sf.saxon.value.AtomicValue) val;
 						}
 						if (content is com.weldelia.ee.schema.UserAtomicType)
 						{
 							com.weldelia.ee.schema.EnumerationFacetSet facets = (com.weldelia.ee.schema.EnumerationFacetSet) ((com.weldelia.ee.schema.UserAtomicType) content).getFacet(ikvm.@internal.ClassLiteral<com.weldelia.ee.schema.EnumerationFacetSet>.Value);
 							if (facets != null)
 							{
-								value_Renamed = facets.getSharedInstance((net.sf.saxon.value.AtomicValue) value_Renamed);
+								value = facets.getSharedInstance((net.sf.saxon.value.AtomicValue) value);
 							}
 						}
 					}
@@ -239,12 +239,12 @@ namespace com.weldelia.ee.validate
 					{
 						// List and union types go through getTypedValue with no catch, so a
 						// failure here propagates to the caller, unlike the branches above.
-						value_Renamed = content.getTypedValue(java.lang.CharSequence.Cast(buffer), namespaceResolver, getConfiguration().getConversionRules());
+						value = content.getTypedValue(java.lang.CharSequence.Cast(buffer), namespaceResolver, getConfiguration().getConversionRules());
 					}
 				}
-				if (value_Renamed != null)
+				if (value != null)
 				{
-					parentWatch.addFieldValue(currentRow, column, value_Renamed, nillableElement, textLocationId);
+					parentWatch.addFieldValue(currentRow, column, value, nillableElement, textLocationId);
 				}
 			}
 			// Depth decreases for every end tag, including ones that carry no field value, keeping
