@@ -81,7 +81,7 @@ namespace net.sf.saxon.@event
             next.startElement(elemName, type, attributes, namespaces, location, properties);
         }
         public void @namespace(string prefix, string uri, int properties) => namespaces = namespaces.put(prefix, uri);
-        public void attribute(NodeName attName, SimpleType typeCode, CharSequence value, Location location, int properties) => attributes = attributes.put(new AttributeInfo(attName, typeCode, value.toString(), location, properties));
+        public void attribute(NodeName attName, SimpleType type, CharSequence value, Location location, int properties) => attributes = attributes.put(new AttributeInfo(attName, type, value.toString(), location, properties));
         public void endElement() { startContent(); next.endElement(); }
         public void characters(CharSequence chars, Location location, int properties) { startContent(); next.characters(chars, location, properties); }
         public void processingInstruction(string name, CharSequence data, Location location, int properties) { startContent(); next.processingInstruction(name, data, location, properties); }

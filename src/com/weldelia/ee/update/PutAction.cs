@@ -21,7 +21,7 @@ namespace com.weldelia.ee.update
 
 		private string outputUri;
 
-		public new const int PHASE = 6;
+		public const int PHASE = 6;
 
 		[LineNumberTable(new byte[]
 		{

@@ -143,9 +143,9 @@ namespace com.weldelia.ee.update
 			roleDiagnostic = new RoleDiagnostic(10, "rename", 0);
 			roleDiagnostic.setErrorCode("XUTY0012");
 			setTargetExp(typeChecker.staticTypeCheck(getTargetExp(), SequenceType.his, roleDiagnostic, visitor));
-			RoleDiagnostic roleDiagnostic2 = new RoleDiagnostic(10, "rename", 1);
-			roleDiagnostic2.setErrorCode("XPTY0004");
-			setNameExp(typeChecker.staticTypeCheck(getNameExp(), SequenceType.hhf, roleDiagnostic2, visitor));
+			RoleDiagnostic nameRoleDiagnostic = new RoleDiagnostic(10, "rename", 1);
+			nameRoleDiagnostic.setErrorCode("XPTY0004");
+			setNameExp(typeChecker.staticTypeCheck(getNameExp(), SequenceType.hhf, nameRoleDiagnostic, visitor));
 			TypeHierarchy typeHierarchy = visitor.getConfiguration().getTypeHierarchy();
 			ItemType itemType = getNameExp().getItemType();
 			// The name expression is rejected only when its static type is unrelated to all three

@@ -91,7 +91,6 @@ namespace com.weldelia.ee.update
 			}
 			affectedRootSet.add((MutableNodeInfo)element.getRoot());
 			((MutableNodeInfo)element).removeAttribute(oldAttribute);
-			newAttributes.size();
 			Iterator iterator = newAttributes.iterator();
 			while (true)
 			{

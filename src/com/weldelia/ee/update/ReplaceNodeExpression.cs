@@ -123,7 +123,7 @@ namespace com.weldelia.ee.update
 		public override void export(ExpressionPresenter @out)
 		{
 			@out.startElement("replaceNodes", this);
-			@out.emitAttribute("constructionMode", $"{constructionMode}".ToString());
+			@out.emitAttribute("constructionMode", $"{constructionMode}");
 			getTargetExp().export(@out);
 			getReplacementExp().export(@out);
 			@out.endElement();

@@ -48,7 +48,7 @@ namespace com.weldelia.ee.validate
 			namespaceResolver = resolver;
 		}
 		
-		public override void  startElement(net.sf.saxon.om.NodeName nameCode, net.sf.saxon.type.SchemaType typeCode, net.sf.saxon.om.AttributeMap attributes, net.sf.saxon.om.NamespaceMap namespaces, net.sf.saxon.s9api.Location location, int properties) 
+		public override void  startElement(net.sf.saxon.om.NodeName elemName, net.sf.saxon.type.SchemaType type, net.sf.saxon.om.AttributeMap attributes, net.sf.saxon.om.NamespaceMap namespaces, net.sf.saxon.s9api.Location location, int properties) 
 		{
 			nillableElement = false;
 			if (matchElements)
@@ -61,8 +61,8 @@ namespace com.weldelia.ee.validate
 					ve.setConstraintReference(1, "cvc-identity-constraint", "3");
 					throw ve.makeException();
 				}
-				elementType = typeCode;
-				elementName = nameCode;
+				elementType = type;
+				elementName = elemName;
 				active = true;
 				buffer.setLength(0);
 			}

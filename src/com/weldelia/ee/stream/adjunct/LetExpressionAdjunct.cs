@@ -238,9 +238,9 @@ namespace com.weldelia.ee.stream.adjunct
 				})]
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				[Throws(new string[]{"net.sf.saxon.trans.XPathException"})]
-				public override void attribute(NodeName attName, SimpleType typeCode, CharSequence value, Location location, int properties)
+				public override void attribute(NodeName attName, SimpleType type, CharSequence value, Location location, int properties)
 				{
-					writer.attribute(attName, typeCode, value, location, properties);
+					writer.attribute(attName, type, value, location, properties);
 				}
 
 				[Throws(new string[]{"net.sf.saxon.trans.XPathException"})]

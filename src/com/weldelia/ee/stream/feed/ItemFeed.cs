@@ -58,7 +58,7 @@ namespace com.weldelia.ee.stream.feed
             next.startElement(elemName, type, attributes, namespaces, location, properties);
         public virtual void endDocument() => next.endDocument();
         public virtual void @namespace(string prefix, string uri, int properties) => next.@namespace(prefix, uri, properties);
-        public virtual void attribute(NodeName attName, SimpleType typeCode, CharSequence value, Location location, int properties) => next.attribute(attName, typeCode, value, location, properties);
+        public virtual void attribute(NodeName attName, SimpleType type, CharSequence value, Location location, int properties) => next.attribute(attName, type, value, location, properties);
         public virtual void endElement() => next.endElement();
         public virtual void characters(CharSequence chars, Location location, int properties) => next.characters(chars, location, properties);
         public virtual void processingInstruction(string name, CharSequence data, Location location, int properties) => next.processingInstruction(name, data, location, properties);
